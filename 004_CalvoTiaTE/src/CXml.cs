@@ -8,7 +8,7 @@ namespace CalvoTia.TE
     /// word-processing XML into the editor's document model; each Do* handler is called once for an
     /// element's begin and once for its end.
     /// </summary>
-    internal	class CXml : COp
+    internal partial class CXml : COp
     {
 
 
