@@ -102,8 +102,30 @@ namespace CalvoTia.TE
 		}
 
 		// Device contexts over the Graphics objects the engine draws on.
-		internal IntPtr GetOpDC(Graphics gr) { return e.GetOpDC(gr); }
-		internal IntPtr GetOpDC(int op) { return e.GetOpDC(op); }
-		internal void ReleaseOpDC(Graphics gr) { e.ReleaseOpDC(gr); }
+		// e.OpGr lists the Graphics a DC was asked for; a DC stays open until each GetOpDC is released.
+		internal int FindOpGr(Graphics gr)
+		{
+			int op = e.OpGr.IndexOf(gr);
+			if (op < 0) { e.OpGr.Add(gr); e.OpDC.Add(IntPtr.Zero); e.OpDCCount.Add(0); op = e.OpGr.Count - 1; }
+			return op;
+		}
+
+		internal IntPtr GetOpDC(Graphics gr) { return GetOpDC(FindOpGr(gr)); }
+
+		internal IntPtr GetOpDC(int op)
+		{
+			if (e.OpDC[op] == IntPtr.Zero) e.OpDC[op] = Win32.GetDC(e.OpGr[op]);
+			e.OpDCCount[op]++;
+			return e.OpDC[op];
+		}
+
+		internal void ReleaseOpDC(Graphics gr)
+		{
+			int op = e.OpGr.IndexOf(gr);
+			if (op < 0 || e.OpDC[op] == IntPtr.Zero) return;
+			if (--e.OpDCCount[op] > 0) return;
+			Win32.ReleaseDC(e.OpDC[op]);
+			e.OpGr.RemoveAt(op); e.OpDC.RemoveAt(op); e.OpDCCount.RemoveAt(op);
+		}
 	}
 }

@@ -23,7 +23,7 @@ namespace CalvoTia.TE
 		internal const uint ROW_HAS_SPLIT = 0x1, ROW_AUXDELETE = 0x2, ROW_HAD_AUXDELETE = 0x4, ROW_NESTED = 0x8, ROW_NO_CELLX = 0x10, ROW_AUTOFIT = 0x20;
 		internal const uint ROW_CENTER = 0x40, ROW_RIGHT = 0x80, ROW_HDR = 0x100, ROW_KEEP = 0x200;
 		// group flags
-		internal const int RG_NESTROW = 0x1, RG_NESTCELL2 = 0x1, RG_NESTCELL = 0x2, RG_IN_FIELD = 0x4;
+		internal const int RG_NESTROW = 0x1, RG_NESTCELL2 = 0x1, RG_DEST_STAR = 0x2;
 		internal const int FRAME_IN_TABLE = 0x1000;
 		// line flags (StrLine.flags)
 		internal const int PF_PARA = 0x1, PF_SECTION = 0x2, PF_PAGE = 0x4, PF_HDR = 0x8, PF_FTR = 0x10, PF_FIRST_HDR = 0x20, PF_FIRST_FTR = 0x40;
@@ -35,7 +35,7 @@ namespace CalvoTia.TE
 	{
 		// cell flags read by pagination
 		internal const uint CELL_MERGED_LEFT = 0x100, CELL_MERGED_RIGHT = 0x200, CELL_OVERFLOW = 0x400, CELL_TOUCHED_START_ADD_PAGE = 0x800, CELL_END_SET = 0x40000;
-		internal const uint CELL_AUX_END_SET = 0x1, ALLOW_MINHT_ONLY = 0x2;
+		internal const uint CELL_AUX_END_SET = 0x1, ALLOW_MINHT_ONLY = 0x10;
 		internal const uint THDR_ROW = 0x100, TROW_HEIGHT_SET = 0x400, TROW_SAME_ROW_SPAN = 0x800, TROW_ALL_SPANNED_TABLE = 0x1000, TROW_ALL_SPANNED_PGSPAN = 0x2000;
 		internal const uint ROW_BEGIN_HT_SET = 0x8, ROW_CELLS_LESS_THAN_TBL_COL = 0x10;
 		internal const int EPF_INSIDE_TABLE = 0x1;
@@ -48,7 +48,7 @@ namespace CalvoTia.TE
 		public const int PAGE_PAR_HEADER = 7, PAGE_PAR_FOOTER = 8, PAGE_PAR_BODY_HEIGHT = 9, PAGE_PAR_BOTTOM_SPACE = 10;
 		// xml group flags
 		internal const int GF_LISTTABLE = 0x1, GF_ABSTRACT_NUM = 0x2, GF_NUM = 0x4, GF_ANUM_LEVEL = 0x8, GF_LCVL_LEVEL = 0x10, GF_STYLE = 0x20, GF_TABLE_STYLE = 0x40;
-		internal const int GF_MAX_LIST_LEVELS = 9;
+		internal const int GF_MAX_LIST_LEVELS = 0x80;
 		internal const int XMFILE_DOC = 0, XMFILE_STYLES = 1, XMFILE_NUMBERING = 2, XMFILE_THEME = 3, XMFILE_RELS = 4;
 		// list numbering
 		public const int NUMBER_NONE = 0, NUMBER_ARABIC = 1, NUMBER_UPPER_ROMAN = 2, NUMBER_LOWER_ROMAN = 3, NUMBER_UPPER_LETTER = 4, NUMBER_LOWER_LETTER = 5;

@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace CalvoTia.TE
 {
 	using static tc;
@@ -63,10 +65,15 @@ namespace CalvoTia.TE
 		internal Graphics TerGr;
 		internal ClsTerArg TerArg = new ClsTerArg();
 
+		// The selection: from (HilightBegRow, HilightBegCol) to before (HilightEndRow, HilightEndCol); HilightType 0 is none.
+		internal int HilightType, HilightBegRow, HilightBegCol, HilightEndRow, HilightEndCol;
+		internal int OutputFormat = 2;
+
 		internal CDraw draw;
 		internal CPage page;
 		internal CRtfr rtfr;
 		internal CXml xml;
+		internal CRtfw rtfw;
 
 		// The control's settings that the engine reads.
 		internal class ClsTerArg
@@ -80,6 +87,7 @@ namespace CalvoTia.TE
 			page = new CPage { e = this };
 			rtfr = new CRtfr { e = this };
 			xml = new CXml { e = this };
+			rtfw = new CRtfw { e = this };
 			SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.Selectable, true);
 			BackColor = Color.White;
 			InitDocument();

@@ -114,7 +114,7 @@ namespace CalvoTia.TE
 		{
 			public bool InUse;
 			public int x, y, width, height, flags, ShapeType, OrigShapeType, LineWdth, FillPattern, FillPict, pict, TextFontId, TextRotation, rotation, CellId;
-			public int AdjVal1, AdjVal2, FillOpacity = 100, LineOpacity = 100, PointCount, ZOrder, DistFromText, LineType;
+			public int AdjVal1, AdjVal2, FillOpacity, LineOpacity, PointCount, ZOrder, DistFromText, LineType;
 			public Color BackColor = CLR_WHITE, LineColor = Color.Black;
 			public Point[] pPoint;
 			public string text = "";
@@ -152,7 +152,7 @@ namespace CalvoTia.TE
 			public int type, next, basedon, CharMask, StyleMask, style, TwipsSize, expand, offset, CharScaleX = 100, lang;
 			public Color TextColor = CLR_AUTO, TextBkColor = CLR_AUTO, UlineColor = CLR_AUTO, ParaBkColor = CLR_WHITE, ParaBorderColor = CLR_AUTO;
 			public int ParaMask, ParaMask2, LeftIndentTwips, RightIndentTwips, FirstIndentTwips, SpaceBefore, SpaceAfter, SpaceBetween, LineSpacing;
-			public int ParaFlags, pflags, shading, ParaFlow, OutlineLevel, RtfLs, lvl, TabId, FrmFlags, FrmFlags2;
+			public int ParaFlags, pflags, shading, ParaFlow, OutlineLevel, RtfLs, RtfSID, lvl, TabId, FrmFlags, FrmFlags2;
 			public int x, y, width, height, DistFromTextLeft, DistFromTextRight, DistFromTextTop, DistFromTextBot, ZOrder;
 		}
 
@@ -189,7 +189,7 @@ namespace CalvoTia.TE
 
 		public struct StrXmlRels { public string ResId, target, StoreItemId; public bool external, CustomXML; }
 		public class StrThemeFont { public string TypeFace = "", TypeFaceCS = "", TypeFaceEA = ""; }
-		public class StrTblLevel { public int CurRowId, CurCellId, LastCellX, PrevCellX, OrigPrevCellX; }
+		public class StrTblLevel { public int CurRowId, CurCellId, RowCellId, LastCellX, PrevCellX, OrigPrevCellX; }
 		public class StrParaFrameInfo { public int x, y, width, height, DistFromTextLeft, DistFromTextRight, DistFromTextTop, DistFromTextBot, ZOrder; public StrParaFrameInfo Copy() { return (StrParaFrameInfo)MemberwiseClone(); } }
 
 		// The state of one RTF (or XML) group: the formats in force inside braces.
@@ -217,8 +217,12 @@ namespace CalvoTia.TE
 			public int ClLeftPad = -1, ClTopPad = -1, ClRightPad = -1, ClBotPad = -1, ClPadFlags, clftsWidth, clwWidth, TblInd, TblIndType, RowSpaceBef, RowSpaceBefType;
 			public uint CellFlags;
 			public Color CellPatBC = CLR_WHITE, CellPatFC = Color.Black;
-			// section
-			public int sect;
+			// reader state: destination, field, colour table entry, stylesheet entry, picture, tabs, borders
+			public int dest, StyleNo, PictType, picw, pich, picwgoal, pichgoal, picscalex = 100, picscaley = 100, TabType, BorderSide, TableDepth = 1, ColorR, ColorG, ColorB;
+			public bool DestOwner, FieldResult, StyleIsChar, ColorSet, keepn;
+			public string FieldCode = "";
+			public char TabLeader;
+			public System.Text.StringBuilder SavedText;
 			public StrRtfGroup Copy()
 			{
 				var g = (StrRtfGroup)MemberwiseClone();

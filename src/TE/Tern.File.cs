@@ -1,0 +1,158 @@
+using System;
+using System.IO;
+using System.Text;
+
+namespace CalvoTia.TE
+{
+	using static tc;
+
+	/// <summary>
+	/// Files in and out.
+	/// </summary>
+	public partial class Tern
+	{
+		/// <summary>
+		/// Reads a file into the control: RTF, or plain text for any other file. Returns false when
+		/// the file cannot be read.
+		/// </summary>
+		public bool ReadTerFile(string file)
+		{
+			byte[] data;
+			try { data = File.ReadAllBytes(file); }
+			catch (Exception) { LastError = ERR_NO_FILE; return false; }
+			bool ok = ReadTerBytes(data);
+			if (ok) DocName = file;
+			return ok;
+		}
+
+		internal bool ReadTerBytes(byte[] data)
+		{
+			string s = Encoding.GetEncoding(1252).GetString(data);
+			InitDocument();
+			TotalLines = 0;
+			bool ok;
+			if (data.Length > 1 && data[0] == 'P' && data[1] == 'K') ok = xml.ReadDocx(data);
+			else if (s.TrimStart().StartsWith("{\\rtf")) ok = rtfr.ReadRtf(s);
+			else ok = ReadPlainText(DecodeText(data));
+			if (!ok) InitDocument();
+			modified = false;
+			DocumentChanged();
+			return ok;
+		}
+
+		// Text in UTF-8 (with or without its mark), UTF-16 with its mark, or the ANSI code page.
+		static string DecodeText(byte[] data)
+		{
+			if (data.Length >= 2 && data[0] == 0xFF && data[1] == 0xFE) return Encoding.Unicode.GetString(data, 2, data.Length - 2);
+			if (data.Length >= 2 && data[0] == 0xFE && data[1] == 0xFF) return Encoding.BigEndianUnicode.GetString(data, 2, data.Length - 2);
+			try { return new UTF8Encoding(false, true).GetString(data).TrimStart('\uFEFF'); }
+			catch (DecoderFallbackException) { return Encoding.GetEncoding(1252).GetString(data); }
+		}
+
+		// Plain text: a paragraph a line, in font 0.
+		bool ReadPlainText(string s)
+		{
+			string[] lines = s.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n');
+			int count = lines.Length;
+			if (count > 1 && lines[count - 1].Length == 0) count--;
+			for (int i = 0; i < count; i++)
+			{
+				char[] txt = (lines[i] + ParaChar).ToCharArray();
+				int l = AppendLine(txt, new int[txt.Length], 0, 0);
+				text[l].flags |= ClsTe.PF_PARA;
+			}
+			if (TotalLines == 0) AppendLine(new char[] { ParaChar }, new int[1], 0, 0);
+			return true;
+		}
+
+		/// <summary>
+		/// Sets the format SaveTerFile and GetTerBuffer write: 2 RTF.
+		/// </summary>
+		public bool TerSetOutputFormat(int format)
+		{
+			OutputFormat = format;
+			return true;
+		}
+
+		/// <summary>
+		/// Writes the document to a file in the output format.
+		/// </summary>
+		public bool SaveTerFile(string file)
+		{
+			byte[] data = GetTerBytes();
+			if (data == null) return false;
+			if (!TerMemToFileBytes(file, data)) return false;
+			DocName = file;
+			modified = false;
+			return true;
+		}
+
+		byte[] GetTerBytes()
+		{
+			string s = GetTerBuffer();
+			return s == null ? null : Encoding.GetEncoding(1252).GetBytes(s);
+		}
+
+		/// <summary>
+		/// The whole document as text in the output format.
+		/// </summary>
+		public string GetTerBuffer()
+		{
+			if (OutputFormat == 2) return rtfw.WriteRtf(0, 0, TotalLines - 1, -1);
+			return null;
+		}
+
+		/// <summary>
+		/// The selected text as RTF; null when nothing is selected.
+		/// </summary>
+		public string TerGetRtfSel()
+		{
+			if (HilightType == 0) return null;
+			return rtfw.WriteRtf(HilightBegRow, HilightBegCol, HilightEndRow, HilightEndCol);
+		}
+
+		/// <summary>
+		/// Selects the text from (BegLine, BegCol) to before (EndLine, EndCol).
+		/// </summary>
+		public bool SelectTerText(int BegLine, int BegCol, int EndLine, int EndCol, bool repaint)
+		{
+			if (BegLine < 0 || EndLine >= TotalLines || BegLine > EndLine) return false;
+			HilightType = 1;
+			HilightBegRow = BegLine; HilightBegCol = Math.Max(0, Math.Min(BegCol, text[BegLine].len));
+			HilightEndRow = EndLine; HilightEndCol = Math.Max(0, Math.Min(EndCol, text[EndLine].len));
+			if (repaint) Invalidate();
+			return true;
+		}
+
+		public bool TerMemToFileBytes(string file, byte[] data)
+		{
+			try { File.WriteAllBytes(file, data); return true; }
+			catch (Exception) { LastError = ERR_NO_FILE; return false; }
+		}
+
+		/// <summary>
+		/// A file's bytes; BufLen gets their count. Null when the file cannot be read.
+		/// </summary>
+		public byte[] TerFileToMemBytes(string file, ref int BufLen)
+		{
+			try { byte[] b = File.ReadAllBytes(file); BufLen = b.Length; return b; }
+			catch (Exception) { BufLen = 0; return null; }
+		}
+
+		/// <summary>
+		/// A file's text, a character a byte; BufLen gets its length.
+		/// </summary>
+		public string TerFileToMem(string file, ref int BufLen)
+		{
+			byte[] b = TerFileToMemBytes(file, ref BufLen);
+			return b == null ? null : Encoding.GetEncoding(28591).GetString(b);
+		}
+
+		// After the document changed as a whole: lay it out again and show it.
+		internal void DocumentChanged()
+		{
+			CurLine = CurCol = 0;
+			TerRepaginate(true);
+		}
+	}
+}

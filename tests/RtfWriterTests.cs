@@ -1,0 +1,51 @@
+using System.IO;
+using CalvoTia.TE;
+using Xunit;
+
+namespace CalvoTia.Tests
+{
+	// Writing RTF: what the reader took in reads back the same.
+	public class RtfWriterTests
+	{
+		[Fact]
+		public void SavedRtfReadsBackWithTheSameTextFormatsAndTable()
+		{
+			Tern t = RtfReaderTests.Read(@"{\rtf1{\fonttbl{\f0 Times New Roman;}{\f1 Arial;}}{\colortbl;\red0\green128\blue0;}\pard\qc\f1\b Head\par" +
+				@"\pard\li360 caf\'e9 \cf1 green {\field{\*\fldinst HYPERLINK ""#top""}{\fldrslt link}}\par\trowd\cellx2000\cellx4000\pard\intbl a\cell b\cell\row\pard end\par}");
+			string file = Path.GetTempFileName();
+			t.TerSetOutputFormat(2);
+			Assert.True(t.SaveTerFile(file));
+			var back = new Tern();
+			Assert.True(back.ReadTerFile(file));
+			File.Delete(file);
+			Assert.Equal(t.TotalLines, back.TotalLines);
+			for (int l = 0; l < t.TotalLines; l++)
+			{
+				Assert.Equal(t.LineText(l), back.LineText(l));
+				Assert.Equal(t.PfmtId[t.text[l].pfmt].flags, back.PfmtId[back.text[l].pfmt].flags);
+				Assert.Equal(t.PfmtId[t.text[l].pfmt].LeftIndent, back.PfmtId[back.text[l].pfmt].LeftIndent);
+				Assert.Equal(t.text[l].cid == 0, back.text[l].cid == 0);
+				for (int c = 0; c < t.text[l].len - 1; c++)
+				{
+					tc.StrFont a = t.TerFont[t.text[l].cfmt[c]], b = back.TerFont[back.text[l].cfmt[c]];
+					Assert.Equal(a.TypeFace, b.TypeFace);
+					Assert.Equal(a.style, b.style);
+					Assert.Equal(a.TextColor.ToArgb(), b.TextColor.ToArgb());
+					Assert.Equal(t.FieldCodes[a.FieldCode], back.FieldCodes[b.FieldCode]);
+				}
+			}
+			Assert.Equal(2000, back.cell[back.text[3].cid].width);
+		}
+
+		[Fact]
+		public void SelectionAsRtfHoldsOnlyTheSelectedText()
+		{
+			Tern t = RtfReaderTests.Read(@"{\rtf1 one\par two\par three\par}");
+			Assert.Null(t.TerGetRtfSel());
+			Assert.True(t.SelectTerText(0, 1, 1, 2, false));
+			Tern part = RtfReaderTests.Read(t.TerGetRtfSel());
+			Assert.Equal("ne", part.LineText(0));
+			Assert.Equal("tw", part.LineText(1));
+		}
+	}
+}
