@@ -90,7 +90,8 @@ namespace CalvoTia.TE
 					StrFont t = TerFont[i];
 					if (t.InUse && t.PictType == 0 && t.TypeFace == f.TypeFace && t.TwipsSize == f.TwipsSize && t.style == f.style && t.TextColor.ToArgb() == f.TextColor.ToArgb()
 						&& t.TextBkColor.ToArgb() == f.TextBkColor.ToArgb() && t.UlineColor.ToArgb() == f.UlineColor.ToArgb() && t.offset == f.offset && t.expand == f.expand
-						&& t.FieldId == f.FieldId && t.FieldCode == f.FieldCode && t.CharStyle == f.CharStyle && t.TextAngle == f.TextAngle && t.lang == f.lang && t.AuxId == f.AuxId) return i;
+						&& t.FieldId == f.FieldId && t.FieldCode == f.FieldCode && t.CharStyle == f.CharStyle && t.TextAngle == f.TextAngle && t.lang == f.lang && t.AuxId == f.AuxId
+						&& t.Aux1Id == f.Aux1Id && t.flow == f.flow && t.StoryId == f.StoryId && t.CharSet == f.CharSet) return i;
 				}
 			}
 			if (TotalFonts >= TerFont.Length) { Array.Resize(ref TerFont, TotalFonts * 2); Array.Resize(ref PrtFont, TotalFonts * 2); }
@@ -133,7 +134,9 @@ namespace CalvoTia.TE
 					&& t.SpaceAfter == p.SpaceAfter && t.SpaceBetween == p.SpaceBetween && t.LineSpacing == p.LineSpacing && t.flags == p.flags && t.pflags == p.pflags
 					&& t.shading == p.shading && t.TabId == p.TabId && t.StyId == p.StyId && t.BltId == p.BltId && t.flow == p.flow && t.border == p.border && t.AuxId == p.AuxId
 					&& t.OutlineLevel == p.OutlineLevel && t.ListLvl == p.ListLvl && t.ListOrId == p.ListOrId && t.ParaFrameId == p.ParaFrameId
-					&& t.BkColor.ToArgb() == p.BkColor.ToArgb() && t.BorderColor.ToArgb() == p.BorderColor.ToArgb()) return i;
+					&& t.BkColor.ToArgb() == p.BkColor.ToArgb() && t.BorderColor.ToArgb() == p.BorderColor.ToArgb()
+					&& t.Aux1Id == p.Aux1Id && t.width == p.width && t.height == p.height && t.BorderSpace == p.BorderSpace && t.BorderWidth == p.BorderWidth
+					&& t.PadLeft == p.PadLeft && t.PadRight == p.PadRight && t.PadTop == p.PadTop && t.PadBot == p.PadBot && t.DivId == p.DivId && t.DivBox == p.DivBox) return i;
 			}
 			if (TotalPfmts >= PfmtId.Length) Array.Resize(ref PfmtId, TotalPfmts * 2);
 			p.InUse = true;

@@ -51,6 +51,7 @@ namespace CalvoTia.TE
 			public byte[] PictData;
 			public string LinkFile, AltText;
 			public int[] CharWidth;
+			public int Aux1Id, flow, StoryId;       // caller's id, text direction, comment id
 			public StrFont Copy() { return (StrFont)MemberwiseClone(); }
 		}
 
@@ -63,6 +64,8 @@ namespace CalvoTia.TE
 			public int LeftIndent, RightIndent, FirstIndent, SpaceBefore, SpaceAfter, SpaceBetween, LineSpacing;
 			public int flags, pflags, shading, TabId, StyId, BltId, flow, border, AuxId, OutlineLevel, ListLvl, ListOrId, ParaFrameId;
 			public Color BkColor = CLR_WHITE, BorderColor = CLR_AUTO;
+			public int Aux1Id, width, height, BorderSpace, BorderWidth, PadLeft, PadRight, PadTop, PadBot, DivId;
+			public bool DivBox;
 			public StrPara Copy() { return (StrPara)MemberwiseClone(); }
 		}
 
@@ -162,6 +165,7 @@ namespace CalvoTia.TE
 		{
 			// text[0] holds the length of the number text; a character below 9 stands for that level's number
 			public int start = 1, NumType, flags, FontId, CharAft, indent, FirstIndent;
+			public int align;      // number alignment: 0 left, 1 centre, 2 right
 			public char[] text = new char[50];
 			public StrListLevel init() { start = 1; text = new char[50]; NumType = 0; flags = 0; CharAft = 0; return this; }
 			public StrListLevel Copy() { var l = (StrListLevel)MemberwiseClone(); l.text = (char[])text.Clone(); return l; }
