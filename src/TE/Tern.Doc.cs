@@ -46,6 +46,10 @@ namespace CalvoTia.TE
 			AppendLine(new char[] { ParaChar }, new int[] { 0 }, 0, 0);
 			CurLine = CurCol = 0;
 			RtfCurRowId = RtfCurCellId = RtfLastCellX = 0;
+			ImageMaps = new System.Collections.Generic.List<StrImageMap> { null };
+			foreach (StrControl c in Ctls) Controls.Remove(c.ctl);
+			Ctls.Clear();
+			BkPictId = 0;
 			modified = false;
 		}
 
@@ -116,7 +120,8 @@ namespace CalvoTia.TE
 			if ((f.style & (SUPSCR | SUBSCR)) != 0) pts = pts * 2 / 3;
 			if (pts < 1) pts = 1;
 			string face = string.IsNullOrEmpty(f.TypeFace) ? "Times New Roman" : f.TypeFace;
-			f.font = new Font(face, pts, fs, GraphicsUnit.Point);
+			FontFamily ext = ExtFontFamily(face);
+			f.font = ext != null ? new Font(ext, pts, ext.IsStyleAvailable(fs) ? fs : FontStyle.Regular, GraphicsUnit.Point) : new Font(face, pts, fs, GraphicsUnit.Point);
 			f.hFont = Win32.AddObject(f.font);
 			f.height = (int)Math.Ceiling(f.font.GetHeight(ResY));
 			FontFamily ff = f.font.FontFamily;

@@ -52,6 +52,7 @@ namespace CalvoTia.TE
 			public string LinkFile, AltText;
 			public int[] CharWidth;
 			public int Aux1Id, flow, StoryId;       // caller's id, text direction, comment id
+			public int FrameId, PictFlags, PictAlign, PictAux, WidthPct, HeightPct, CtlIndex;
 			public StrFont Copy() { return (StrFont)MemberwiseClone(); }
 		}
 
@@ -90,6 +91,7 @@ namespace CalvoTia.TE
 			public int[] BorderWidth = new int[4];
 			public Color[] BorderColor = { CLR_AUTO, CLR_AUTO, CLR_AUTO, CLR_AUTO };
 			public Color BackColor = CLR_WHITE;
+			public int PictId;      // background picture (font id)
 		}
 		public class StrCellAux
 		{
@@ -103,6 +105,7 @@ namespace CalvoTia.TE
 			public bool InUse;
 			public int FirstCell, NextRow, PrevRow, indent, CellMargin, AddedIndent, LeftPad, RightPad, TopPad, BotPad, MinHeight, MinPictHeight, FixWidth, height, flow, border, y;
 			public uint flags;
+			public int CellSpacing, PictId;     // HTML cell spacing (twips), table background picture
 			public StrTableRow init() { FirstCell = NextRow = PrevRow = -1; LeftPad = RightPad = TopPad = BotPad = -1; return this; }
 		}
 		public class StrTableAux
@@ -121,6 +124,7 @@ namespace CalvoTia.TE
 			public Color BackColor = CLR_WHITE, LineColor = Color.Black;
 			public Point[] pPoint;
 			public string text = "";
+			public int ParentFrame, TopPad, BotPad, flags2, FillBk;
 		}
 		public class StrFrame
 		{
