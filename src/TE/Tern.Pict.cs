@@ -49,25 +49,6 @@ namespace CalvoTia.TE
 			w = (int)Math.Round(img.Width * 1440 / rx); h = (int)Math.Round(img.Height * 1440 / ry);
 		}
 
-		// Inserts one character at a text position, in the given font.
-		internal void InsertCharAt(int line, int col, char ch, int font)
-		{
-			StrLine ln = text[line];
-			if (col < 0 || col > ln.len) col = ln.len;
-			if (ln.len >= ln.txt.Length) { int size = Math.Max(16, ln.len * 2); Array.Resize(ref ln.txt, size); Array.Resize(ref ln.cfmt, size); }
-			Array.Copy(ln.txt, col, ln.txt, col + 1, ln.len - col);
-			Array.Copy(ln.cfmt, col, ln.cfmt, col + 1, ln.len - col);
-			ln.txt[col] = ch; ln.cfmt[col] = font;
-			if (ln.tag != null)
-			{
-				if (ln.tag.Length < ln.txt.Length) Array.Resize(ref ln.tag, ln.txt.Length);
-				Array.Copy(ln.tag, col, ln.tag, col + 1, ln.len - col);
-				ln.tag[col] = 0;
-			}
-			ln.len++;
-			modified = true;
-		}
-
 		// The ParaFrame that floats a picture, 0 when the picture is inline.
 		int PictFloatFrame(int pict)
 		{
@@ -125,7 +106,8 @@ namespace CalvoTia.TE
 		{
 			if (!IsPict(pict)) return false;
 			if (CurLine < 0 || CurLine >= TotalLines) { CurLine = TotalLines - 1; CurCol = 0; }
-			InsertCharAt(CurLine, CurCol, PICT_CHAR, pict);
+			InsertChar(CurLine, CurCol, PICT_CHAR, pict);
+			modified = true;
 			CurCol++;
 			if (TerFont[pict].CtlIndex > 0) ShowControls();
 			if (repaint) Invalidate();

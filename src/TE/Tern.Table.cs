@@ -783,18 +783,7 @@ namespace CalvoTia.TE
 		/// <summary>Sets the margins (twips) of all sections; -1 leaves a margin as it is.</summary>
 		public bool TerSetMargin(int left, int right, int top, int bot, bool repaint)
 		{
-			for (int i = 0; i < TotalSects; i++)
-			{
-				StrSect s = TerSect[i];
-				if (!s.InUse) continue;
-				if (left >= 0) s.LeftMargin = left / 1440.0;
-				if (right >= 0) s.RightMargin = right / 1440.0;
-				if (top >= 0) s.TopMargin = top / 1440.0;
-				if (bot >= 0) s.BotMargin = bot / 1440.0;
-			}
-			modified = true;
-			if (repaint) Invalidate();
-			return true;
+			return TerSetMarginEx(-1, left, right, top, bot, -1, -1, repaint);
 		}
 
 		/// <summary>Margins of a section (-1: all sections) in twips, header and footer distance too; a negative value leaves it.</summary>
