@@ -2,10 +2,9 @@ namespace CalvoTia.HT {
 using System;
 using System.Drawing;
 using sd = System.Drawing;
-using hc=HtmlClip;
 using tc=CalvoTia.TE.tc;
 
-	internal class CIn:COp
+	internal partial class CIn:COp
 	{
 		//===============================================================
 		// hexadecimal color - #FFFFFF, (decimal, decimal, decimal) and color name

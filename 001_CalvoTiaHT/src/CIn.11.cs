@@ -1,10 +1,8 @@
 namespace CalvoTia.HT {
 using System.Windows.Forms;
 using System.Drawing.Printing;
-using TTG;
-using HTC;
 
-internal class CIn : COp
+internal partial class CIn : COp
 {
 	#region ExtractClassAttrib
 

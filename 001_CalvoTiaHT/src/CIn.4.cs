@@ -1,12 +1,12 @@
 using System;
 using System.IO;
 using CalvoTia.TE;
-using hc = CalvoTia.HT.Common;
+using hc = CalvoTia.HT.hc;
 
 namespace CalvoTia.HT
 {
     using tcc = CalvoTia.TE.tc;
-    using tern = CalvoTia.TE.te;
+    using tern = CalvoTia.TE.Tern;
 
     internal partial class CIn : COp
     {

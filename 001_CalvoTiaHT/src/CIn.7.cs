@@ -2,22 +2,8 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using CalvoTia.FS;
-using CalvoTia.SS;
-using code_dir_io;
-using Word97;
-using CalvoTia.HS;
-using CalvoTia.HW;
-using CalvoTia.ST;
 using CalvoTia.HT;
-using CalvoTia.TS;
-using CalvoTia.TX;
 using CalvoTia.TE;
-using CalvoTia.TND;
-using CalvoTia.TC;
-using CalvoTia.TK;
-using CalvoTia.TF;
-using CalvoTia.VRTF;
 
 namespace CalvoTia.HT {
 	internal partial class CIn : COp {

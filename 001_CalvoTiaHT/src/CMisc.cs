@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Globalization;
 using CalvoTia.TE;
-using ssln;
 
 namespace CalvoTia.HT {
    internal class CMisc : COp {

@@ -3,7 +3,7 @@ using System.Text;
 using System.IO;
 using System.Windows.Forms;
 using System.Drawing;
-using hc = HTF.Common_HTF;
+using hc = CalvoTia.HT.hc;
 using tc = CalvoTia.TE.tc;
 
 namespace CalvoTia.HT

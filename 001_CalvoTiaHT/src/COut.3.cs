@@ -2,7 +2,7 @@ using System;
 
 using CalvoTia.TE;
 
-using hc = CalvoTia.HtmlConvert;
+using hc = CalvoTia.HT.hc;
 
 namespace CalvoTia.HT
 {

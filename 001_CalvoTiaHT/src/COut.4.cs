@@ -9,7 +9,7 @@ using ClsHtmlOut=hc.ClsHtmlOut;
 using ClsFrame=hc.ClsFrame;
 using StrTerField=TE.tc.StrTerField;
 
-internal class COut: COp {
+internal partial class COut: COp {
  internal bool WriteHtmlRuler(ClsHtmlOut html, int ParaFlags, int LeftIndent,
                 int RightIndent, int SpaceBetween, int WinWidth, int CurPara,
                 StrTerField pField, int ParaFID) {

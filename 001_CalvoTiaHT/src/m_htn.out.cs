@@ -5,7 +5,7 @@ using CalvoTia.TE;
 
 namespace CalvoTia.HT {
   //-------------------------------
-  internal class COut : CalvoTia.HT.COp {
+  internal partial class COut : CalvoTia.HT.COp {
     //---------------------------------
     internal COut(Htn Htn) : base(Htn) {
     }

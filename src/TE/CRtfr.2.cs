@@ -222,7 +222,7 @@ namespace CalvoTia.TE
 				case "par": EndRtfPara(rtf, e.ParaChar, 0); return;
 				case "sect": EndRtfPara(rtf, e.ParaChar, ClsTe.PF_SECTION); NewRtfSection(rtf); return;
 				case "page": EndRtfPara(rtf, e.ParaChar, ClsTe.PF_PAGE); return;
-				case "line": EndRtfPara(rtf, e.ParaChar, 0); return;
+				case "line": SendRtfChar(rtf, e.LineChar); return;
 				case "tab": SendRtfChar(rtf, '\t'); return;
 				case "cell": g.TableDepth = 1; g.InTable = true; EndRtfCell(rtf); return;
 				case "nestcell": EndRtfCell(rtf); return;

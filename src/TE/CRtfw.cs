@@ -234,6 +234,7 @@ namespace CalvoTia.TE
 			{
 				if (c == '\\' || c == '{' || c == '}') b.Append('\\').Append(c);
 				else if (c == '\t') b.Append(@"\tab ");
+				else if (c == (char)15) b.Append(@"\line ");
 				else if (c == (char)160) b.Append(@"\~");
 				else if (c > 126 || c < 32) b.Append(@"\u").Append((int)(short)c).Append('?');
 				else b.Append(c);

@@ -42,7 +42,7 @@ namespace CalvoTia.TE
 		internal const int PAGE_HDR_FTR = 0x1, PGF_PRINT_EVEN_PAGE_BF = 0x2;
 		internal const int PFHF_IMAGE = 0x10000, PFHF_MASK_BG = 0x20000;
 		internal const int LFLAG_HDRS_FTRS = 0x18, LF_ROW_END = 1;
-		internal const char FORMULA_CHAR = (char)17;
+		internal const char FORMULA_CHAR = (char)30;
 		// TerGetPageParam types
 		public const int PAGE_PAR_FLAGS = 1, PAGE_PAR_FIRST_LINE = 2, PAGE_PAR_LAST_LINE = 3, PAGE_PAR_PAGE_NO = 4, PAGE_PAR_DISP_NO = 5, PAGE_PAR_SECT = 6;
 		public const int PAGE_PAR_HEADER = 7, PAGE_PAR_FOOTER = 8, PAGE_PAR_BODY_HEIGHT = 9, PAGE_PAR_BOTTOM_SPACE = 10;
@@ -59,12 +59,14 @@ namespace CalvoTia.TE
 		internal const int PMASK_LEFT_INDENT = 0x1, PMASK_RIGHT_INDENT = 0x2, PMASK_FIRST_INDENT = 0x4, PMASK_ALIGNMENT = 0x8, PMASK_BOX = 0x40, PMASK_RTLPARA = 0x80;
 		internal const int PMASK_KEEPWNEXT = 0x100, PMASK_SHADING = 0x200, PMASK_FLOW = 0x400, PMASK_SPACE_BEFORE = 0x800, PMASK_SPACE_AFTER = 0x1000, PMASK_SPACE_BETWEEN = 0x2000;
 		internal const int PMASK_SPACE_LINE = 0x4000, PMASK_BCOLOR = 0x8000, PMASK_OUTLINE_LEVEL = 0x10000, PMASK_LIST_NUM = 0x40000, PMASK_LIST_LEVEL = 0x80000, PMASK_TABS = 0x100000, PMASK_FRAME = 0x200000;
-		// paragraph flags (StrPara.flags); 16384 page break before, 32768 keep together, 1048576 widow control
-		internal const int RTE_CENTER_JUSTIFIED = 0x1, RTE_RIGHT_JUSTIFIED = 0x2, RTE_JUSTIFIED = 0x4, RTE_LEFT_JUSTIFIED = 0x8;
-		internal const int BOX_LEFT = 0x100, BOX_RIGHT = 0x200, BOX_TOP = 0x400, BOX_BOT = 0x800, PARA_BOX = 0xF00;
-		internal const int RTE_SPACE_BEFORE = 0x1000, RTE_SPACE_AFTER = 0x2000, PARA_PAGE_BREAK_BEFORE = 16384, PARA_KEEP = 32768, RTE_RIGHTTOLEFT = 0x10000, PARA_KEEP_NEXT = 0x20000;
+		// paragraph flags (StrPara.flags), the values the HTML add-on passes and reads
+		internal const int RTE_CENTER_JUSTIFIED = 0x1, RTE_RIGHT_JUSTIFIED = 0x2, PARA_BULLET = 0x8, RTE_LEFT_JUSTIFIED = 0x400, RTE_JUSTIFIED = 0x800;
+		internal const int BOX_TOP = 0x10, BOX_BOT = 0x20, BOX_LEFT = 0x40, BOX_RIGHT = 0x80, PARA_BOX = 0xF0, PARA_BOX_DOUBLE = 0x100, PARA_BOX_THICK = 0x200;
+		internal const int PARA_HDR = 0x1000, PARA_FTR = 0x2000, PARA_PAGE_BREAK_BEFORE = 0x4000, PARA_KEEP = 0x8000, RTE_SPACE_BEFORE = 0x20000, RTE_SPACE_AFTER = 0x40000;
+		internal const int RTE_RIGHTTOLEFT = 0x200000, PARA_KEEP_NEXT = 0x400000;
 		// font styles (StrFont.style)
-		public const int BOLD = 0x1, ITALIC = 0x2, ULINE = 0x4, STRIKE = 0x8, ULINED = 0x10, HIDDEN = 0x20, SUPSCR = 0x40, SUBSCR = 0x80, PICT = 0x100, CAPS = 0x200, SCAPS = 0x400, BOXED = 0x800;
+		public const int ULINE = 0x1, BOLD = 0x2, ITALIC = 0x4, STRIKE = 0x8, SUPSCR = 0x10, SUBSCR = 0x20, HIDDEN = 0x40, ULINED = 0x80, BOXED = 0x100, PICT = 0x200;
+		public const int HLINK = 0x4000, CAPS = 0x10000, SCAPS = 0x20000;
 		// reading
 		internal const int FMT_TEXT = 1, FMT_RTFR = 2, FMT_JRTFR = 3, FMT_XML = 4;
 		internal const int RC_ANCHOR = 1, RC_TABLE = 2;

@@ -142,10 +142,10 @@ namespace CalvoTia.TE
 		/// <summary>
 		/// A file's text, a character a byte; BufLen gets its length.
 		/// </summary>
-		public string TerFileToMem(string file, ref int BufLen)
+		public char[] TerFileToMem(string file, ref int BufLen)
 		{
 			byte[] b = TerFileToMemBytes(file, ref BufLen);
-			return b == null ? null : Encoding.GetEncoding(28591).GetString(b);
+			return b == null ? null : Encoding.GetEncoding(28591).GetChars(b);
 		}
 
 		// After the document changed as a whole: lay it out again and show it.

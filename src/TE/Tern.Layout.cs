@@ -330,8 +330,10 @@ namespace CalvoTia.TE
 						if (brk > rs) i = brk;
 						break;
 					}
+					if (c == LineChar) cw[i] = 0;
 					cx[i] = pos;
 					pos += cw[i];
+					if (c == LineChar && i + 1 < len) { i++; break; }     // a line break ends the row
 				}
 				rows.Add(rs);
 				if (i >= len) break;

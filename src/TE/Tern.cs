@@ -15,10 +15,11 @@ namespace CalvoTia.TE
 	public partial class Tern : UserControl
 	{
 		// Text: one entry a line. A line ending in ParaChar ends its paragraph, CellChar a cell,
-		// RowChar a table row. cfmt holds the TerFont id of each character.
+		// RowChar a table row; LineChar breaks a line inside a paragraph. cfmt holds the TerFont id
+		// of each character. The values are the ones the HTML add-on reads and writes.
 		internal StrLine[] text = new StrLine[0];
 		internal int TotalLines;
-		internal char ParaChar = (char)13, CellChar = (char)14, RowChar = (char)15, PageChar = (char)12, SectChar = (char)11, LinkChar = (char)16;
+		internal char ParaChar = (char)21, CellChar = (char)19, RowChar = (char)18, PageChar = (char)12, SectChar = (char)20, LineChar = (char)15, ColChar = (char)22;
 
 		// Character formats (pictures too), paragraph formats, tabs, styles, lists.
 		internal StrFont[] TerFont = new StrFont[0];
