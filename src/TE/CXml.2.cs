@@ -46,7 +46,7 @@ namespace CalvoTia.TE
 
 		// document walk state
 		int SkipDepth;
-		bool InPPr, InRPr, InParaRPr, InT, InSectPr, InTblPr, InTcPr, InTrPr, InDrawing, InThemeMajor, InThemeMinor;
+		bool InPPr, InRPr, InParaRPr, InT, InSectPr, InTblPr, InTcPr, InTrPr, InDrawing, InThemeMajor, InThemeMinor, InCellMar;
 		bool ParaStarted, StyleApplied, PendingSect;
 		string BlipId;
 		int PictCx, PictCy, BorderSide;
@@ -54,7 +54,7 @@ namespace CalvoTia.TE
 		// one open table: its depth, grid, default borders, and the row and cell being read
 		class XmlTbl
 		{
-			public int depth, indent, col, x, CurCell, span, cw, CellGroup;
+			public int depth, indent, col, x, CurCell, span, cw, CellGroup, margin = 108;      // margin: the cells' left/right margin, 108 unless tblCellMar says
 			public bool center, CellPending;
 			public List<int> grid = new List<int>();
 			public int[] border = new int[6];         // top, left, bottom, right, insideH, insideV
@@ -879,7 +879,7 @@ namespace CalvoTia.TE
 			if (begin && (XmlCmp(ele, EleLen, "mc:Fallback") || XmlCmp(ele, EleLen, "w:del") || XmlCmp(ele, EleLen, "w:sdtPr") || XmlCmp(ele, EleLen, "w:sdtEndPr")
 				|| XmlCmp(ele, EleLen, "w:rPrChange") || XmlCmp(ele, EleLen, "w:pPrChange") || XmlCmp(ele, EleLen, "w:tblPrChange") || XmlCmp(ele, EleLen, "w:tcPrChange")
 				|| XmlCmp(ele, EleLen, "w:txbxContent") || XmlCmp(ele, EleLen, "w:instrText") || XmlCmp(ele, EleLen, "w:delText")
-				|| XmlCmp(ele, EleLen, "w:tblCellMar") || XmlCmp(ele, EleLen, "w:tcMar")))
+				|| XmlCmp(ele, EleLen, "w:tcMar")))
 			{
 				SkipDepth = 1;
 				return true;
@@ -927,6 +927,13 @@ namespace CalvoTia.TE
 			if (XmlCmp(ele, EleLen, "w:tblPr")) { InTblPr = begin; return true; }
 			if (XmlCmp(ele, EleLen, "w:trPr")) { InTrPr = begin; return true; }
 			if (XmlCmp(ele, EleLen, "w:tcPr")) { InTcPr = begin; if (!begin) CreateXmlCell(rtf); return true; }
+			if (XmlCmp(ele, EleLen, "w:tblCellMar")) { InCellMar = begin; return true; }
+			if (InCellMar)
+			{
+				// the table's left cell margin (the RTF reader's \trgaph)
+				if (begin && InTblPr && Tbls.Count > 0 && (XmlCmp(ele, EleLen, "w:left") || XmlCmp(ele, EleLen, "w:start")) && XmlAttrib(rtf, "w", out ss)) Tbls[Tbls.Count - 1].margin = ToInt(ss);
+				return true;
+			}
 			if (InTblPr || InTcPr || InTrPr)
 			{
 				if (begin) DoXmlTableProp(rtf, ele, EleLen);
@@ -951,6 +958,21 @@ namespace CalvoTia.TE
 				if (XmlCmp(ele, EleLen, "w:rPr")) { InParaRPr = begin; return true; }
 				if (InParaRPr) return true;                          // the paragraph mark's format is not kept
 				return DoXmlParaFmt(rtf, begin, ele, EleLen);
+			}
+
+			// a hyperlink: its runs are the result of a HYPERLINK field to its URL and/or anchor
+			if (XmlCmp(ele, EleLen, "w:hyperlink"))
+			{
+				BeginXmlParaText(rtf);
+				e.rtfr.SendRtfText(rtf);
+				if (!begin) { PopXmlGroup(rtf); return true; }
+				PushXmlGroup(rtf);
+				string url = "", anchor;
+				if (XmlAttribQ(rtf, "r:id", out ss))
+					for (int i = 0; i < rtf.TotalXmlRels; i++) if (rtf.rels[i].ResId == ss) { url = rtf.rels[i].target; break; }
+				if (XmlAttrib(rtf, "anchor", out anchor) && anchor.Length > 0) url += "#" + anchor;
+				if (url.Length > 0) { g = GetRtfGroup(rtf); g.FieldResult = true; g.FieldCode = "HYPERLINK \"" + url + "\""; }
+				return true;
 			}
 
 			// runs
@@ -995,12 +1017,16 @@ namespace CalvoTia.TE
 			}
 			else if (XmlCmp(ele, EleLen, "w:br") || XmlCmp(ele, EleLen, "w:cr"))
 			{
-				// a break ends the line as the RTF reader's \line and \page do
+				// a page break ends the paragraph as the RTF reader's \page does; a line break is its \line
 				XmlAttrib(rtf, "type", out ss);
 				if (ss == "column") return true;
-				AddXmlChar(rtf, e.ParaChar);
-				e.rtfr.SendRtfText(rtf);
-				if (ss == "page" && e.TotalLines > 0) e.text[e.TotalLines - 1].flags |= ClsTe.PF_PAGE;
+				if (ss != "page") AddXmlChar(rtf, e.LineChar);
+				else
+				{
+					AddXmlChar(rtf, e.ParaChar);
+					e.rtfr.SendRtfText(rtf);
+					if (e.TotalLines > 0) e.text[e.TotalLines - 1].flags |= ClsTe.PF_PAGE;
+				}
 			}
 			return true;
 		}
@@ -1075,6 +1101,14 @@ namespace CalvoTia.TE
 			e.rtfr.SendRtfText(rtf);
 			rtf.OutBuf += num; rtf.OutBufLen += num.Length;
 			e.rtfr.SendRtfText(rtf);
+			// the number text is marked so that the .docx writer leaves it out
+			StrLine ln = e.text[e.TotalLines - 1];
+			for (int i = Math.Max(0, ln.len - num.Length); i < ln.len; i++)
+			{
+				StrFont f = e.TerFont[ln.cfmt[i]].Copy();
+				f.FieldId = FIELD_LIST_TEXT;
+				ln.cfmt[i] = e.GetFontId(f);
+			}
 		}
 
 		bool EndXmlPara(ClsRtf rtf)
@@ -1167,6 +1201,7 @@ namespace CalvoTia.TE
 			if (e.RtfCurRowId > 0)
 			{
 				e.TableRow[e.RtfCurRowId].indent = t.indent;
+				e.TableRow[e.RtfCurRowId].CellMargin = t.margin;
 				if (t.center) e.TableRow[e.RtfCurRowId].flags |= ClsTe.ROW_CENTER;
 			}
 			t.col = 0; t.x = t.indent; t.CurCell = 0; t.CellPending = false;

@@ -66,7 +66,8 @@ namespace CalvoTia.TE
 		}
 
 		/// <summary>
-		/// Sets the format SaveTerFile and GetTerBuffer write: 2 RTF.
+		/// Sets the format SaveTerFile and GetTerBuffer write: 2 RTF, 8 .docx (SaveTerFile only: a
+		/// .docx is bytes, GetTerBuffer has no text for it).
 		/// </summary>
 		public bool TerSetOutputFormat(int format)
 		{
@@ -89,6 +90,7 @@ namespace CalvoTia.TE
 
 		byte[] GetTerBytes()
 		{
+			if (OutputFormat == 8) return xmlw.WriteDocx();
 			string s = GetTerBuffer();
 			return s == null ? null : Encoding.GetEncoding(1252).GetBytes(s);
 		}

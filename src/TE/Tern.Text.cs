@@ -256,7 +256,15 @@ namespace CalvoTia.TE
 			{
 				char c = s[i];
 				if (c == '\n' && i > 0 && s[i - 1] == '\r') continue;
-				if (c == ParaChar || c == '\n') { SplitLine(line, col, font); line++; col = 0; continue; }
+				if (c == ParaChar || c == '\n' || c == PageChar || c == SectChar)
+				{
+					SplitLine(line, col, font);
+					if (c == PageChar) text[line].flags |= ClsTe.PF_PAGE;
+					if (c == SectChar) text[line].flags |= ClsTe.PF_SECTION;
+					line++; col = 0;
+					continue;
+				}
+				if (c == CellChar || c == RowChar) continue;      // a cell's and a row's ends stand in the table already
 				InsertChar(line, col, c, font);
 				col++;
 			}

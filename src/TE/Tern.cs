@@ -75,6 +75,7 @@ namespace CalvoTia.TE
 		internal CRtfr rtfr;
 		internal CXml xml;
 		internal CRtfw rtfw;
+		internal CXmlw xmlw;
 
 		// The control's settings that the engine reads.
 		internal class ClsTerArg
@@ -89,6 +90,7 @@ namespace CalvoTia.TE
 			rtfr = new CRtfr { e = this };
 			xml = new CXml { e = this };
 			rtfw = new CRtfw { e = this };
+			xmlw = new CXmlw { e = this };
 			SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.Selectable, true);
 			BackColor = Color.White;
 			InitDocument();
