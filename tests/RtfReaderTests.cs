@@ -92,14 +92,35 @@ namespace CalvoTia.Tests
 			Assert.Equal("café € —\t\u00a0x", Text(t, 0));
 		}
 
+		internal static string PngPict(int w, int h)
+		{
+			var ms = new MemoryStream();
+			new Bitmap(8, 4).Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+			return @"{\*\shppict{\pict\pngblip\picwgoal" + w + @"\pichgoal" + h + " " + BitConverter.ToString(ms.ToArray()).Replace("-", "") + "}}";
+		}
+
+		internal const string ListTable = @"{\*\listtable{\list\listtemplateid7{\listlevel\levelnfc0\levelstartat1{\leveltext\'02\'00.;}{\levelnumbers\'01;}\fi-360\li720}\listid5}}" +
+			@"{\*\listoverridetable{\listoverride\listid5\listoverridecount0\ls1}}";
+
+		[Fact]
+		public void NumberedListParagraphsKeepTheirListAndNumberText()
+		{
+			Tern t = Read(Head + ListTable + @"\pard\ls1\ilvl0 {\listtext 1.\tab}one\par\pard plain\par}");
+			tc.StrPara p = t.PfmtId[t.text[0].pfmt];
+			Assert.True(p.ListOrId > 0);
+			tc.StrListLevel lev = t.ListOr[p.ListOrId].level[0];
+			Assert.Equal(tc.NUMBER_ARABIC, lev.NumType);
+			Assert.Equal(720, lev.indent);
+			Assert.Equal(new[] { (char)2, (char)0, '.' }, new[] { lev.text[0], lev.text[1], lev.text[2] });
+			Assert.Equal("1.\tone", Text(t, 0));
+			Assert.Equal(tc.FIELD_LIST_TEXT, Font(t, 0, 0).FieldId);
+			Assert.Equal(0, t.PfmtId[t.text[1].pfmt].ListOrId);
+		}
+
 		[Fact]
 		public void PngPictureBecomesAPictureSlot()
 		{
-			var bmp = new Bitmap(8, 4);
-			var ms = new MemoryStream();
-			bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-			string hex = BitConverter.ToString(ms.ToArray()).Replace("-", "");
-			Tern t = Read(Head + @"x{\*\shppict{\pict\pngblip\picwgoal600\pichgoal300 " + hex + @"}}{\nonshppict{\pict\wmetafile8 00}}\par}");
+			Tern t = Read(Head + @"x" + PngPict(600, 300) + @"{\nonshppict{\pict\wmetafile8 00}}\par}");
 			Assert.Equal("x" + Tern.PICT_CHAR, Text(t, 0));
 			tc.StrFont f = Font(t, 0, 1);
 			Assert.NotEqual(0, f.PictType);

@@ -10,8 +10,9 @@ namespace CalvoTia.Tests
 		[Fact]
 		public void SavedRtfReadsBackWithTheSameTextFormatsAndTable()
 		{
-			Tern t = RtfReaderTests.Read(@"{\rtf1{\fonttbl{\f0 Times New Roman;}{\f1 Arial;}}{\colortbl;\red0\green128\blue0;}\pard\qc\f1\b Head\par" +
-				@"\pard\li360 caf\'e9 \cf1 green {\field{\*\fldinst HYPERLINK ""#top""}{\fldrslt link}}\par\trowd\cellx2000\cellx4000\pard\intbl a\cell b\cell\row\pard end\par}");
+			Tern t = RtfReaderTests.Read(@"{\rtf1{\fonttbl{\f0 Times New Roman;}{\f1 Arial;}}{\colortbl;\red0\green128\blue0;}" + RtfReaderTests.ListTable + @"\pard\qc\f1\b Head\par" +
+				@"\pard\li360 caf\'e9 \cf1 green {\field{\*\fldinst HYPERLINK ""#top""}{\fldrslt link}}\par\trowd\cellx2000\cellx4000\pard\intbl a\cell b\cell\row" +
+				@"\pard\ls1\ilvl0 {\listtext 1.\tab}one\par\pard\ls1\ilvl0 {\listtext 2.\tab}two\par\pard end " + RtfReaderTests.PngPict(600, 300) + @"\par}");
 			string file = Path.GetTempFileName();
 			t.TerSetOutputFormat(2);
 			Assert.True(t.SaveTerFile(file));
@@ -25,6 +26,7 @@ namespace CalvoTia.Tests
 				Assert.Equal(t.PfmtId[t.text[l].pfmt].flags, back.PfmtId[back.text[l].pfmt].flags);
 				Assert.Equal(t.PfmtId[t.text[l].pfmt].LeftIndent, back.PfmtId[back.text[l].pfmt].LeftIndent);
 				Assert.Equal(t.text[l].cid == 0, back.text[l].cid == 0);
+				Assert.Equal(t.PfmtId[t.text[l].pfmt].ListOrId > 0, back.PfmtId[back.text[l].pfmt].ListOrId > 0);
 				for (int c = 0; c < t.text[l].len - 1; c++)
 				{
 					tc.StrFont a = t.TerFont[t.text[l].cfmt[c]], b = back.TerFont[back.text[l].cfmt[c]];
@@ -32,6 +34,7 @@ namespace CalvoTia.Tests
 					Assert.Equal(a.style, b.style);
 					Assert.Equal(a.TextColor.ToArgb(), b.TextColor.ToArgb());
 					Assert.Equal(t.FieldCodes[a.FieldCode], back.FieldCodes[b.FieldCode]);
+					Assert.Equal(a.PictWidth, b.PictWidth);
 				}
 			}
 			Assert.Equal(2000, back.cell[back.text[3].cid].width);

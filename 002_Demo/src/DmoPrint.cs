@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
 using CalvoTia.TE;
-using CalvoTia.TE.tc;
+using static CalvoTia.TE.tc;
 using uint8 = System.Byte;
 using uint32 = System.UInt32;
 

@@ -119,6 +119,8 @@ if(bxh9.ShowMenu == true)  {
 	toc.TerAddMenuItem(this.Menu.MenuItems[0],"-",0);
 	toc.TerAddMenuItem(this.Menu.MenuItems[0],"misc.rtf",1000);
 	toc.TerAddMenuItem(this.Menu.MenuItems[0],"test.rtf",1001);
+	// Mono's forms go back to their first client size when a menu is set: the size is set again.
+	this.Size = new Size(bxh9.width, bxh9.height);
 }
 toc.Parent = this;
 toc.Hypertext +=new Tern.EventHypertext(Hypertext);

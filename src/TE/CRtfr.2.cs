@@ -16,13 +16,15 @@ namespace CalvoTia.TE
 	internal partial class CRtfr : COp
 	{
 		// destinations (StrRtfGroup.dest)
-		const int DEST_TEXT = 0, DEST_SKIP = 1, DEST_FONTTBL = 2, DEST_COLORTBL = 3, DEST_STYLESHEET = 4, DEST_PICT = 5, DEST_FLDINST = 6, DEST_BKMKSTART = 7, DEST_BKMKEND = 8;
+		const int DEST_TEXT = 0, DEST_SKIP = 1, DEST_FONTTBL = 2, DEST_COLORTBL = 3, DEST_STYLESHEET = 4, DEST_PICT = 5, DEST_FLDINST = 6, DEST_BKMKSTART = 7, DEST_BKMKEND = 8, DEST_LISTS = 9, DEST_LEVELTEXT = 10;
 
 		List<string> FontTable;             // face by RTF font number
 		Dictionary<int, int> FontNums;
 		List<Color> ColorTable;
 		Encoding CodePage;
 		StringBuilder DestText;              // text of the destination being read (font name, picture hex, field code...)
+		Dictionary<int, int> ListSlots, StyleSlots;   // RTF \listid and style numbers to their slots
+		StrList RtfList; StrListLevel RtfLevel; StrListOr RtfListOr;
 		int PendingHdrFtr;
 
 		// Reads an RTF document into the (emptied) model. Returns false for text that is not RTF.
@@ -33,6 +35,7 @@ namespace CalvoTia.TE
 			rtf.text = rtfText;
 			rtf.group[0].dest = DEST_TEXT;
 			FontTable = new List<string>(); FontNums = new Dictionary<int, int>();
+			ListSlots = new Dictionary<int, int>(); StyleSlots = new Dictionary<int, int>();
 			ColorTable = new List<Color>();
 			CodePage = Encoding.GetEncoding(1252);
 			e.RtfInput = FMT_RTFR;
@@ -95,9 +98,19 @@ namespace CalvoTia.TE
 				if (g.dest == DEST_PICT) EndPicture(rtf, g);
 				else if (g.dest == DEST_FLDINST) parent.FieldCode = DestText.ToString().Trim();     // the field's code, for its result
 				else if (g.dest == DEST_BKMKSTART) AddBookmark(DestText.ToString().Trim());
+				else if (g.dest == DEST_LEVELTEXT && RtfLevel != null)
+				{
+					// the first character is the text's length; a character below 9 stands for that level's number
+					string t = DestText.ToString();
+					int n = t.Length > 0 ? Math.Min(t[0], Math.Min(t.Length - 1, RtfLevel.text.Length - 1)) : 0;
+					RtfLevel.text = new char[RtfLevel.text.Length];
+					RtfLevel.text[0] = (char)n;
+					for (int k = 1; k <= n; k++) RtfLevel.text[k] = t[k];
+				}
 				if (g.dest != parent.dest) DestText = g.SavedText;
 			}
 			else if (g.dest == DEST_FONTTBL && DestText != null && DestText.Length > 0) EndFontEntry(g);
+			if (g.dest == DEST_LISTS) EndListGroup(g);
 			rtf.GroupLevel--;
 			return true;
 		}
@@ -190,12 +203,31 @@ namespace CalvoTia.TE
 				case "field": g.FieldCode = ""; return;
 				case "bkmkstart": SetDest(rtf, DEST_BKMKSTART); return;
 				case "nesttableprops": g.gflags |= ClsTe.RG_NESTROW; g.DestOwner = true; return;
-				case "info": case "nonshppict": case "xmlnstbl": case "listtable": case "listoverridetable": case "rsidtbl": case "generator":
-				case "themedata": case "colorschememapping": case "latentstyles": case "datastore": case "pgdsctbl": case "revtbl": case "fldtype": case "pn": case "listtext": case "pntext":
+				case "listtable": case "listoverridetable": SetDest(rtf, DEST_LISTS); return;
+				case "list": if (g.dest == DEST_LISTS) { RtfList = new StrList().init(); RtfList.InUse = true; g.ListPart = 1; } return;
+				case "listlevel": if (g.dest == DEST_LISTS && RtfList != null) { RtfLevel = new StrListLevel().init(); g.ListPart = 2; g.LeftIndent = g.FirstIndent = 0; } return;
+				case "listoverride": if (g.dest == DEST_LISTS) { RtfListOr = new StrListOr().init(); RtfListOr.InUse = true; g.ListPart = 3; } return;
+				case "leveltext": if (g.dest == DEST_LISTS) SetDest(rtf, DEST_LEVELTEXT); return;
+				case "listtext": g.ListText = true; return;
+				case "info": case "nonshppict": case "xmlnstbl": case "rsidtbl": case "generator": case "levelnumbers": case "listname":
+				case "themedata": case "colorschememapping": case "latentstyles": case "datastore": case "pgdsctbl": case "revtbl": case "fldtype": case "pn": case "pntext":
 				case "bkmkend": case "nonesttables": case "shp": case "do": case "object": case "footnote": case "annotation": case "comment": case "atnid": case "atnauthor":
 				case "header": case "headerl": case "headerr": case "headerf": case "footer": case "footerl": case "footerr": case "footerf":
 					SetDest(rtf, DEST_SKIP); return;
 				case "shppict": return;                 // the picture inside is read
+				case "levelnfc": if (RtfLevel != null) RtfLevel.NumType = p; return;
+				case "levelstartat": if (RtfLevel != null) RtfLevel.start = p; return;
+				case "levelfollow": if (RtfLevel != null) RtfLevel.CharAft = p; return;
+				case "listid":
+					if (g.dest != DEST_LISTS) return;
+					if (g.ListPart == 1 && RtfList != null) RtfList.id = p;
+					else if (RtfListOr != null) { int slot; RtfListOr.ListIdx = ListSlots.TryGetValue(p, out slot) ? slot : 0; }
+					return;
+				case "ls":
+					if (g.dest == DEST_LISTS) { if (RtfListOr != null) RtfListOr.RtfLs = p; }
+					else g.RtfLs = p;
+					return;
+				case "ilvl": g.ListLvl = Math.Max(0, Math.Min(MAX_LIST_LEVELS - 1, p)); return;
 				case "ansicpg": try { CodePage = Encoding.GetEncoding(p); } catch (Exception) { } return;
 				case "deff": g.FontNo = p; return;
 			}
@@ -214,7 +246,7 @@ namespace CalvoTia.TE
 					return;
 				case "s": case "cs": case "ds": case "ts":
 					if (g.dest == DEST_STYLESHEET) { g.StyleNo = p; DestText.Length = 0; g.StyleIsChar = word == "cs"; }
-					else if (word == "s") g.ParaStyle = p;
+					else if (word == "s") { int slot; g.ParaStyle = StyleSlots.TryGetValue(p, out slot) ? slot : 0; }
 					return;
 				case "fcharset": g.CharSet = p; return;
 
@@ -267,7 +299,7 @@ namespace CalvoTia.TE
 				case "pard":
 					g.LeftIndent = g.RightIndent = g.FirstIndent = g.SpaceBefore = g.SpaceAfter = g.SpaceBetween = g.LineSpacing = 0;
 					g.flags = 0; g.pflags = 0; g.ParShading = 0; g.ParaBkColor = CLR_WHITE; g.ParaBorderColor = CLR_AUTO; g.tab = new StrTab(); g.ParaStyle = 0;
-					g.InTable = false; g.TableDepth = 1; g.BorderSide = 0; g.keepn = false;
+					g.InTable = false; g.TableDepth = 1; g.BorderSide = 0; g.keepn = false; g.RtfLs = g.ListLvl = 0;
 					return;
 				case "ql": g.flags &= ~(RTE_CENTER_JUSTIFIED | RTE_RIGHT_JUSTIFIED | RTE_JUSTIFIED); return;
 				case "qc": g.flags = (g.flags & ~(RTE_RIGHT_JUSTIFIED | RTE_JUSTIFIED)) | RTE_CENTER_JUSTIFIED; return;
@@ -456,6 +488,7 @@ namespace CalvoTia.TE
 			if (name.Length == 0) return;
 			if (e.TotalSID >= e.StyleId.Length) Array.Resize(ref e.StyleId, e.TotalSID * 2);
 			int id = g.StyleNo == 0 ? 0 : e.TotalSID++;
+			StyleSlots[g.StyleNo] = id;
 			var s = new StrStyleId { InUse = true, name = name, type = g.StyleIsChar ? 1 : 0, TypeFace = FontFace(g.FontNo), TwipsSize = g.PointSize2 * 10, style = g.style, TextColor = g.TextColor };
 			s.LeftIndentTwips = g.LeftIndent; s.RightIndentTwips = g.RightIndent; s.FirstIndentTwips = g.FirstIndent;
 			s.SpaceBefore = g.SpaceBefore; s.SpaceAfter = g.SpaceAfter; s.SpaceBetween = g.SpaceBetween; s.ParaFlags = g.flags; s.RtfSID = g.StyleNo;
@@ -694,7 +727,7 @@ namespace CalvoTia.TE
 			{
 				TypeFace = string.IsNullOrEmpty(g.TypeFace) ? FontFace(g.FontNo) : g.TypeFace, TwipsSize = g.PointSize2 * 10, style = g.style,
 				TextColor = IsSameColor(g.TextColor, CLR_AUTO) ? Color.Black : g.TextColor, TextBkColor = IsSameColor(g.TextBkColor, CLR_AUTO) ? CLR_WHITE : g.TextBkColor,
-				expand = g.expand, lang = g.lang, FieldCode = g.FieldResult ? e.AddFieldCode(g.FieldCode) : 0
+				expand = g.expand, lang = g.lang, FieldCode = g.FieldResult ? e.AddFieldCode(g.FieldCode) : 0, FieldId = g.ListText ? FIELD_LIST_TEXT : 0
 			};
 			if (g.CharType == g_CHARTEST_HIGH && !string.IsNullOrEmpty(g.TypeFaceHi)) f.TypeFace = g.TypeFaceHi;
 			return e.GetFontId(f);
@@ -706,9 +739,44 @@ namespace CalvoTia.TE
 			{
 				LeftIndent = g.LeftIndent, RightIndent = g.RightIndent, FirstIndent = g.FirstIndent, SpaceBefore = g.SpaceBefore, SpaceAfter = g.SpaceAfter,
 				SpaceBetween = g.SpaceBetween, LineSpacing = g.LineSpacing, flags = g.flags, shading = g.ParShading, BkColor = g.ParaBkColor, BorderColor = g.ParaBorderColor,
-				StyId = g.ParaStyle, TabId = g.tab.count > 0 ? e.GetTabId(g.tab) : 0
+				StyId = g.ParaStyle, TabId = g.tab.count > 0 ? e.GetTabId(g.tab) : 0, ListOrId = ListOrSlot(g.RtfLs), ListLvl = g.ListLvl
 			};
 			return e.GetParaId(p);
+		}
+
+		// A list group's end stores its list, level or override.
+		void EndListGroup(StrRtfGroup g)
+		{
+			if (g.ListPart == 2 && RtfList != null && RtfLevel != null)
+			{
+				RtfLevel.indent = g.LeftIndent; RtfLevel.FirstIndent = g.FirstIndent;
+				if (RtfList.LevelCount < MAX_LIST_LEVELS) RtfList.level[RtfList.LevelCount++] = RtfLevel;
+				RtfLevel = null;
+			}
+			else if (g.ListPart == 1 && RtfList != null)
+			{
+				int slot = e.xml.GetListSlot();
+				e.list[slot] = RtfList;
+				ListSlots[RtfList.id] = slot;
+				RtfList = null;
+			}
+			else if (g.ListPart == 3 && RtfListOr != null)
+			{
+				int slot = e.xml.GetListOrSlot();
+				StrList l = e.list[RtfListOr.ListIdx];
+				RtfListOr.LevelCount = l.LevelCount;
+				for (int i = 0; i < l.LevelCount; i++) RtfListOr.level[i] = l.level[i].Copy();
+				e.ListOr[slot] = RtfListOr;
+				RtfListOr = null;
+			}
+		}
+
+		// The override slot of an RTF \ls number, 0 when there is none.
+		int ListOrSlot(int ls)
+		{
+			if (ls <= 0) return 0;
+			for (int i = 1; i < e.TotalListOr; i++) if (e.ListOr[i] != null && e.ListOr[i].InUse && e.ListOr[i].RtfLs == ls) return i;
+			return 0;
 		}
 
 		// The named glyph test, with the answers kept per face and character.

@@ -50,6 +50,7 @@ namespace CalvoTia.TE
 				for (int i = 0; i < e.TotalSID; i++) if (e.StyleId[i] != null && e.StyleId[i].InUse) o.Append(e.StyleId[i].type == 1 ? @"{\*\cs" : @"{\s").Append(i).Append(' ').Append(Escape(e.StyleId[i].name)).Append(";}");
 				o.Append('}');
 			}
+			WriteLists();
 			StrSect s0 = e.TerSect[0];
 			o.Append(@"\paperw").Append(Twips(s0.PprWidth)).Append(@"\paperh").Append(Twips(s0.PprHeight)).Append(@"\margl").Append(Twips(s0.LeftMargin))
 				.Append(@"\margr").Append(Twips(s0.RightMargin)).Append(@"\margt").Append(Twips(s0.TopMargin)).Append(@"\margb").Append(Twips(s0.BotMargin));
@@ -108,7 +109,8 @@ namespace CalvoTia.TE
 						int j = i;
 						while (j < to && ln.cfmt[j] == ln.cfmt[i] && !e.IsLineEnd(ln.txt[j]) && (ln.tag == null || j == i || ln.tag[j] == 0)) j++;
 						string run = Escape(new string(ln.txt, i, j - i));
-						if (f.FieldCode > 0 && f.FieldCode < e.FieldCodes.Count)
+						if (f.FieldId == FIELD_LIST_TEXT) o.Append(@"{\listtext ").Append(CharProps(f)).Append(' ').Append(run).Append('}');
+						else if (f.FieldCode > 0 && f.FieldCode < e.FieldCodes.Count)
 							o.Append(@"{\field{\*\fldinst ").Append(Escape(e.FieldCodes[f.FieldCode])).Append(@"}{\fldrslt {").Append(CharProps(f)).Append(' ').Append(run).Append("}}}");
 						else o.Append('{').Append(CharProps(f)).Append(' ').Append(run).Append('}');
 						i = j - 1;
@@ -117,6 +119,35 @@ namespace CalvoTia.TE
 				o.Append("\r\n");
 				if ((ln.flags & ClsTe.PF_SECTION) != 0 && sect + 1 < e.TotalSects) WriteSect(++sect);
 			}
+		}
+
+		// The list table (\listid is the list's slot) and the overrides (\ls is the override's slot).
+		void WriteLists()
+		{
+			bool any = false;
+			for (int i = 1; i < e.TotalListOr; i++) if (e.ListOr[i] != null && e.ListOr[i].InUse) any = true;
+			if (!any) return;
+			o.Append(@"{\*\listtable");
+			for (int i = 1; i < e.TotalLists; i++)
+			{
+				StrList l = e.list[i];
+				if (l == null || !l.InUse) continue;
+				o.Append(@"{\list\listtemplateid").Append(i);
+				for (int k = 0; k < Math.Max(1, l.LevelCount); k++)
+				{
+					StrListLevel v = l.level[k];
+					o.Append(@"{\listlevel\levelnfc").Append(v.NumType).Append(@"\levelstartat").Append(v.start).Append(@"\levelfollow").Append(v.CharAft).Append(@"{\leveltext");
+					int n = Math.Min((int)v.text[0], v.text.Length - 1);
+					o.Append(@"\'").Append(n.ToString("x2"));
+					for (int c = 1; c <= n; c++) { if (v.text[c] < 32) o.Append(@"\'").Append(((int)v.text[c]).ToString("x2")); else o.Append(Escape(v.text[c].ToString())); }
+					o.Append(@";}\fi").Append(v.FirstIndent).Append(@"\li").Append(v.indent).Append('}');
+				}
+				o.Append(@"\listid").Append(i).Append('}');
+			}
+			o.Append(@"}{\*\listoverridetable");
+			for (int i = 1; i < e.TotalListOr; i++)
+				if (e.ListOr[i] != null && e.ListOr[i].InUse) o.Append(@"{\listoverride\listid").Append(e.ListOr[i].ListIdx).Append(@"\listoverridecount0\ls").Append(i).Append('}');
+			o.Append("}\r\n");
 		}
 
 		void WriteSect(int s)
@@ -135,6 +166,7 @@ namespace CalvoTia.TE
 			if (p.StyId > 0) o.Append(@"\s").Append(p.StyId);
 			if (level > 0) o.Append(@"\intbl");
 			if (level > 1) o.Append(@"\itap").Append(level);
+			if (p.ListOrId > 0 && p.ListOrId < e.TotalListOr && e.ListOr[p.ListOrId] != null) o.Append(@"\ls").Append(p.ListOrId).Append(@"\ilvl").Append(p.ListLvl);
 			if ((p.flags & RTE_CENTER_JUSTIFIED) != 0) o.Append(@"\qc");
 			else if ((p.flags & RTE_RIGHT_JUSTIFIED) != 0) o.Append(@"\qr");
 			else if ((p.flags & RTE_JUSTIFIED) != 0) o.Append(@"\qj");

@@ -365,7 +365,7 @@ namespace CalvoTia.TE
 		}
 
 		// Lists: slots, the numId translation and comparison.
-		int GetListSlot()
+		internal int GetListSlot()
 		{
 			int i;
 			for (i = 1; i < e.TotalLists; i++) if (e.list[i] == null || !e.list[i].InUse) return i;
@@ -374,7 +374,7 @@ namespace CalvoTia.TE
 			return e.TotalLists++;
 		}
 
-		int GetListOrSlot()
+		internal int GetListOrSlot()
 		{
 			int i;
 			for (i = 1; i < e.TotalListOr; i++) if (e.ListOr[i] == null || !e.ListOr[i].InUse) return i;

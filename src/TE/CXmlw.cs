@@ -15,7 +15,6 @@ namespace CalvoTia.TE
 	{
 		// StrFont.FieldId of the number text ("1. ") the .docx reader puts in front of a list
 		// paragraph: the writer leaves it out, the list writes it again.
-		internal const int FIELD_LIST_TEXT = 1000;
 	}
 
 	/// <summary>

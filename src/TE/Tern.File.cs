@@ -20,6 +20,7 @@ namespace CalvoTia.TE
 			byte[] data;
 			try { data = File.ReadAllBytes(file); }
 			catch (Exception) { LastError = ERR_NO_FILE; return false; }
+			if (RefuseDocFile(data)) return false;
 			bool ok = ReadTerBytes(data);
 			if (ok) DocName = file;
 			return ok;

@@ -283,11 +283,11 @@ namespace CalvoTia.TE
 
 		// The RTF number types of the list calls and the model's NUMBER_ types.
 		static readonly int[,] NumTypes = {
-			{ LIST_ARABIC, NUMBER_ARABIC }, { LIST_UPPER_ROMAN, NUMBER_UPPER_ROMAN }, { LIST_LOWER_ROMAN, NUMBER_LOWER_ROMAN }, { LIST_UPPER_LETTER, NUMBER_UPPER_LETTER },
-			{ LIST_LOWER_LETTER, NUMBER_LOWER_LETTER }, { LIST_ORD, NUMBER_ORD }, { LIST_CARDTEXT, NUMBER_CARDTEXT }, { LIST_ORDTEXT, NUMBER_ORDTEXT },
-			{ LIST_KANJI, NUMBER_KANJI }, { LIST_KANJI_DIG, NUMBER_KANJI_DIG }, { LIST_ARABIC_DB, NUMBER_ARABIC_DB }, { LIST_BULLET, NUMBER_BULLET }, { LIST_NONE, NUMBER_NONE } };
+			{ NUMBER_ARABIC, NUMBER_ARABIC }, { NUMBER_UPPER_ROMAN, NUMBER_UPPER_ROMAN }, { NUMBER_LOWER_ROMAN, NUMBER_LOWER_ROMAN }, { NUMBER_UPPER_LETTER, NUMBER_UPPER_LETTER },
+			{ NUMBER_LOWER_LETTER, NUMBER_LOWER_LETTER }, { NUMBER_ORD, NUMBER_ORD }, { NUMBER_CARDTEXT, NUMBER_CARDTEXT }, { NUMBER_ORDTEXT, NUMBER_ORDTEXT },
+			{ NUMBER_KANJI, NUMBER_KANJI }, { NUMBER_KANJI_DIG, NUMBER_KANJI_DIG }, { NUMBER_ARABIC_DB, NUMBER_ARABIC_DB }, { NUMBER_BULLET, NUMBER_BULLET }, { NUMBER_NONE, NUMBER_NONE } };
 		static int ToModelNumType(int t) { for (int i = 0; i < NumTypes.GetLength(0); i++) if (NumTypes[i, 0] == t) return NumTypes[i, 1]; return NUMBER_ARABIC; }
-		static int ToListNumType(int t) { for (int i = 0; i < NumTypes.GetLength(0); i++) if (NumTypes[i, 1] == t) return NumTypes[i, 0]; return LIST_ARABIC; }
+		static int ToListNumType(int t) { for (int i = 0; i < NumTypes.GetLength(0); i++) if (NumTypes[i, 1] == t) return NumTypes[i, 0]; return NUMBER_ARABIC; }
 
 		// Level text of the list calls ("~n~" or "%n" stands for level n's number) and the model's (text[0] the length, a char below 9 a level index).
 		static char[] ToModelLevelText(string s)
@@ -578,7 +578,7 @@ namespace CalvoTia.TE
 			int dummy = 0;
 			if (TerGetBulletInfo(ParaId, line, ref IsBullet, ref start, ref level, ref dummy, ref ListOrId) == 0) return 0;
 			StrListLevel lv = ListLevelOf(ListOrId, level);
-			NumType = lv != null ? ToListNumType(lv.NumType) : LIST_BULLET;
+			NumType = lv != null ? ToListNumType(lv.NumType) : NUMBER_BULLET;
 			flags = lv != null ? lv.flags : 0;
 			return 1;
 		}

@@ -74,10 +74,9 @@ namespace CalvoTia.TE
 
 		// Field ids (StrFont.FieldId)
 		public const int FIELD_INPUT = 2, FIELD_HLINK = 14;
+		internal const int FIELD_LIST_TEXT = 1000;     // the number text a reader put in front of a list paragraph
 
 		// The list number types of the list calls (the RTF \levelnfc numbers).
-		public const int LIST_ARABIC = 0, LIST_UPPER_ROMAN = 1, LIST_LOWER_ROMAN = 2, LIST_UPPER_LETTER = 3, LIST_LOWER_LETTER = 4, LIST_ORD = 5;
-		public const int LIST_CARDTEXT = 6, LIST_ORDTEXT = 7, LIST_KANJI = 10, LIST_KANJI_DIG = 11, LIST_ARABIC_DB = 14, LIST_BULLET = 23, LIST_NONE = 255;
 
 		// A block (HTML div) that paragraphs belong to: TerNewDivId2, TerSetParaIdDiv.
 		public class StrDiv

@@ -227,7 +227,8 @@ namespace CalvoTia.TE
 			public Color CellPatBC = CLR_WHITE, CellPatFC = Color.Black;
 			// reader state: destination, field, colour table entry, stylesheet entry, picture, tabs, borders
 			public int dest, StyleNo, PictType, picw, pich, picwgoal, pichgoal, picscalex = 100, picscaley = 100, TabType, BorderSide, TableDepth = 1, ColorR, ColorG, ColorB;
-			public bool DestOwner, FieldResult, StyleIsChar, ColorSet, keepn;
+			public bool DestOwner, FieldResult, StyleIsChar, ColorSet, keepn, ListText;
+			public int ListPart;          // 1 list, 2 list level, 3 list override
 			public string FieldCode = "";
 			public char TabLeader;
 			public System.Text.StringBuilder SavedText;

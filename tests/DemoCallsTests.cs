@@ -1,0 +1,69 @@
+using System;
+using CalvoTia.TE;
+using Xunit;
+
+namespace CalvoTia.Tests
+{
+	// The control calls the demo makes: search and replace, named fields, licence keys.
+	public class DemoCallsTests
+	{
+		const string Head = @"{\rtf1\ansi\deff0{\fonttbl{\f0\froman Times New Roman;}}";
+
+		[Fact]
+		public void SearchMatchesCaseWholeWordsAndGoesBackward()
+		{
+			Tern t = RtfReaderTests.Read(Head + @"Cat concat cat CAT\par}");
+			string s = "cat";
+			int end = 0, size;
+			// case and whole word: "Cat" and "concat" are passed over
+			Assert.True(t.TerSearchReplace(ref s, "", Tern.SRCH_SEARCH | Tern.SRCH_CASE | Tern.SRCH_WORD, 0, ref end, out size));
+			Assert.Equal(11, t.TerGetParam(20));      // the selection begins at column 11
+			Assert.Equal(3, size);
+			// backward from the end without case: the last one, "CAT"
+			Assert.True(t.TerSearchReplace(ref s, "", Tern.SRCH_SEARCH | Tern.SRCH_WORD | Tern.SRCH_BACKWARD, 18, ref end, out size));
+			Assert.Equal(15, t.TerGetParam(20));
+			// before column 4 there is no whole word "cat" in that case
+			Assert.False(t.TerSearchReplace(ref s, "", Tern.SRCH_SEARCH | Tern.SRCH_CASE | Tern.SRCH_WORD | Tern.SRCH_BACKWARD, 4, ref end, out size));
+		}
+
+		[Fact]
+		public void ReplaceAllCountsAndMovesTheRangeEnd()
+		{
+			Tern t = RtfReaderTests.Read(Head + @"cat concat Cat cat\par}");
+			string s = "cat";
+			int end = 14, size;     // the range ends after "Cat": the last "cat" stays
+			Assert.True(t.TerSearchReplace(ref s, "tiger", Tern.SRCH_REPLACE | Tern.SRCH_WORD, 0, ref end, out size));
+			Assert.Equal(2, size);
+			Assert.Equal("tiger concat tiger cat", t.LineText(0));
+			Assert.Equal(18, end);
+			// retrieve hands the range's text back
+			end = 5;
+			Assert.True(t.TerSearchReplace(ref s, "", Tern.SRCH_RETRIEVE, 0, ref end, out size));
+			Assert.Equal("tiger", s);
+		}
+
+		[Fact]
+		public void LocateFieldFindsNamedFieldsAndGoesRound()
+		{
+			Tern t = RtfReaderTests.Read(Head + @"A {\field{\*\fldinst MERGEFIELD 0001}{\fldrslt x}} B {\field{\*\fldinst MERGEFIELD 0002}{\fldrslt y}} C {\field{\*\fldinst MERGEFIELD 0001}{\fldrslt z}}\par}");
+			int pos, y = 0;
+			Assert.True(t.TerLocateField(Tern.LOC_FIRST, "0001", false, false));
+			t.GetTerCursorPos(out pos, ref y);
+			Assert.Equal(2, pos);
+			Assert.True(t.TerLocateField(Tern.LOC_NEXT, "0001", false, false));
+			t.GetTerCursorPos(out pos, ref y);
+			Assert.Equal(10, pos);
+			Assert.True(t.TerLocateField(Tern.LOC_NEXT, "0001", false, false));      // round to the first
+			t.GetTerCursorPos(out pos, ref y);
+			Assert.Equal(2, pos);
+			Assert.False(t.TerLocateField(Tern.LOC_FIRST, "0003", false, false));
+		}
+
+		[Fact]
+		public void LicenceKeysAreRefused()
+		{
+			Assert.False(Tern.TerSetLicenseKey("ANY-KEY"));
+			Assert.False(Tern.TerWrsSetLicenseKey(null));
+		}
+	}
+}
