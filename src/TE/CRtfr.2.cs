@@ -25,7 +25,6 @@ namespace CalvoTia.TE
 		StringBuilder DestText;              // text of the destination being read (font name, picture hex, field code...)
 		Dictionary<int, int> ListSlots, StyleSlots;   // RTF \listid and style numbers to their slots
 		StrList RtfList; StrListLevel RtfLevel; StrListOr RtfListOr;
-		int PendingHdrFtr;
 
 		// Reads an RTF document into the (emptied) model. Returns false for text that is not RTF.
 		internal bool ReadRtf(string rtfText)
@@ -70,7 +69,7 @@ namespace CalvoTia.TE
 				AppendToLine(last, e.ParaChar, LastFont());
 				e.text[last].flags |= ClsTe.PF_PARA;
 			}
-			if (e.TotalLines == 0 || e.text[e.TotalLines - 1].cid != 0 || (e.text[e.TotalLines - 1].flags & ClsTe.PF_PARA) == 0)
+			if (e.TotalLines == 0 || e.text[e.TotalLines - 1].cid != 0 || (e.text[e.TotalLines - 1].flags & ClsTe.PF_PARA) == 0 || e.IsSideLine(e.TotalLines - 1))
 				e.AppendLine(new char[] { e.ParaChar }, new int[] { LastFont() }, 0, 0);
 			e.CurLine = 0;
 		}
@@ -85,6 +84,7 @@ namespace CalvoTia.TE
 			rtf.group[rtf.GroupLevel] = rtf.group[rtf.GroupLevel - 1].Copy();
 			rtf.group[rtf.GroupLevel].gflags2 &= ~ClsTe.RG_DEST_STAR;
 			rtf.group[rtf.GroupLevel].DestOwner = false;
+			BeginSubGroup(rtf.GroupLevel);
 		}
 
 		bool EndRtfGroup(ClsRtf rtf)
@@ -93,6 +93,7 @@ namespace CalvoTia.TE
 			SendRtfText(rtf);
 			if (rtf.GroupLevel == 0) return false;
 			StrRtfGroup parent = rtf.group[rtf.GroupLevel - 1];
+			if (g.DestOwner && (g.dest == DEST_SN || g.dest == DEST_SV)) ShapeProp(g.dest, DestText.ToString().Trim());
 			if (g.DestOwner)
 			{
 				if (g.dest == DEST_PICT) EndPicture(rtf, g);
@@ -111,6 +112,7 @@ namespace CalvoTia.TE
 			}
 			else if (g.dest == DEST_FONTTBL && DestText != null && DestText.Length > 0) EndFontEntry(g);
 			if (g.dest == DEST_LISTS) EndListGroup(g);
+			EndSubGroup(rtf, g);
 			rtf.GroupLevel--;
 			return true;
 		}
@@ -211,9 +213,14 @@ namespace CalvoTia.TE
 				case "listtext": g.ListText = true; return;
 				case "info": case "nonshppict": case "xmlnstbl": case "rsidtbl": case "generator": case "levelnumbers": case "listname":
 				case "themedata": case "colorschememapping": case "latentstyles": case "datastore": case "pgdsctbl": case "revtbl": case "fldtype": case "pn": case "pntext":
-				case "bkmkend": case "nonesttables": case "shp": case "do": case "object": case "footnote": case "annotation": case "comment": case "atnid": case "atnauthor":
-				case "header": case "headerl": case "headerr": case "headerf": case "footer": case "footerl": case "footerr": case "footerf":
+				case "bkmkend": case "nonesttables": case "do": case "object": case "footnote": case "annotation": case "comment": case "atnid": case "atnauthor":
 					SetDest(rtf, DEST_SKIP); return;
+				case "header": case "headerl": case "headerr": case "headerf": case "footer": case "footerl": case "footerr": case "footerf": case "chpgn":
+				case "shp": case "shpinst": case "shptxt": case "shprslt": case "shpgrp": case "sp": case "sn": case "sv":
+				case "shpleft": case "shptop": case "shpright": case "shpbottom": case "shpbxpage": case "shpbxmargin": case "shpbxcolumn":
+				case "shpbypage": case "shpbymargin": case "shpbypara": case "shpz":
+				case "posx": case "posy": case "absw": case "absh": case "phpg": case "phmrg": case "phcol": case "pvpg": case "pvmrg": case "pvpara":
+					DoShapeWord(rtf, word); return;
 				case "shppict": return;                 // the picture inside is read
 				case "levelnfc": if (RtfLevel != null) RtfLevel.NumType = p; return;
 				case "levelstartat": if (RtfLevel != null) RtfLevel.start = p; return;
@@ -300,6 +307,7 @@ namespace CalvoTia.TE
 					g.LeftIndent = g.RightIndent = g.FirstIndent = g.SpaceBefore = g.SpaceAfter = g.SpaceBetween = g.LineSpacing = 0;
 					g.flags = 0; g.pflags = 0; g.ParShading = 0; g.ParaBkColor = CLR_WHITE; g.ParaBorderColor = CLR_AUTO; g.tab = new StrTab(); g.ParaStyle = 0;
 					g.InTable = false; g.TableDepth = 1; g.BorderSide = 0; g.keepn = false; g.RtfLs = g.ListLvl = 0;
+					g.FrmFlags = 0; g.ParaFrameInfo = new StrParaFrameInfo();
 					return;
 				case "ql": g.flags &= ~(RTE_CENTER_JUSTIFIED | RTE_RIGHT_JUSTIFIED | RTE_JUSTIFIED); return;
 				case "qc": g.flags = (g.flags & ~(RTE_RIGHT_JUSTIFIED | RTE_JUSTIFIED)) | RTE_CENTER_JUSTIFIED; return;
@@ -596,7 +604,7 @@ namespace CalvoTia.TE
 			while (e.cell[last].NextCell > 0) last = e.cell[last].NextCell;
 			int font = LastFont();
 			int l = e.AppendLine(new char[] { e.RowChar }, new int[] { font }, 0, last);
-			e.text[l].flags |= ClsTe.PF_PARA;
+			e.text[l].flags |= ClsTe.PF_PARA | LineHdrFtr(rtf);
 			e.CurLine = e.TotalLines;
 			// the next row is opened at once, linked after this one, and dropped if no row follows
 			int next = GetTableRowSlot();
@@ -683,7 +691,8 @@ namespace CalvoTia.TE
 				// text outside the table: the row held open for a next row is dropped
 				SetRtfTblLevel(rtf, rtf.GroupLevel, 0, rtf.CurTblLevel);
 			}
-			if (last < 0 || (e.text[last].flags & ClsTe.PF_PARA) != 0 || e.text[last].cid != cid)
+			int fid = LineFid(rtf, g, last, cid), hf = LineHdrFtr(rtf);
+			if (last < 0 || (e.text[last].flags & ClsTe.PF_PARA) != 0 || e.text[last].cid != cid || e.text[last].fid != fid || (e.text[last].flags & HF_LINE_FLAGS) != hf)
 			{
 				if (last >= 0 && (e.text[last].flags & ClsTe.PF_PARA) == 0 && e.text[last].len > 0)
 				{
@@ -691,6 +700,8 @@ namespace CalvoTia.TE
 					e.text[last].flags |= ClsTe.PF_PARA;
 				}
 				last = e.AppendLine(new char[0], new int[0], 0, cid);
+				e.text[last].fid = fid;
+				e.text[last].flags |= hf;
 				e.CurLine = e.TotalLines;
 			}
 			AppendToLine(last, c, font);
@@ -705,7 +716,7 @@ namespace CalvoTia.TE
 			if (e.IsLineEnd(c))
 			{
 				e.text[last].flags |= ClsTe.PF_PARA;
-				e.text[last].pfmt = RtfParaId(g);
+				e.text[last].pfmt = RtfParaId(g, LineHdrFtr(rtf));
 			}
 		}
 
@@ -733,12 +744,12 @@ namespace CalvoTia.TE
 			return e.GetFontId(f);
 		}
 
-		int RtfParaId(StrRtfGroup g)
+		int RtfParaId(StrRtfGroup g, int HdrFtr)
 		{
 			var p = new StrPara
 			{
 				LeftIndent = g.LeftIndent, RightIndent = g.RightIndent, FirstIndent = g.FirstIndent, SpaceBefore = g.SpaceBefore, SpaceAfter = g.SpaceAfter,
-				SpaceBetween = g.SpaceBetween, LineSpacing = g.LineSpacing, flags = g.flags, shading = g.ParShading, BkColor = g.ParaBkColor, BorderColor = g.ParaBorderColor,
+				SpaceBetween = g.SpaceBetween, LineSpacing = g.LineSpacing, flags = g.flags | (True(HdrFtr & ClsTe.PF_HDR) ? PARA_HDR : 0) | (True(HdrFtr & ClsTe.PF_FTR) ? PARA_FTR : 0), shading = g.ParShading, BkColor = g.ParaBkColor, BorderColor = g.ParaBorderColor,
 				StyId = g.ParaStyle, TabId = g.tab.count > 0 ? e.GetTabId(g.tab) : 0, ListOrId = ListOrSlot(g.RtfLs), ListLvl = g.ListLvl
 			};
 			return e.GetParaId(p);

@@ -55,6 +55,7 @@ namespace CalvoTia.TE
 			o.Append(@"\paperw").Append(Twips(s0.PprWidth)).Append(@"\paperh").Append(Twips(s0.PprHeight)).Append(@"\margl").Append(Twips(s0.LeftMargin))
 				.Append(@"\margr").Append(Twips(s0.RightMargin)).Append(@"\margt").Append(Twips(s0.TopMargin)).Append(@"\margb").Append(Twips(s0.BotMargin));
 			if (!s0.IsPortrait) o.Append(@"\landscape");
+			o.Append(SectProps(s0));
 			o.Append("\r\n").Append(body).Append("}");
 			return o.ToString();
 		}
@@ -76,6 +77,7 @@ namespace CalvoTia.TE
 			int[] RowAtLevel = new int[MAX_TBL_LEVELS];
 			for (int l = FirstLine; l <= LastLine && l < e.TotalLines; l++)
 			{
+				if (WriteSide(ref l, LastLine)) continue;
 				StrLine ln = e.text[l];
 				int from = l == FirstLine ? FirstCol : 0, to = l == LastLine && LastCol >= 0 ? Math.Min(LastCol, ln.len) : ln.len;
 				int cid = ln.cid, level = cid > 0 ? e.cell[cid].level + 1 : 0;
@@ -156,7 +158,7 @@ namespace CalvoTia.TE
 			o.Append(@"\sectd\pgwsxn").Append(Twips(t.PprWidth)).Append(@"\pghsxn").Append(Twips(t.PprHeight)).Append(@"\marglsxn").Append(Twips(t.LeftMargin))
 				.Append(@"\margrsxn").Append(Twips(t.RightMargin)).Append(@"\margtsxn").Append(Twips(t.TopMargin)).Append(@"\margbsxn").Append(Twips(t.BotMargin));
 			if (!t.IsPortrait) o.Append(@"\lndscpsxn");
-			o.Append("\r\n");
+			o.Append(SectProps(t)).Append("\r\n");
 		}
 
 		void WritePara(StrLine ln, int level)
@@ -193,6 +195,7 @@ namespace CalvoTia.TE
 				if (tab.leader[k] == '.') o.Append(@"\tldot"); else if (tab.leader[k] == '-') o.Append(@"\tlhyph"); else if (tab.leader[k] == '_') o.Append(@"\tlul");
 				o.Append(@"\tx").Append(tab.pos[k]);
 			}
+			if (ln.fid > 0) o.Append(PosProps(ln.fid));
 			o.Append(' ');
 		}
 
@@ -243,6 +246,80 @@ namespace CalvoTia.TE
 				o.Append(@"\cellx").Append(cl.x + cl.width);
 			}
 			o.Append("\r\n");
+		}
+
+		// A section's header and footer distances, title page and first page number.
+		static string SectProps(StrSect s)
+		{
+			var b = new StringBuilder(@"\headery").Append(Twips(s.HdrMargin)).Append(@"\footery").Append(Twips(s.FtrMargin));
+			if ((s.flags & 1) != 0) b.Append(@"\titlepg");
+			if (s.FirstPageNo != 1) b.Append(@"\pgnstarts").Append(s.FirstPageNo).Append(@"\pgnrestart");
+			return b.ToString();
+		}
+
+		bool InSide;	// writing the lines of a header, footer or text box
+
+		// Writes a header or footer (from its opening marker line) or a shape (from its frame's first
+		// line) as its group, and moves l to its last line; false for other lines.
+		bool WriteSide(ref int l, int LastLine)
+		{
+			if (InSide) return false;
+			StrLine ln = e.text[l];
+			int hf = ln.flags & HF_LINE_FLAGS, fid = ln.fid, end = l;
+			if (hf != 0)
+			{
+				while (end < LastLine && end + 1 < e.TotalLines && (e.text[end + 1].flags & HF_LINE_FLAGS) == hf) end++;
+				int first = e.IsHdrMarkLine(l) ? l + 1 : l, last = end > l && e.IsHdrMarkLine(end) ? end - 1 : end;
+				o.Append((hf & ClsTe.PF_FIRST_HDR) != 0 ? @"{\headerf " : (hf & ClsTe.PF_FIRST_FTR) != 0 ? @"{\footerf " : (hf & ClsTe.PF_HDR) != 0 ? @"{\header " : @"{\footer ");
+				InSide = true;
+				if (first <= last) WriteBody(first, 0, last, -1);
+				InSide = false;
+				o.Append("}\r\n");
+				l = end;
+				return true;
+			}
+			if (fid <= 0 || fid >= e.TotalParaFrames || !IsShape(e.ParaFrame[fid])) return false;
+			while (end < LastLine && end + 1 < e.TotalLines && e.text[end + 1].fid == fid) end++;
+			StrParaFrame pf = e.ParaFrame[fid];
+			bool box = pf.ShapeType == CDraw.SHPTYPE_TEXT_BOX;
+			o.Append(@"{\shp{\*\shpinst\shpleft").Append(pf.x).Append(@"\shptop").Append(pf.y).Append(@"\shpright").Append(pf.x + pf.width).Append(@"\shpbottom").Append(pf.y + pf.height)
+				.Append(@"\shpbxmargin").Append((pf.flags & PFRAME_ABSOLUTE) != 0 ? @"\shpbypage" : @"\shpbypara").Append(@"\shpwr3\shpz").Append(pf.ZOrder);
+			ShapeProp("shapeType", box ? (pf.OrigShapeType > 0 ? pf.OrigShapeType : CDraw.SHPTYPE_TEXT_BOX) : pf.ShapeType);
+			ShapeProp("fFilled", pf.FillPattern > 0 ? 1 : 0);
+			ShapeProp("fillColor", ToColorRef(pf.BackColor));
+			ShapeProp("fLine", (pf.flags & 1024) != 0 ? 1 : 0);
+			ShapeProp("lineColor", ToColorRef(pf.LineColor));
+			ShapeProp("lineWidth", pf.LineWdth * 635);
+			if ((pf.flags & 2048) != 0) ShapeProp("lineDashing", 2);
+			if ((pf.flags2 & PFRAME2_FLIP_H) != 0) ShapeProp("fFlipH", 1);
+			if ((pf.flags2 & PFRAME2_FLIP_V) != 0) ShapeProp("fFlipV", 1);
+			if (box)
+			{
+				o.Append(@"{\shptxt ");
+				InSide = true;
+				WriteBody(l, 0, end, -1);
+				InSide = false;
+				o.Append('}');
+			}
+			o.Append("}}\r\n");
+			l = end;
+			return true;
+		}
+
+		// Text boxes and drawing objects are shapes; other frames are positioned paragraphs.
+		static bool IsShape(StrParaFrame pf) { return pf != null && (pf.ShapeType == CDraw.SHPTYPE_TEXT_BOX || (pf.flags & 512) != 0); }
+
+		void ShapeProp(string name, int val) { o.Append(@"{\sp{\sn ").Append(name).Append(@"}{\sv ").Append(val).Append("}}"); }
+
+		// A positioned paragraph's frame: from the margin, from the page or its paragraph.
+		string PosProps(int fid)
+		{
+			if (fid >= e.TotalParaFrames || IsShape(e.ParaFrame[fid])) return "";
+			StrParaFrame pf = e.ParaFrame[fid];
+			var b = new StringBuilder(@"\phmrg\posx").Append(pf.x).Append((pf.flags & PFRAME_ABSOLUTE) != 0 ? @"\pvpg\posy" : @"\pvpara\posy").Append(pf.y);
+			if (pf.width > 0) b.Append(@"\absw").Append(pf.width);
+			if (pf.height != 0) b.Append(@"\absh").Append(pf.height);
+			return b.ToString();
 		}
 
 		// Pictures are written as PNG data.

@@ -74,9 +74,12 @@ namespace CalvoTia.TE
 			DocWidth = 0;
 			int margin = BorderMarginPx;
 			int l = 0;
-			DocHeight = LayFlow(ref l, 0, margin, margin, TotalLines) + margin;
+			int end = LayFlow(ref l, 0, margin, margin, TotalLines);
+			TextHeight = end - margin;
+			DocHeight = end + margin;
 			DocWidth += margin;
 			LaidLines = TotalLines;
+			if (TerArg.PageMode) PageRects();	// the view's size is the pages'
 			UpdateScrollBars();
 		}
 
@@ -280,9 +283,9 @@ namespace CalvoTia.TE
 			ln.x = x; ln.y = y; ln.width = width;
 			var rows = new List<int>();
 			StrPara p = ln.pfmt >= 0 && ln.pfmt < TotalPfmts && PfmtId[ln.pfmt] != null ? PfmtId[ln.pfmt] : PfmtId[0];
-			if (len == 0 || IsRowEndLine(l))
+			if (len == 0 || IsRowEndLine(l) || IsHdrMarkLine(l))
 			{
-				// a row's end line has no height: it sits at the bottom of its row
+				// a row's end line (and a header's or footer's marker line) has no height: it sits at the bottom of its row
 				L.RowCount = 1; L.RowStart = new[] { 0, len }; L.RowY = new[] { 0 }; L.RowHeight = new[] { 0 }; L.RowAscent = new[] { 0 };
 				ln.height = ln.ascent = 0;
 				return 0;
@@ -430,6 +433,7 @@ namespace CalvoTia.TE
 			while (l < TotalLines)
 			{
 				StrLine ln = text[l];
+				if (ctx == 0 && IsSideLine(l)) { LaySide(ref l, x, y, width); continue; }	// headers, footers and frames take no room in the flow
 				int cid = ln.cid > 0 && ln.cid < TotalCells ? ln.cid : 0;
 				if (cid == ctx)
 				{

@@ -152,11 +152,12 @@ namespace CalvoTia.TE
 				GotFocus += (s, a) => Invalidate();
 				LostFocus += (s, a) => Invalidate();
 			}
-			if (LayoutStale()) FormatLines();
 			Graphics gr = pe.Graphics;
 			gr.TextRenderingHint = TextRenderingHint.AntiAlias;
 			Rectangle clip = Rectangle.Intersect(pe.ClipRectangle, new Rectangle(0, 0, ViewWidth, ViewHeight));
 			if (clip.IsEmpty) return;
+			if (TerArg.PageMode) { PaintPageView(gr, clip); return; }
+			if (LayoutStale()) FormatLines();
 			GraphicsState st = gr.Save();
 			gr.SetClip(clip);
 			gr.TranslateTransform(-TerWinOrgX, -TerWinOrgY);
@@ -179,19 +180,14 @@ namespace CalvoTia.TE
 			for (int l = 0; l < TotalLines && l < lay.Length; l++)
 			{
 				StrLine ln = text[l];
-				if (lay[l] == null || ln.height <= 0 || ln.y >= clip.Bottom || ln.y + ln.height <= clip.Top) continue;
+				if (lay[l] == null || ln.height <= 0 || IsSideLine(l) || ln.y >= clip.Bottom || ln.y + ln.height <= clip.Top) continue;
 				PaintLine(gr, l, clip);
 			}
 			foreach (int r in LayRows)
 				if (RowVisible(r, clip))
 					for (int c = TableRow[r].FirstCell, k = 0; c > 0 && c < TotalCells && k < TotalCells; c = cell[c].NextCell, k++) PaintCellBorders(gr, c);
-			for (int i = 0; i < TotalFrames && i < frame.Length; i++)
-			{
-				StrFrame fr = frame[i];
-				if (fr == null || fr.ParaFrameId < 0 || fr.ParaFrameId >= TotalParaFrames || ParaFrame[fr.ParaFrameId] == null) continue;
-				if (!clip.IntersectsWith(new Rectangle(fr.x, fr.y, fr.width + 1, fr.height + 1))) continue;
-				draw.DrawRectObject(gr, i, 0, fr.x, fr.y, fr.width, fr.height, 3);
-			}
+			BuildFrames(-1, 0, 0);
+			PaintFrames(gr, false);
 			if (Focused)
 			{
 				Rectangle cp = CharPos(CurLine, CurCol);
@@ -256,7 +252,7 @@ namespace CalvoTia.TE
 					if (!IsNoFill(f.TextBkColor))
 						using (var b = new SolidBrush(f.TextBkColor)) gr.FillRectangle(b, x, top, L.cx[e - 1] + L.cw[e - 1] - L.cx[i], h);
 					using (var b = new SolidBrush(IsAutoColor(f.TextColor) ? ForeColor : f.TextColor))
-						gr.DrawString(RunText(ln, i, e), f.font, b, x, bas - Rise(fid) - FontMets[fid].DrawBase, TypoFmt);
+						gr.DrawString(FieldText(f, RunText(ln, i, e)), f.font, b, x, bas - Rise(fid) - FontMets[fid].DrawBase, TypoFmt);
 					i = e;
 				}
 			}
