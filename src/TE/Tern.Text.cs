@@ -264,7 +264,24 @@ namespace CalvoTia.TE
 					line++; col = 0;
 					continue;
 				}
-				if (c == CellChar || c == RowChar) continue;      // a cell's and a row's ends stand in the table already
+				if (c == CellChar)
+				{
+					// the cell's last paragraph ends with the cell character
+					StrLine ln = text[line];
+					if (col == LineEndCol(line) && ln.len > col) ln.txt[col] = CellChar;
+					else { SplitLine(line, col, font); text[line].txt[text[line].len - 1] = CellChar; line++; col = 0; }
+					continue;
+				}
+				if (c == RowChar)
+				{
+					// a row ends with a line of its own holding the row character; its cell is the row's last
+					InsertLines(line + 1, 1);
+					StrLine r = text[line + 1];
+					r.txt = new[] { RowChar }; r.cfmt = new[] { font }; r.len = 1; r.cid = text[line].cid; r.flags = ClsTe.PF_PARA;
+					for (int t = 1; t < TotalCharTags; t++) if (CharTag[t].line > line) CharTag[t].line++;
+					line++; col = 0;
+					continue;
+				}
 				InsertChar(line, col, c, font);
 				col++;
 			}
