@@ -738,7 +738,7 @@ namespace CalvoTia.TE
 			{
 				TypeFace = string.IsNullOrEmpty(g.TypeFace) ? FontFace(g.FontNo) : g.TypeFace, TwipsSize = g.PointSize2 * 10, style = g.style,
 				TextColor = IsSameColor(g.TextColor, CLR_AUTO) ? Color.Black : g.TextColor, TextBkColor = IsSameColor(g.TextBkColor, CLR_AUTO) ? CLR_WHITE : g.TextBkColor,
-				expand = g.expand, lang = g.lang, FieldCode = g.FieldResult ? e.AddFieldCode(g.FieldCode) : 0, FieldId = g.ListText ? FIELD_LIST_TEXT : 0
+				expand = g.expand, lang = g.lang, FieldCode = g.FieldResult ? e.AddFieldCode(g.FieldCode) : 0, FieldId = g.ListText ? FIELD_LIST_TEXT : g.FieldResult && g.FieldCode.TrimStart().StartsWith("HYPERLINK") ? FIELD_HLINK : 0
 			};
 			if (g.CharType == g_CHARTEST_HIGH && !string.IsNullOrEmpty(g.TypeFaceHi)) f.TypeFace = g.TypeFaceHi;
 			return e.GetFontId(f);

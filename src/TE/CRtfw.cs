@@ -113,7 +113,7 @@ namespace CalvoTia.TE
 						string run = Escape(new string(ln.txt, i, j - i));
 						if (f.FieldId == FIELD_LIST_TEXT) o.Append(@"{\listtext ").Append(CharProps(f)).Append(' ').Append(run).Append('}');
 						else if (f.FieldCode > 0 && f.FieldCode < e.FieldCodes.Count)
-							o.Append(@"{\field{\*\fldinst ").Append(Escape(e.FieldCodes[f.FieldCode])).Append(@"}{\fldrslt {").Append(CharProps(f)).Append(' ').Append(run).Append("}}}");
+							o.Append(@"{\field{\*\fldinst ").Append(Escape(e.FieldCodeText(f.FieldCode))).Append(@"}{\fldrslt {").Append(CharProps(f)).Append(' ').Append(run).Append("}}}");
 						else o.Append('{').Append(CharProps(f)).Append(' ').Append(run).Append('}');
 						i = j - 1;
 					}

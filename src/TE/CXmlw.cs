@@ -611,7 +611,7 @@ namespace CalvoTia.TE
 		{
 			if (code == 0) return;
 			string url, anchor;
-			if (ParseHyperlink(e.FieldCodes[code], out url, out anchor))
+			if (ParseHyperlink(e.FieldCodeText(code), out url, out anchor))
 			{
 				S("w:hyperlink");
 				if (url.Length > 0) A("r:id", AddRel("hyperlink", url, true));
@@ -619,7 +619,7 @@ namespace CalvoTia.TE
 				return;
 			}
 			S("w:r"); El("w:fldChar", "w:fldCharType", "begin"); E();
-			S("w:r"); S("w:instrText"); x.WriteAttributeString("xml", "space", null, "preserve"); x.WriteString(" " + e.FieldCodes[code].Trim() + " "); E(); E();
+			S("w:r"); S("w:instrText"); x.WriteAttributeString("xml", "space", null, "preserve"); x.WriteString(" " + e.FieldCodeText(code).Trim() + " "); E(); E();
 			S("w:r"); El("w:fldChar", "w:fldCharType", "separate"); E();
 		}
 
@@ -627,7 +627,7 @@ namespace CalvoTia.TE
 		{
 			if (code == 0) return;
 			string url, anchor;
-			if (ParseHyperlink(e.FieldCodes[code], out url, out anchor)) { E(); return; }
+			if (ParseHyperlink(e.FieldCodeText(code), out url, out anchor)) { E(); return; }
 			S("w:r"); El("w:fldChar", "w:fldCharType", "end"); E();
 		}
 

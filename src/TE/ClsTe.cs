@@ -28,6 +28,7 @@ namespace CalvoTia.TE
 		// line flags (StrLine.flags)
 		internal const int PF_PARA = 0x1, PF_SECTION = 0x2, PF_PAGE = 0x4, PF_HDR = 0x8, PF_FTR = 0x10, PF_FIRST_HDR = 0x20, PF_FIRST_FTR = 0x40;
 		// control flags
+		internal const uint TFLAG4_HTML_INPUT = 1048576;
 		internal const uint TFLAG7_DISABLE_CELL_SPLIT = 0x100000, TFLAG8_LAWYER_MARKUP = 0x200000, TOPFLAG3_ALWAYS_PARA_BREAK = 0x1;
 	}
 

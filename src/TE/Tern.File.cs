@@ -21,7 +21,17 @@ namespace CalvoTia.TE
 			try { data = File.ReadAllBytes(file); }
 			catch (Exception) { LastError = ERR_NO_FILE; return false; }
 			if (RefuseDocFile(data)) return false;
-			bool ok = ReadTerBytes(data);
+			bool ok;
+			if ((TerFlags4 & ClsTe.TFLAG4_HTML_INPUT) != 0)
+			{
+				// HTML goes through the HTML add-on, which builds the document with the control's calls
+				InitDocument();
+				ok = Html().HtsReadFromTer(true, file, null, null);
+				if (!ok) InitDocument();
+				modified = false;
+				DocumentChanged();
+			}
+			else ok = ReadTerBytes(data);
 			if (ok) DocName = file;
 			return ok;
 		}
@@ -81,6 +91,15 @@ namespace CalvoTia.TE
 		/// </summary>
 		public bool SaveTerFile(string file)
 		{
+			if (OutputFormat == 4)
+			{
+				// HTML (and its pictures beside it) is written by the HTML add-on
+				string html;
+				if (!Html().HtsSaveFromTer(true, file, out html, null)) return false;
+				DocName = file;
+				modified = false;
+				return true;
+			}
 			byte[] data = GetTerBytes();
 			if (data == null) return false;
 			if (!TerMemToFileBytes(file, data)) return false;
@@ -102,6 +121,11 @@ namespace CalvoTia.TE
 		public string GetTerBuffer()
 		{
 			if (OutputFormat == 2) return rtfw.WriteRtf(0, 0, TotalLines - 1, -1);
+			if (OutputFormat == 4)
+			{
+				string html;
+				return Html().HtsSaveFromTer(false, null, out html, null) ? html : null;
+			}
 			return null;
 		}
 
@@ -149,6 +173,14 @@ namespace CalvoTia.TE
 		{
 			byte[] b = TerFileToMemBytes(file, ref BufLen);
 			return b == null ? null : Encoding.GetEncoding(28591).GetChars(b);
+		}
+
+		// The HTML add-on bound to this control, made on first use.
+		CalvoTia.HT.Htn HtmlAddOn;
+		internal CalvoTia.HT.Htn Html()
+		{
+			if (HtmlAddOn == null) HtmlAddOn = new CalvoTia.HT.Htn(this);
+			return HtmlAddOn;
 		}
 
 		// After the document changed as a whole: lay it out again and show it.

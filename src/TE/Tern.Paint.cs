@@ -57,9 +57,9 @@ namespace CalvoTia.TE
 			return true;
 		}
 
-		// The window's text area: the client area less the scroll bars.
-		internal int ViewWidth { get { return Math.Max(0, ClientSize.Width - (ShowVScroll ? SystemInformation.VerticalScrollBarWidth : 0)); } }
-		internal int ViewHeight { get { return Math.Max(0, ClientSize.Height - (ShowHScroll ? SystemInformation.HorizontalScrollBarHeight : 0)); } }
+		// The window's text area: the client area less the scroll bars and the bars (Tern.Menu.cs: toolbar, rulers, status bar).
+		internal int ViewWidth { get { return Math.Max(0, ClientSize.Width - AreaLeft - (ShowVScroll ? SystemInformation.VerticalScrollBarWidth : 0)); } }
+		internal int ViewHeight { get { return Math.Max(0, ClientSize.Height - AreaTop - AreaBottom - (ShowHScroll ? SystemInformation.HorizontalScrollBarHeight : 0)); } }
 
 		// Creates, shows or hides the scroll bars; the text area changes, so the layout may too.
 		void SetScrollBars()
@@ -85,8 +85,8 @@ namespace CalvoTia.TE
 
 		void PlaceScrollBars()
 		{
-			if (vbar != null && ShowVScroll) vbar.Bounds = new Rectangle(ClientSize.Width - SystemInformation.VerticalScrollBarWidth, 0, SystemInformation.VerticalScrollBarWidth, ViewHeight);
-			if (hbar != null && ShowHScroll) hbar.Bounds = new Rectangle(0, ClientSize.Height - SystemInformation.HorizontalScrollBarHeight, ViewWidth, SystemInformation.HorizontalScrollBarHeight);
+			if (vbar != null && ShowVScroll) vbar.Bounds = new Rectangle(ClientSize.Width - SystemInformation.VerticalScrollBarWidth, AreaTop, SystemInformation.VerticalScrollBarWidth, ViewHeight);
+			if (hbar != null && ShowHScroll) hbar.Bounds = new Rectangle(AreaLeft, AreaTop + ViewHeight, ViewWidth, SystemInformation.HorizontalScrollBarHeight);
 		}
 
 		// Keeps the view inside the document and sets the scroll bars' ranges and positions.
@@ -154,14 +154,14 @@ namespace CalvoTia.TE
 			}
 			Graphics gr = pe.Graphics;
 			gr.TextRenderingHint = TextRenderingHint.AntiAlias;
-			Rectangle clip = Rectangle.Intersect(pe.ClipRectangle, new Rectangle(0, 0, ViewWidth, ViewHeight));
+			Rectangle clip = Rectangle.Intersect(pe.ClipRectangle, TextArea);
 			if (clip.IsEmpty) return;
-			if (TerArg.PageMode) { PaintPageView(gr, clip); return; }
+			if (TerArg.PageMode) { gr.TranslateTransform(AreaLeft, AreaTop); clip.Offset(-AreaLeft, -AreaTop); PaintPageView(gr, clip); return; }
 			if (LayoutStale()) FormatLines();
 			GraphicsState st = gr.Save();
 			gr.SetClip(clip);
-			gr.TranslateTransform(-TerWinOrgX, -TerWinOrgY);
-			clip.Offset(TerWinOrgX, TerWinOrgY);
+			gr.TranslateTransform(AreaLeft - TerWinOrgX, AreaTop - TerWinOrgY);
+			clip.Offset(TerWinOrgX - AreaLeft, TerWinOrgY - AreaTop);
 			PaintDoc(gr, clip);
 			gr.Restore(st);
 		}
@@ -188,6 +188,7 @@ namespace CalvoTia.TE
 					for (int c = TableRow[r].FirstCell, k = 0; c > 0 && c < TotalCells && k < TotalCells; c = cell[c].NextCell, k++) PaintCellBorders(gr, c);
 			BuildFrames(-1, 0, 0);
 			PaintFrames(gr, false);
+			PaintSelection(gr, clip);
 			if (Focused)
 			{
 				Rectangle cp = CharPos(CurLine, CurCol);

@@ -617,6 +617,7 @@ namespace CalvoTia.TE
 		{
 			if (!ValidFont(font) || TerFont[font].FieldCode <= 0 || TerFont[font].FieldCode >= FieldCodes.Count) { code = ""; return false; }
 			code = FieldCodes[TerFont[font].FieldCode];
+			if (code.TrimStart().StartsWith("HYPERLINK", StringComparison.OrdinalIgnoreCase)) code = LinkHref(code.Trim());    // the add-on reads a link's attributes
 			return true;
 		}
 
