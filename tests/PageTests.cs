@@ -59,8 +59,10 @@ namespace CalvoTia.Tests
 		[Fact]
 		public void SmallerPageGivesMorePages()
 		{
-			int big = RtfReaderTests.Read(TableDoc("")).TotalPages;
-			int small = RtfReaderTests.Read(TableDoc(@"\paperw8000\paperh7000")).TotalPages;
+			Tern t = RtfReaderTests.Read(TableDoc(""));
+			int big = t.TerGetParam(5);
+			Assert.True(t.TerSetSectPageSize(0, System.Drawing.Printing.PaperKind.Custom, 8000, 7000, false));
+			int small = t.TerGetParam(5);
 			Assert.True(small > big + 2, big + " pages, then " + small);
 		}
 

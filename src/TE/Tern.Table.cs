@@ -802,7 +802,7 @@ namespace CalvoTia.TE
 				if (ftr >= 0) s.FtrMargin = ftr / 1440.0;
 			}
 			modified = true;
-			if (repaint) Invalidate();
+			TerRepaginate(repaint);      // the pages follow the new size
 			return true;
 		}
 
@@ -833,7 +833,7 @@ namespace CalvoTia.TE
 				if (i < TerSect1.Length && TerSect1[i] != null) { TerSect1[i].PgWidth = s.PprWidth; TerSect1[i].PgHeight = s.PprHeight; }
 			}
 			modified = true;
-			if (repaint) Invalidate();
+			TerRepaginate(repaint);      // the pages follow the new size
 			return true;
 		}
 
