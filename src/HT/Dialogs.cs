@@ -13,6 +13,7 @@ namespace CalvoTia.HT
 	{
 		protected Htn e;
 		readonly List<Action> store = new List<Action>();
+		readonly Dictionary<string, Control> fields = new Dictionary<string, Control>();
 		int y = 12;
 
 		internal HtsDlg(Htn e, string title)
@@ -32,20 +33,33 @@ namespace CalvoTia.HT
 			return l;
 		}
 
+		// The field with this label (a check box's own text).
+		internal Control Field(string label)
+		{
+			Control c;
+			return fields.TryGetValue(label, out c) ? c : null;
+		}
+
+		void AddField(string label, Control c)
+		{
+			Controls.Add(c);
+			fields[label] = c;
+		}
+
 		protected void AddString(string label, Func<string> get, Action<string> set)
 		{
 			AddLabel(label);
 			var t = new TextBox { Left = 165, Top = y, Width = 200, Text = get() ?? "" };
-			Controls.Add(t);
+			AddField(label, t);
 			store.Add(() => set(t.Text));
 			y += 28;
 		}
 
-		protected void AddInt(string label, Func<int> get, Action<int> set)
+		protected void AddInt(string label, Func<int> get, Action<int> set, int min = 0, int max = 100000)
 		{
 			AddLabel(label);
-			var t = new NumericUpDown { Left = 165, Top = y, Width = 90, Minimum = -1, Maximum = 100000, Value = Math.Max(-1, Math.Min(100000, get())) };
-			Controls.Add(t);
+			var t = new NumericUpDown { Left = 165, Top = y, Width = 90, Minimum = min, Maximum = max, Value = Math.Max(min, Math.Min(max, get())) };
+			AddField(label, t);
 			store.Add(() => set((int)t.Value));
 			y += 28;
 		}
@@ -53,7 +67,7 @@ namespace CalvoTia.HT
 		protected void AddBool(string label, Func<int> get, Action<int> set)
 		{
 			var c = new CheckBox { Text = label, Left = 12, Top = y, Width = 350, Checked = get() != 0 };
-			Controls.Add(c);
+			AddField(label, c);
 			store.Add(() => set(c.Checked ? 1 : 0));
 			y += 28;
 		}
@@ -67,7 +81,7 @@ namespace CalvoTia.HT
 			int sel = get() - first;
 			if (sel >= 0 && sel < items.Length) c.SelectedIndex = sel;
 			else if (items.Length > 0) c.SelectedIndex = 0;
-			Controls.Add(c);
+			AddField(label, c);
 			store.Add(() => set(c.SelectedIndex + first));
 			y += 28;
 		}
@@ -77,7 +91,7 @@ namespace CalvoTia.HT
 			AddLabel(label);
 			var b = new Button { Left = 165, Top = y - 2, Width = 90, BackColor = get() };
 			b.Click += (s, a) => { using (var cd = new ColorDialog { Color = b.BackColor }) if (cd.ShowDialog(this) == DialogResult.OK) b.BackColor = cd.Color; };
-			Controls.Add(b);
+			AddField(label, b);
 			store.Add(() => set(b.BackColor));
 			y += 30;
 		}
@@ -100,32 +114,34 @@ namespace CalvoTia.HT
 	{
 		internal htsdlg_font_size(Htn e) : base(e, "Font Size")
 		{
-			AddInt("Size (1 to 7, or +/- steps):", () => e.DlgInt1, v => e.DlgInt1 = v);
+			AddInt("Size (1 to 7, or +/- steps):", () => e.DlgInt1, v => e.DlgInt1 = v, -7, 7);
 			AddBool("Relative to the base font size", () => e.DlgInt2, v => e.DlgInt2 = v);
 			Finish();
 		}
 	}
 
-	// A picture: file (DlgString1), image map (DlgInt1), alignment (DlgInt2); DlgInt3 set means an
-	// input image of a form.
+	// A picture: file (DlgString1), image map (DlgInt1), alignment (DlgInt2: 0 bottom, 1 middle,
+	// 2 top of the line, 3 and 4 at the left or right with the text around it); DlgInt3 set means
+	// an input image of a form.
 	internal class htsdlg_picture : HtsDlg
 	{
 		internal htsdlg_picture(Htn e) : base(e, e.DlgInt3 != 0 ? "Input Image" : "Insert Picture")
 		{
 			AddString("Picture file:", () => e.DlgString1, v => e.DlgString1 = v);
 			AddBool("Picture is an image map", () => e.DlgInt1, v => e.DlgInt1 = v);
-			AddChoice("Alignment:", new[] { "Baseline", "Top", "Middle", "Bottom", "Left", "Right" }, 0, () => e.DlgInt2, v => e.DlgInt2 = v);
+			AddChoice("Alignment:", new[] { "Bottom", "Middle", "Top", "Left, text around", "Right, text around" }, 0, () => e.DlgInt2, v => e.DlgInt2 = v);
 			Finish();
 		}
 	}
 
-	// A horizontal rule: width (DlgInt1, negative for percent), thickness (DlgInt2), alignment (DlgInt3).
+	// A horizontal rule: width (DlgInt1, percent of the window), thickness (DlgInt2, points),
+	// alignment (DlgInt3: 1 centre, 2 right, 1024 left).
 	internal class htsdlg_rule : HtsDlg
 	{
 		internal htsdlg_rule(Htn e) : base(e, "Horizontal Rule")
 		{
-			AddInt("Width (negative: percent):", () => e.DlgInt1, v => e.DlgInt1 = v);
-			AddInt("Thickness (points):", () => e.DlgInt2, v => e.DlgInt2 = v);
+			AddInt("Width (percent):", () => e.DlgInt1, v => e.DlgInt1 = v, 1, 100);
+			AddInt("Thickness (points):", () => e.DlgInt2, v => e.DlgInt2 = v, 0, 50);
 			AddChoice("Alignment:", new[] { "Left", "Center", "Right" }, 0, () => e.DlgInt3 == 1 ? 1 : e.DlgInt3 == 2 ? 2 : 0, v => e.DlgInt3 = v == 1 ? 1 : v == 2 ? 2 : 1024);
 			Finish();
 		}
@@ -164,7 +180,7 @@ namespace CalvoTia.HT
 		{
 			AddString("Field name:", () => e.DlgString1, v => e.DlgString1 = v);
 			AddBool("Allow multiple selections", () => e.DlgInt1, v => e.DlgInt1 = v);
-			AddInt("Lines shown:", () => e.DlgInt2, v => e.DlgInt2 = v);
+			AddInt("Lines shown:", () => e.DlgInt2, v => e.DlgInt2 = v, 1, 20);
 			Finish();
 		}
 	}

@@ -21,7 +21,7 @@ namespace CalvoTia.HT
 		// and the windows around it.
 		internal string WinPath = "", ClassSuffix = "", FrameName = "", TargetFrame = "", DefTarget = "";
 		internal int ScriptObject, ScriptLang, FrameNo;
-		internal Htn TopHtn, FrmParentHtn, ActiveHtn;
+		internal Htn TopHtn, FrmParentHtn, ActiveHtn, LinkSource;
 		internal bool IgnoreActiveWnd;
 		internal hc.ClsFrame frame = new hc.ClsFrame().init();
 
@@ -126,6 +126,11 @@ namespace CalvoTia.HT
 			edit = new CEdit(this);
 			misc = new CMisc(this);
 			misc.SetLangCodes();
+			cin.ExpandForms();
+			// Link clicks of the control, and its size for the frames of a frame set.
+			tern.Hypertext += OnHypertext;
+			tern.Resize += edit.EvResize;
+			edit.EvResize(tern, EventArgs.Empty);
 			IsAsianSys = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ANSICodePage >= 932 && System.Globalization.CultureInfo.CurrentCulture.TextInfo.ANSICodePage <= 950;
 			if (tern.IsHandleCreated) using (Graphics g = tern.CreateGraphics()) { ScrResX = (int)g.DpiX; ScrResY = (int)g.DpiY; }
 			SysCharWidth = (int)Math.Ceiling(System.Windows.Forms.Control.DefaultFont.Size * ScrResX / 72f / 2);
@@ -156,23 +161,44 @@ namespace CalvoTia.HT
 		/// </summary>
 		public bool HtsClearWindow()
 		{
-			for (int i = 0; i < frame.TotalFrames; i++)
-			{
-				hc.ClsFrame child = frame.child[i];
-				if (child != null && child.htn != null) { child.htn.tern.Dispose(); child.htn = null; }
-			}
+			DisposeFrames(frame);
 			frame.init();
+			ActiveHtn = this;
 			ResetDocument();
 			tern.InitDocument();
 			tern.DocumentChanged();
+			edit.EvResize(tern, EventArgs.Empty);
 			return true;
+		}
+
+		// Closes the frame windows of a frame set and of the frame sets inside it.
+		static void DisposeFrames(hc.ClsFrame set)
+		{
+			for (int i = 0; i < set.TotalFrames; i++)
+			{
+				hc.ClsFrame child = set.child[i];
+				if (child == null) continue;
+				if (child.IsFrameSet) DisposeFrames(child);
+				else if (child.htn != null) { DisposeFrames(child.htn.frame); child.htn.tern.Dispose(); child.htn = null; }
+			}
+		}
+
+		// A click on a link of this window's control: this window becomes the active one of its
+		// frame set and the place relative links start from, then the link is followed.
+		void OnHypertext(object sender, ref tc.StrHyperlink link)
+		{
+			Htn top = HtsGetTopWin();
+			top.LinkSource = this;
+			if (top != this) misc.HtsSetActiveWnd(this);
+			edit.EvHypertext(sender, ref link);
 		}
 
 		// The per-document state: styles, forms, fields, tags, title and targets.
 		internal void ResetDocument()
 		{
 			HtsStyle = new hc.ClsHtsStyle[0]; TotalStyles = 0; pStyleBuf = null;
-			form = new hc.ClsForm[0]; TotalForms = MaxForms = 0;
+			// The form table has its first 100 forms ready: HtsEditFormId adds forms into it.
+			form = new hc.ClsForm[0]; TotalForms = MaxForms = 0; cin.ExpandForms();
 			InField = new hc.ClsField[0]; TotalFields = MaxFields = 0; NextFieldId = 1; SentField = -1;
 			misc.ResetTags();
 			DocTitle = LinkBase = BkndPictFile = TargetFrame = ""; ListStyleIds = ""; ScriptBuf = ""; ScriptForms.Clear();

@@ -380,7 +380,8 @@ namespace CalvoTia.HT
 			internal ClsForm init() { name = action = ""; method = FieldCount = 0; IsDefForm = false; return this; }
 		}
 
-		internal enum FormTypes { FORM_TYPE_TEXT = 1, FORM_TYPE_PASSWORD = 2, FORM_TYPE_CHECKBOX = 3, FORM_TYPE_RADIO = 4, FORM_TYPE_SUBMIT = 5, FORM_TYPE_RESET = 6, FORM_TYPE_SELECT = 7, FORM_TYPE_TEXTAREA = 8, FORM_TYPE_BUTTON = 9, FORM_TYPE_IMAGE = 10, FORM_TYPE_HIDDEN = 11 }
+		// Field types (ClsField.type): the control's form control types, tc.FormCtl.
+		internal enum FormTypes { FORM_TYPE_TEXT = 0, FORM_TYPE_RADIO = 1, FORM_TYPE_SUBMIT = 2, FORM_TYPE_RESET = 3, FORM_TYPE_TEXTAREA = 4, FORM_TYPE_CHECKBOX = 5, FORM_TYPE_HIDDEN = 6, FORM_TYPE_PASSWORD = 7, FORM_TYPE_IMAGE = 8, FORM_TYPE_SELECT = 9, FORM_TYPE_BUTTON = 75 }
 
 		// A form field.
 		internal class ClsField

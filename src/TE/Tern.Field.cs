@@ -72,7 +72,7 @@ namespace CalvoTia.TE
 			int bl, bc, el, ec;
 			if (!CursorFieldRun(out bl, out bc, out el, out ec)) return false;
 			int font = this.text[bl].cfmt[bc];
-			HilightType = 1; HilightBegRow = bl; HilightBegCol = bc; HilightEndRow = el; HilightEndCol = ec;
+			HilightType = 2; HilightBegRow = bl; HilightBegCol = bc; HilightEndRow = el; HilightEndCol = ec;
 			DeleteSelection();
 			int line = bl, col = bc;
 			InsertTextAt(ref line, ref col, text ?? "", font);

@@ -144,7 +144,7 @@ namespace CalvoTia.TE
 		public bool SelectTerText(int BegLine, int BegCol, int EndLine, int EndCol, bool repaint)
 		{
 			if (BegLine < 0 || EndLine >= TotalLines || BegLine > EndLine) return false;
-			HilightType = 1;
+			HilightType = 2;
 			HilightBegRow = BegLine; HilightBegCol = Math.Max(0, Math.Min(BegCol, text[BegLine].len));
 			HilightEndRow = EndLine; HilightEndCol = Math.Max(0, Math.Min(EndCol, text[EndLine].len));
 			if (repaint) Invalidate();

@@ -183,12 +183,15 @@ namespace CalvoTia.TE
 		/// <summary>A paragraph id's Aux1Id.</summary>
 		public int TerGetParaAux1Id(int ParaId) { return ValidPara(ParaId) ? PfmtId[ParaId].Aux1Id : 0; }
 
-		/// <summary>Sets the spacing (twips) of the selected paragraphs, or the cursor's.</summary>
+		/// <summary>
+		/// Sets the spacing (twips) of the selected paragraphs, or the cursor's; it replaces any
+		/// automatic spacing before and after.
+		/// </summary>
 		public bool TerSetParaSpacing(int SpaceBefore, int SpaceAfter, int SpaceBetween, bool repaint)
 		{
 			int first = -1, last = -1;
 			if (!ParaRange(ref first, ref last)) return false;
-			for (int l = first; l <= last; l++) text[l].pfmt = DerivePara(text[l].pfmt, p => { p.SpaceBefore = SpaceBefore; p.SpaceAfter = SpaceAfter; p.SpaceBetween = SpaceBetween; });
+			for (int l = first; l <= last; l++) text[l].pfmt = DerivePara(text[l].pfmt, p => { p.SpaceBefore = SpaceBefore; p.SpaceAfter = SpaceAfter; p.SpaceBetween = SpaceBetween; p.flags &= ~(RTE_SPACE_BEFORE | RTE_SPACE_AFTER); });
 			TextChanged(repaint);
 			return true;
 		}
@@ -443,15 +446,15 @@ namespace CalvoTia.TE
 		}
 
 		/// <summary>
-		/// True when override ListOrId defines level 'level' itself; NumType and LevelText then get
-		/// that level's number type and text.
+		/// True when override ListOrId defines level 'level' itself. NumType and LevelText get the
+		/// number type and text of the level in force (the override's or its list's).
 		/// </summary>
 		public bool TerUsesListOrForFormatting(int ListOrId, int level, ref int NumType, ref string LevelText)
 		{
-			if (!ValidListOr(ListOrId) || level < 0 || level >= ListOr[ListOrId].LevelCount || ListOr[ListOrId].level[level] == null) return false;
-			StrListLevel lv = ListOr[ListOrId].level[level];
-			NumType = ToListNumType(lv.NumType); LevelText = ToListLevelText(lv.text);
-			return true;
+			StrListLevel lv = ListLevelOf(ListOrId, level);
+			if (lv != null) { NumType = ToListNumType(lv.NumType); LevelText = ToListLevelText(lv.text); }
+			else if (LevelText == null) LevelText = "";
+			return lv != null && level < ListOr[ListOrId].LevelCount && ListOr[ListOrId].level[level] != null;
 		}
 
 		/// <summary>A paragraph id in override ListOrId at level (0..8): use it with TerCreateParaIdEx.</summary>

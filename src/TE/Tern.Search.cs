@@ -74,7 +74,7 @@ namespace CalvoTia.TE
 					if (text[bl].cid != text[el].cid) continue;
 					int font = text[bl].cfmt[bc];
 					int before = LineColToPos(TotalLines, 0);
-					HilightType = 1; HilightBegRow = bl; HilightBegCol = bc; HilightEndRow = el; HilightEndCol = ec;
+					HilightType = 2; HilightBegRow = bl; HilightBegCol = bc; HilightEndRow = el; HilightEndCol = ec;
 					DeleteSelection();
 					int line = CurLine, col = CurCol;
 					InsertTextAt(ref line, ref col, with, font);
@@ -91,7 +91,7 @@ namespace CalvoTia.TE
 			int[] m = back ? found[found.Count - 1] : found[0];
 			PosToLineCol(m[0], out HilightBegRow, out HilightBegCol);
 			PosToLineCol(m[1], out HilightEndRow, out HilightEndCol);
-			HilightType = 1;
+			HilightType = 2;
 			if (back) { CurLine = HilightBegRow; CurCol = HilightBegCol; }
 			else { CurLine = HilightEndRow; CurCol = HilightEndCol; }
 			BufSize = m[1] - m[0];

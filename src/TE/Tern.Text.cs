@@ -22,7 +22,9 @@ namespace CalvoTia.TE
 		internal System.Collections.Generic.List<StrStory> stories = new System.Collections.Generic.List<StrStory> { new StrStory() };
 
 		/// <summary>True when the control runs without a window of its own (a server process).</summary>
-		public bool InServer { get { return !Environment.UserInteractive; } }
+		public bool InServer { get { return !Environment.UserInteractive && !HasDisplay; } }
+		// Mono answers UserInteractive false even on a desktop: there an X display stands for one.
+		static bool HasDisplay { get { return Environment.OSVersion.Platform == PlatformID.Unix && !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")); } }
 		/// <summary>True when the control has a window to paint in.</summary>
 		public bool UseWindow { get { return !InServer && IsHandleCreated; } }
 
@@ -97,12 +99,19 @@ namespace CalvoTia.TE
 			if ((ln.flags & ClsTe.PF_PAGE) != 0 || Array.IndexOf(ln.txt, PageChar, 0, ln.len) >= 0) flags |= LFLAG_PAGE;
 			if ((ln.flags & ClsTe.PF_HDR) != 0) flags |= LFLAG_HDR;
 			if ((ln.flags & ClsTe.PF_FTR) != 0) flags |= LFLAG_FTR;
-			for (int i = 0; i < ln.len; i++) if (ln.txt[i] == PICT_CHAR && ValidFont(ln.cfmt[i]) && TerFont[ln.cfmt[i]].PictType != 0) { flags |= LFLAG_PICT; break; }
+			for (int i = 0; i < ln.len; i++)
+				if (ln.txt[i] == PICT_CHAR && ValidFont(ln.cfmt[i]) && TerFont[ln.cfmt[i]].PictType != 0)
+				{
+					flags |= LFLAG_PICT;
+					int fr = TerFont[ln.cfmt[i]].FrameId;
+					if (fr > 0 && fr < TotalParaFrames && (ParaFrame[fr].flags & PFRAME_HTML_RULER) != 0) flags |= LFLAG_RULE;     // the mark of a rule
+				}
 			if (ln.cid > 0) flags |= LFLAG_TABLE;
 			if (ln.fid > 0) flags |= LFLAG_FRAME;
 			StrPara p = PfmtId[ln.pfmt];
 			if ((p.flags & BOX_TOP) != 0) flags |= LFLAG_BOX_TOP;
 			if ((p.flags & BOX_BOT) != 0) flags |= LFLAG_BOX_BOT;
+			if (end == 0 && (p.flags & (BOX_TOP | BOX_BOT)) != 0) flags |= LFLAG_RULE;    // an empty paragraph with a top or bottom line is an HTML rule
 			if (p.ListOrId > 0) flags |= LFLAG_LIST;
 			return flags;
 		}
@@ -200,10 +209,11 @@ namespace CalvoTia.TE
 			return Math.Min(sect, TotalSects - 1);
 		}
 
-		/// <summary>True when the line is part of the selection.</summary>
+		/// <summary>True when the line is part of the selection; with none, the cursor's line.</summary>
 		public bool TerLineSelected(int line)
 		{
-			if (HilightType == 0 || !ValidLine(line)) return false;
+			if (!ValidLine(line)) return false;
+			if (HilightType == 0) return line == CurLine;
 			int beg = Math.Min(HilightBegRow, HilightEndRow), end = Math.Max(HilightBegRow, HilightEndRow);
 			if (line < beg || line > end) return false;
 			// a selection ending at column 0 does not take in its last line
@@ -247,7 +257,7 @@ namespace CalvoTia.TE
 
 		// --- inserting text ---
 
-		// Inserts s at (line, col) in font; a ParaChar (or \r\n, \n) ends the paragraph there and
+		// Inserts s at (line, col) in font; a ParaChar (or \r\n, \r, \n) ends the paragraph there and
 		// the text goes on in a new line of the same paragraph format. line and col end after the text.
 		internal void InsertTextAt(ref int line, ref int col, string s, int font)
 		{
@@ -256,7 +266,7 @@ namespace CalvoTia.TE
 			{
 				char c = s[i];
 				if (c == '\n' && i > 0 && s[i - 1] == '\r') continue;
-				if (c == ParaChar || c == '\n' || c == PageChar || c == SectChar)
+				if (c == ParaChar || c == '\r' || c == '\n' || c == PageChar || c == SectChar)
 				{
 					SplitLine(line, col, font);
 					if (c == PageChar) text[line].flags |= ClsTe.PF_PAGE;
@@ -333,7 +343,7 @@ namespace CalvoTia.TE
 		/// <summary>
 		/// Inserts text at the cursor in font (-1: the current font); a paragraph break in the text
 		/// ends the paragraph. ParaId (-1: unchanged) becomes the format of the paragraphs the text
-		/// goes into.
+		/// goes into (text that ends in a break leaves the paragraph after it as it was).
 		/// </summary>
 		public bool TerInsertText(string InsText, int font, int ParaId, bool repaint)
 		{
@@ -342,7 +352,8 @@ namespace CalvoTia.TE
 			if (font < 0) font = TerGetEffectiveFont();
 			int line = CurLine, col = Math.Min(CurCol, LineEndCol(CurLine)), first = line;
 			InsertTextAt(ref line, ref col, InsText, font);
-			if (ParaId >= 0 && ParaId < TotalPfmts) for (int l = first; l <= line; l++) text[l].pfmt = ParaId;
+			int last = col == 0 && line > first ? line - 1 : line;
+			if (ParaId >= 0 && ParaId < TotalPfmts) for (int l = first; l <= last; l++) text[l].pfmt = ParaId;
 			CurLine = line; CurCol = col;
 			TextChanged(repaint);
 			return true;
@@ -445,24 +456,28 @@ namespace CalvoTia.TE
 
 		// --- fonts ---
 
-		/// <summary>A font's face, point size and style bits.</summary>
+		/// <summary>A font's face, point size and style bits (a picture's also its picture flags, PICTF_...).</summary>
 		public bool GetFontInfo(int font, out string TypeFace, out int PointSize, out int style)
 		{
 			TypeFace = ""; PointSize = style = 0;
 			if (!ValidFont(font)) return false;
 			StrFont f = TerFont[font];
-			TypeFace = f.TypeFace; PointSize = f.TwipsSize / 20; style = f.style;
+			TypeFace = f.TypeFace; PointSize = f.TwipsSize / 20; style = FontStyleBits(f);
 			return true;
 		}
 
-		/// <summary>A font's face, size in twips and style bits.</summary>
+		/// <summary>A font's face, size in twips and style bits (a picture's also its picture flags).</summary>
 		public bool GetFontInfo2(int font, ref string TypeFace, ref int TwipsSize, ref int style)
 		{
 			if (!ValidFont(font)) return false;
 			StrFont f = TerFont[font];
-			TypeFace = f.TypeFace; TwipsSize = f.TwipsSize; style = f.style;
+			TypeFace = f.TypeFace; TwipsSize = f.TwipsSize; style = FontStyleBits(f);
 			return true;
 		}
+
+		// The style bits the font calls answer: a picture or control adds PICTF_PICT and the flags
+		// TerSetPictInfo gave it (PICTF_LINK inside a link).
+		static int FontStyleBits(StrFont f) { return f.PictType != 0 ? f.style | f.PictFlags | PICTF_PICT : f.style; }
 
 		/// <summary>A font's text and background colours.</summary>
 		public bool TerGetTextColor(int font, out Color TextColor, out Color BkColor)
@@ -781,7 +796,7 @@ namespace CalvoTia.TE
 				}
 			LinkText = sb.ToString();
 			code = FieldCodes[TerFont[text[bl].cfmt[bc]].FieldCode];
-			if (ShowCode) { HilightType = 1; HilightBegRow = bl; HilightBegCol = bc; HilightEndRow = el; HilightEndCol = ec; Invalidate(); }
+			if (ShowCode) { HilightType = 2; HilightBegRow = bl; HilightBegCol = bc; HilightEndRow = el; HilightEndCol = ec; Invalidate(); }
 			return true;
 		}
 

@@ -64,7 +64,7 @@ namespace CalvoTia.TE
 
 		// TerGetLineInfo's and TerGetLineParam(line, 1)'s line flags
 		public const int LFLAG_PARA = 0x1, LFLAG_CELL = 0x2, LFLAG_PARA_FIRST = 0x4, LFLAG_SECT = 0x8, LFLAG_PAGE = 0x10, LFLAG_HDR = 0x20, LFLAG_FTR = 0x40;
-		public const int LFLAG_PICT = 0x80, LFLAG_TABLE = 0x100, LFLAG_BOX_TOP = 0x200, LFLAG_BOX_BOT = 0x400, LFLAG_ROW = 0x800, LFLAG_FRAME = 0x1000, LFLAG_LIST = 0x2000;
+		public const int LFLAG_PICT = 0x80, LFLAG_RULE = 0x100, LFLAG_BOX_TOP = 0x200, LFLAG_BOX_BOT = 0x400, LFLAG_ROW = 0x800, LFLAG_FRAME = 0x1000, LFLAG_LIST = 0x2000, LFLAG_TABLE = 0x4000;
 		// TerLineInfoFlags: what the line ends with
 		public const int INFO_PARA = 0x1, INFO_SECT = 0x2, INFO_PAGE = 0x4, INFO_EMPTY = 0x8, INFO_CELL = 0x10, INFO_ROW = 0x20;
 		// TerGetLineParam(line, 2): the paragraph's kind
