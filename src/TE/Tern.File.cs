@@ -24,7 +24,9 @@ namespace CalvoTia.TE
 			bool ok;
 			if ((TerFlags4 & ClsTe.TFLAG4_HTML_INPUT) != 0)
 			{
-				// HTML goes through the HTML add-on, which builds the document with the control's calls
+				// HTML goes through the HTML add-on, which builds the document with the control's calls;
+				// the frame windows of an earlier frame set go first
+				if (HtmlAddOn != null) HtmlAddOn.HtsClearWindow();
 				InitDocument();
 				ok = Html().HtsReadFromTer(true, file, null, null);
 				if (!ok) InitDocument();
