@@ -26,7 +26,8 @@ namespace CalvoTia.HT
 		internal hc.ClsFrame frame = new hc.ClsFrame().init();
 
 		// The document.
-		internal string FileName = "", DocTitle = "", LinkBase = "", DefBasePictFile = "", BkndPictFile = "", DownloadDir = "", ProjectDir = "", RelativeFolder = "", SrcTagDir = "";
+		// DefBasePictFile "HTS_": pictures a write saves go beside the HTML file (its name and "_")
+		internal string FileName = "", DocTitle = "", LinkBase = "", DefBasePictFile = "HTS_", BkndPictFile = "", DownloadDir = "", ProjectDir = "", RelativeFolder = "", SrcTagDir = "";
 		internal bool IsHtmlFile, InViewMode, InRtfToHtml, InDrawEval;
 		internal int HtsFlags, HtsFlags2, HtsFlags3, HtsOpFlags, UsfList, LastError, PictCount, InitAlign;
 		internal char ParaChar = (char)21;

@@ -95,9 +95,20 @@ namespace CalvoTia.TE
 		{
 			if (OutputFormat == 4)
 			{
-				// HTML (and its pictures beside it) is written by the HTML add-on
-				string html;
-				if (!Html().HtsSaveFromTer(true, file, out html, null)) return false;
+				// HTML (and its pictures beside it) is written by the HTML add-on. It names the
+				// pictures after the file it is given and links them by those names, so it writes
+				// in the file's folder: the links then hold the names alone.
+				string html, cwd = Environment.CurrentDirectory;
+				bool ok;
+				try
+				{
+					string full = Path.GetFullPath(file);
+					Environment.CurrentDirectory = Path.GetDirectoryName(full);
+					ok = Html().HtsSaveFromTer(true, Path.GetFileName(full), out html, null);
+				}
+				catch (Exception) { ok = false; }
+				finally { Environment.CurrentDirectory = cwd; }
+				if (!ok) return false;
 				DocName = file;
 				modified = false;
 				return true;

@@ -18,6 +18,9 @@ namespace CalvoTia.TE
 		public int[] RowY, RowHeight, RowAscent; // row top from the line's y, its height (line spacing included), its baseline from the row top
 		public float[] cx, cw;                   // x of each character from the line's x (alignment and tabs applied), and its width
 		public char[] leader;                    // the leader character of each tab (null when no tab has one)
+		public string bullet;                    // the bullet or number drawn in the first-line indent (null when none)
+		public int BulletFont;                   // its font
+		public float BulletX;                    // its x from the line's x
 	}
 
 	/// <summary>
@@ -295,6 +298,17 @@ namespace CalvoTia.TE
 			float wrapRight = Wrapping || ln.cid > 0 ? right : float.MaxValue;	// table cells wrap to their width always
 			float[] cx = L.cx, cw = L.cw;
 			MeasureLine(ln, cw);
+			int bf;
+			string bt = ParaBullet(l, p, out bf);
+			if (bt != null)
+			{
+				// the bullet sits at the first-line indent; the text follows at the left indent, or
+				// after the bullet and a gap when the hanging indent has no room for it
+				float bw = Advances(bf, bt)[bt.Length - 1];
+				L.bullet = bt; L.BulletFont = bf; L.BulletX = first;
+				int after = first + (int)Math.Ceiling(bw) + TwX(120);
+				first = after <= left ? left : after;
+			}
 
 			// wrap into rows at break opportunities; a word wider than the row breaks anywhere
 			int i = 0;
@@ -399,11 +413,38 @@ namespace CalvoTia.TE
 					}
 				}
 				if (shift != 0) for (int k = rs; k < re; k++) cx[k] += shift;
+				if (r == 0) L.BulletX += shift;
 				if (last >= 0) DocWidth = Math.Max(DocWidth, x + (int)Math.Ceiling(cx[last] + cw[last]));
 			}
 			ln.height = ry + TwY(p.SpaceAfter);
 			ln.ascent = L.RowY[0] + L.RowAscent[0];
 			return ln.height;
+		}
+
+		// The bullet or number that line l shows in front of its text: a paragraph's first line in
+		// a list (or with the bullet flag) that has no number text of its own (FIELD_LIST_TEXT).
+		// font gets the font to draw it in: the list level's, else the text's.
+		internal string ParaBullet(int l, StrPara p, out int font)
+		{
+			font = 0;
+			if ((p.ListOrId <= 0 && p.BltId <= 0 && (p.flags & PARA_BULLET) == 0) || HasListText(l)) return null;
+			if (l > 0 && text[l - 1].len > 0 && !IsLineEnd(text[l - 1].txt[text[l - 1].len - 1])) return null;
+			string s = BulletText(l), shown = s.Length == 1 ? BulletShown(s[0]) : s.Length == 0 ? "\u2022" : s;
+			StrListLevel lv = ListLevelOf(p.ListOrId, p.ListLvl);
+			StrLine ln = text[l];
+			// a bullet turned into its Unicode character is drawn in the text's font
+			font = lv != null && lv.FontId > 0 && ValidFont(lv.FontId) && shown == s ? lv.FontId : ln.len > 0 ? ln.cfmt[0] : 0;
+			if (font < 0 || font >= FontKey.Length || FontKey[font] == null) font = 0;
+			return shown;
+		}
+
+		// A bullet character as shown: the add-on's codes (3 a square, 1 and 2 the default bullet)
+		// and the symbol fonts' private codes become the Unicode characters.
+		static string BulletShown(char c)
+		{
+			if (c == 3 || c == 0xF0A7 || c == 0xF0A8) return "\u25AA";
+			if (c < ' ' || c >= 0xF000) return "\u2022";
+			return c.ToString();
 		}
 
 		// A cell's depth in nested tables (0 for a top-level cell), by its parent chain.

@@ -234,6 +234,12 @@ namespace CalvoTia.TE
 				int top = ln.y + L.RowY[r], h = L.RowHeight[r];
 				if (top >= clip.Bottom || top + h <= clip.Top) continue;
 				float bas = top + L.RowAscent[r];
+				if (r == 0 && L.bullet != null && FontMets[L.BulletFont] != null)
+				{
+					StrFont bf = TerFont[L.BulletFont];
+					using (var b = new SolidBrush(IsAutoColor(bf.TextColor) ? ForeColor : bf.TextColor))
+						gr.DrawString(L.bullet, bf.font, b, ln.x + L.BulletX, bas - FontMets[L.BulletFont].DrawBase, TypoFmt);
+				}
 				for (int i = L.RowStart[r], re = L.RowStart[r + 1]; i < re; )
 				{
 					float x = ln.x + L.cx[i];

@@ -22,7 +22,10 @@ namespace CalvoTia.TE
 		/// <summary>The editor's state at the cursor line.</summary>
 		public bool GetTerFields(ref StrTerField f) { return GetTerFieldsAlt(ref f, CurLine); }
 
-		/// <summary>The editor's state with 'line' standing for the cursor line (the cursor column kept within it).</summary>
+		/// <summary>
+		/// The editor's state with 'line' standing for the cursor line (the cursor column kept
+		/// within it). A paragraph in a list has the bullet flag (PARA_BULLET) in ParaFlags.
+		/// </summary>
 		public bool GetTerFieldsAlt(ref StrTerField f, int line)
 		{
 			if (!ValidLine(line)) return false;
@@ -33,7 +36,7 @@ namespace CalvoTia.TE
 			f.TotalLines = TotalLines; f.LineLen = ln.len; f.TotalFonts = TotalFonts; f.TotalPfmts = TotalPfmts; f.TotalPages = TotalPages; f.CurPage = CurPage;
 			f.text = new char[ln.len]; Array.Copy(ln.txt, f.text, ln.len);
 			f.font = new int[ln.len]; Array.Copy(ln.cfmt, f.font, ln.len);
-			f.pfmt = ln.pfmt; f.ParaFlags = p.flags; f.ParaLeftIndent = p.LeftIndent; f.ParaRightIndent = p.RightIndent; f.ParaFirstIndent = p.FirstIndent;
+			f.pfmt = ln.pfmt; f.ParaFlags = p.flags | (p.ListOrId > 0 || p.BltId > 0 ? PARA_BULLET : 0); f.ParaLeftIndent = p.LeftIndent; f.ParaRightIndent = p.RightIndent; f.ParaFirstIndent = p.FirstIndent;
 			f.ParaSpaceBefore = p.SpaceBefore; f.ParaSpaceAfter = p.SpaceAfter; f.ParaSpaceBetween = p.SpaceBetween;
 			f.ParaCellId = ln.cid; f.ParaFrameId = ln.fid != 0 ? ln.fid : p.ParaFrameId; f.ParaAuxId = p.AuxId;
 			f.HilightType = HilightType; f.HilightBegRow = HilightBegRow; f.HilightBegCol = HilightBegCol; f.HilightEndRow = HilightEndRow; f.HilightEndCol = HilightEndCol;
@@ -302,6 +305,7 @@ namespace CalvoTia.TE
 				int n = 0, j = i + 1;
 				if (s[i] == '~' || s[i] == '%') { while (j < s.Length && char.IsDigit(s[j])) n = n * 10 + s[j++] - '0'; }
 				if (n > 0 && (s[i] == '%' || (j < s.Length && s[j] == '~'))) { t[k++] = (char)Math.Min(n - 1, 8); i = s[i] == '~' ? j : j - 1; }
+				else if (s[i] < 9) t[k++] = s[i] == 3 ? '\uF0A7' : '\u2022';     // a bullet code (3 a square), which the model's text would take for a level's number
 				else t[k++] = s[i];
 			}
 			t[0] = (char)(k - 1);
@@ -622,7 +626,13 @@ namespace CalvoTia.TE
 				StrPara p = PfmtId[text[l].pfmt];
 				if (p.ListOrId <= 0 && p.BltId <= 0) continue;
 				string b = bullets[l - first];
-				if (!string.IsNullOrEmpty(b))
+				if (HasListText(l))
+				{
+					// the reader's number text is there already: it becomes plain text
+					for (int i = 0; i < text[l].len && TerFont[text[l].cfmt[i]].FieldId == FIELD_LIST_TEXT; i++)
+						text[l].cfmt[i] = DeriveFont(text[l].cfmt[i], f => f.FieldId = 0);
+				}
+				else if (!string.IsNullOrEmpty(b))
 				{
 					StrListLevel lv = ListLevelOf(p.ListOrId, p.ListLvl);
 					int font = lv != null && ValidFont(lv.FontId) && lv.FontId > 0 ? lv.FontId : text[l].cfmt[0];
@@ -633,6 +643,13 @@ namespace CalvoTia.TE
 			}
 			TextChanged(repaint);
 			return true;
+		}
+
+		// Does line l begin with number text a reader put there (FIELD_LIST_TEXT)?
+		internal bool HasListText(int l)
+		{
+			StrLine ln = text[l];
+			return ln.len > 0 && ValidFont(ln.cfmt[0]) && TerFont[ln.cfmt[0]].FieldId == FIELD_LIST_TEXT;
 		}
 
 		// --- style search ---

@@ -487,7 +487,10 @@ namespace CalvoTia.TE
 		{
 			int c = CellArg(CellId);
 			Color[] b = c > 0 ? cell[c].BorderColor : new[] { CLR_AUTO, CLR_AUTO, CLR_AUTO, CLR_AUTO };
-			left = b[0]; right = b[1]; top = b[2]; bot = b[3];
+			// an automatic colour is handed as the black it is drawn in
+			Color[] k = new Color[4];
+			for (int s = 0; s < 4; s++) k[s] = b[s].IsEmpty || b[s].ToArgb() == CLR_AUTO.ToArgb() ? CLR_BLACK : b[s];
+			left = k[0]; right = k[1]; top = k[2]; bot = k[3];
 			return c > 0;
 		}
 

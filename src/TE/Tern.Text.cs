@@ -403,6 +403,7 @@ namespace CalvoTia.TE
 			if (ParaFID > 0) text[line].fid = ParaFID;
 			int col = LineEndCol(line);
 			if (col == 0 && text[line].len > 0 && ValidFont(font) && TerFont[font].PictType == 0) text[line].cfmt[0] = font;   // the empty paragraph's mark takes the text's font
+			if (ValidFont(font) && TerFont[font].PictType != 0) AppText = AppText.Replace('\u0018', PICT_CHAR);   // the add-on's placeholder of a picture or control
 			InsertTextAt(ref line, ref col, AppText, font);
 			TextChanged(repaint);
 			return true;
@@ -476,8 +477,9 @@ namespace CalvoTia.TE
 		}
 
 		// The style bits the font calls answer: a picture or control adds PICTF_PICT and the flags
-		// TerSetPictInfo gave it (PICTF_LINK inside a link).
-		static int FontStyleBits(StrFont f) { return f.PictType != 0 ? f.style | f.PictFlags | PICTF_PICT : f.style; }
+		// TerSetPictInfo gave it (PICTF_LINK inside a link); as PICTF_PICT is ULINED's bit, a
+		// double underline is answered as an underline.
+		static int FontStyleBits(StrFont f) { return f.PictType != 0 ? f.style | f.PictFlags | PICTF_PICT : (f.style & ULINED) != 0 ? (f.style & ~ULINED) | ULINE : f.style; }
 
 		/// <summary>A font's text and background colours.</summary>
 		public bool TerGetTextColor(int font, out Color TextColor, out Color BkColor)

@@ -74,7 +74,9 @@ namespace CalvoTia.TE
 
 		// Field ids (StrFont.FieldId)
 		public const int FIELD_INPUT = 2, FIELD_HLINK = 14;
-		internal const int FIELD_LIST_TEXT = 1000;     // the number text a reader put in front of a list paragraph
+		// the number text a reader put in front of a list paragraph: a field whose text the HTML
+		// add-on does not write (it writes the list itself)
+		internal const int FIELD_LIST_TEXT = 15;
 
 		// The list number types of the list calls (the RTF \levelnfc numbers).
 
