@@ -199,6 +199,15 @@ namespace CalvoTia.TE
 		// After the document changed as a whole: lay it out again and show it.
 		internal void DocumentChanged()
 		{
+			// text appended last may have left the last line open; the document ends with a body paragraph
+			int last = TotalLines - 1;
+			if (last >= 0 && IsOpenLine(last))
+			{
+				int font = text[last].len > 0 ? text[last].cfmt[text[last].len - 1] : 0;
+				InsertChar(last, text[last].len, text[last].cid > 0 ? CellChar : ParaChar, font);
+				text[last].flags |= ClsTe.PF_PARA;
+			}
+			if (last >= 0 && (text[last].cid != 0 || text[last].fid != 0)) AppendLine(new char[] { ParaChar }, new int[1], 0, 0);
 			CurLine = CurCol = 0;
 			TerRepaginate(true);
 		}

@@ -67,7 +67,8 @@ namespace CalvoTia.TE
 			int n = LineText.Length, OldEnd = LineEndCol(line);
 			char term = OldEnd < ln.len ? ln.txt[OldEnd] : (char)0;
 			int TermFont = OldEnd < ln.len ? ln.cfmt[OldEnd] : (ln.len > 0 ? ln.cfmt[ln.len - 1] : 0);
-			bool AddTerm = term != 0 && (n == 0 || !IsLineEnd(LineText[n - 1]));
+			// the document's last line keeps no terminator when the text has none (appending goes on there)
+			bool AddTerm = term != 0 && (n == 0 || !IsLineEnd(LineText[n - 1])) && line != TotalLines - 1;
 			int len = n + (AddTerm ? 1 : 0);
 			var txt = new char[Math.Max(len, 1)];
 			var cfmt = new int[txt.Length];
@@ -80,7 +81,7 @@ namespace CalvoTia.TE
 			if (AddTerm) { txt[n] = term; cfmt[n] = n > 0 && fonts == null ? TermFont : (n > 0 ? cfmt[n - 1] : TermFont); }
 			if (ln.tag != null) Array.Resize(ref ln.tag, txt.Length);
 			ln.txt = txt; ln.cfmt = cfmt; ln.len = len;
-			if (len > 0 && txt[len - 1] == ParaChar) ln.flags |= ClsTe.PF_PARA;
+			if (len > 0 && IsLineEnd(txt[len - 1])) ln.flags |= ClsTe.PF_PARA; else ln.flags &= ~ClsTe.PF_PARA;
 			modified = true;
 			return true;
 		}
@@ -266,6 +267,17 @@ namespace CalvoTia.TE
 			{
 				char c = s[i];
 				if (c == '\n' && i > 0 && s[i - 1] == '\r') continue;
+				if (IsOpenLine(line) && col == text[line].len && (c == ParaChar || c == '\r' || c == '\n' || c == PageChar || c == SectChar || c == CellChar))
+				{
+					// the open last line ends here; text after it opens the next line
+					StrLine ln = text[line];
+					InsertChar(line, col, c == CellChar ? CellChar : ParaChar, font);
+					ln.flags |= ClsTe.PF_PARA | (c == PageChar ? ClsTe.PF_PAGE : 0) | (c == SectChar ? ClsTe.PF_SECTION : 0);
+					int rest = i + 1 < s.Length && c == '\r' && s[i + 1] == '\n' ? i + 2 : i + 1;
+					if (rest < s.Length) { OpenLineAfter(line); line++; col = 0; }
+					else col = ln.len;
+					continue;
+				}
 				if (c == ParaChar || c == '\r' || c == '\n' || c == PageChar || c == SectChar)
 				{
 					SplitLine(line, col, font);
@@ -296,6 +308,18 @@ namespace CalvoTia.TE
 				col++;
 			}
 			modified = true;
+		}
+
+		// A line without its terminator: the document's last line while text is appended to it.
+		internal bool IsOpenLine(int line) { return text[line].len == 0 || !IsLineEnd(text[line].txt[text[line].len - 1]); }
+
+		// Adds an open line after 'line' in its paragraph format, cell and frame.
+		internal void OpenLineAfter(int line)
+		{
+			InsertLines(line + 1, 1);
+			StrLine a = text[line], b = text[line + 1];
+			b.pfmt = a.pfmt; b.cid = a.cid; b.fid = a.fid; b.flags = a.flags & (ClsTe.PF_HDR | ClsTe.PF_FTR | ClsTe.PF_FIRST_HDR | ClsTe.PF_FIRST_FTR);
+			for (int t = 1; t < TotalCharTags; t++) if (CharTag[t].line > line) CharTag[t].line++;
 		}
 
 		internal void InsertChar(int line, int col, char c, int font)
@@ -391,13 +415,21 @@ namespace CalvoTia.TE
 					}
 				}
 			}
-			if (line < 0 && CellId > 0) for (int l = TotalLines - 1; l >= 0; l--) if (text[l].cid == CellId && text[l].txt[text[l].len - 1] != RowChar) { line = l; break; }
+			if (line < 0 && CellId > 0) for (int l = TotalLines - 1; l >= 0; l--) if (text[l].cid == CellId && (text[l].len == 0 || text[l].txt[text[l].len - 1] != RowChar)) { line = l; break; }
 			if (line < 0)
 			{
+				// the text goes on at the end of the document: on its open last line, or in a
+				// line of its own after the last paragraph, table or frame (the empty paragraph
+				// of a new document takes it)
 				line = TotalLines - 1;
-				// text after a table or a frame starts a paragraph of its own
-				if (text[line].cid != CellId || (ParaFID == 0 && text[line].fid != 0) || text[line].txt[text[line].len - 1] == RowChar)
-					line = AppendLine(new char[] { ParaChar }, new int[] { ValidFont(font) ? font : 0 }, text[line].pfmt, CellId);
+				bool fresh = TotalLines == 1 && text[0].len == 1 && text[0].txt[0] == ParaChar && text[0].cid == CellId && text[0].fid == ParaFID;
+				if (fresh) { text[0].len = 0; text[0].flags &= ~ClsTe.PF_PARA; }
+				else if (!IsOpenLine(line) || text[line].cid != CellId || (ParaFID == 0 && text[line].fid != 0))
+				{
+					OpenLineAfter(line);
+					line++;
+					text[line].cid = CellId; text[line].fid = ParaFID; text[line].flags = 0;
+				}
 			}
 			if (ParaId >= 0 && ParaId < TotalPfmts) text[line].pfmt = ParaId;
 			if (ParaFID > 0) text[line].fid = ParaFID;
