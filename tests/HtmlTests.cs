@@ -37,7 +37,7 @@ namespace CalvoTia.Tests
 
 		const string Doc = @"{\rtf1\ansi\deff0{\fonttbl{\f0 Times New Roman;}{\f1 Arial;}}
 {\*\listtable{\list\listtemplateid7{\listlevel\levelnfc23\levelstartat1{\leveltext\'01\u8226 ?;}{\levelnumbers;}\fi-360\li720}\listid5}}{\*\listoverridetable{\listoverride\listid5\listoverridecount0\ls1}}
-\pard\b\f1\fs36 {\*\bkmkstart top}Heading\par
+\pard\outlinelevel0\b\f1\fs36 {\*\bkmkstart top}Heading\par
 \pard\plain\f0\fs24 Text with a {\field{\*\fldinst HYPERLINK \\l ""top""}{\fldrslt link}} here.\par
 \pard\ls1\ilvl0\fi-360\li720 {\listtext \u8226 ?\tab}Apple\par\pard\ls1\ilvl0\fi-360\li720 {\listtext \u8226 ?\tab}Pear\par
 \pard\trowd\clbrdrt\brdrs\brdrw10\clbrdrl\brdrs\brdrw10\clbrdrb\brdrs\brdrw10\clbrdrr\brdrs\brdrw10\cellx3000\clbrdrt\brdrs\brdrw10\clbrdrl\brdrs\brdrw10\clbrdrb\brdrs\brdrw10\clbrdrr\brdrs\brdrw10\cellx6000\pard\intbl A\cell B\cell\row
@@ -73,6 +73,7 @@ namespace CalvoTia.Tests
 			string file = SaveHtml(RtfReaderTests.Read(Doc), "doc.htm");
 			string html = File.ReadAllText(file);
 			Assert.Contains("<b>Heading</b>", html);
+			Assert.Contains("<h1>", html);
 			// the list is a list, its number text is not written as text
 			Assert.Equal(1, Count(html, "<ul"));
 			Assert.Equal(2, Count(html, "<li"));

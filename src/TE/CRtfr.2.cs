@@ -253,7 +253,12 @@ namespace CalvoTia.TE
 					return;
 				case "s": case "cs": case "ds": case "ts":
 					if (g.dest == DEST_STYLESHEET) { g.StyleNo = p; DestText.Length = 0; g.StyleIsChar = word == "cs"; }
-					else if (word == "s") { int slot; g.ParaStyle = StyleSlots.TryGetValue(p, out slot) ? slot : 0; }
+					else if (word == "s")
+					{
+						int slot;
+						g.ParaStyle = StyleSlots.TryGetValue(p, out slot) ? slot : 0;
+						if (g.OutlineLevel == 0) g.OutlineLevel = e.StyleId[g.ParaStyle].OutlineLevel;
+					}
 					return;
 				case "fcharset": g.CharSet = p; return;
 
@@ -306,7 +311,7 @@ namespace CalvoTia.TE
 				case "pard":
 					g.LeftIndent = g.RightIndent = g.FirstIndent = g.SpaceBefore = g.SpaceAfter = g.SpaceBetween = g.LineSpacing = 0;
 					g.flags = 0; g.pflags = 0; g.ParShading = 0; g.ParaBkColor = CLR_WHITE; g.ParaBorderColor = CLR_AUTO; g.tab = new StrTab(); g.ParaStyle = 0;
-					g.InTable = false; g.TableDepth = 1; g.BorderSide = 0; g.keepn = false; g.RtfLs = g.ListLvl = 0;
+					g.InTable = false; g.TableDepth = 1; g.BorderSide = 0; g.keepn = false; g.RtfLs = g.ListLvl = 0; g.OutlineLevel = 0;
 					g.FrmFlags = 0; g.ParaFrameInfo = new StrParaFrameInfo();
 					return;
 				case "ql": g.flags &= ~(RTE_CENTER_JUSTIFIED | RTE_RIGHT_JUSTIFIED | RTE_JUSTIFIED); return;
@@ -321,6 +326,7 @@ namespace CalvoTia.TE
 				case "sl": g.SpaceBetween = p; return;
 				case "slmult": g.LineSpacing = p; return;
 				case "pagebb": g.flags |= PARA_PAGE_BREAK_BEFORE; return;
+				case "outlinelevel": g.OutlineLevel = p + 1; return;       // heading level, 1 the top
 				case "keep": g.flags |= PARA_KEEP; return;
 				case "keepn": g.flags |= PARA_KEEP_NEXT; return;
 				case "tqr": g.TabType = 2; return;
@@ -500,6 +506,9 @@ namespace CalvoTia.TE
 			var s = new StrStyleId { InUse = true, name = name, type = g.StyleIsChar ? 1 : 0, TypeFace = FontFace(g.FontNo), TwipsSize = g.PointSize2 * 10, style = g.style, TextColor = g.TextColor };
 			s.LeftIndentTwips = g.LeftIndent; s.RightIndentTwips = g.RightIndent; s.FirstIndentTwips = g.FirstIndent;
 			s.SpaceBefore = g.SpaceBefore; s.SpaceAfter = g.SpaceAfter; s.SpaceBetween = g.SpaceBetween; s.ParaFlags = g.flags; s.RtfSID = g.StyleNo;
+			// a heading style gives its paragraphs their outline level
+			int level;
+			s.OutlineLevel = g.OutlineLevel > 0 ? g.OutlineLevel : name.StartsWith("heading ", StringComparison.OrdinalIgnoreCase) && int.TryParse(name.Substring(8), out level) ? level : 0;
 			e.StyleId[id] = s;
 		}
 
@@ -750,7 +759,7 @@ namespace CalvoTia.TE
 			{
 				LeftIndent = g.LeftIndent, RightIndent = g.RightIndent, FirstIndent = g.FirstIndent, SpaceBefore = g.SpaceBefore, SpaceAfter = g.SpaceAfter,
 				SpaceBetween = g.SpaceBetween, LineSpacing = g.LineSpacing, flags = g.flags | (True(HdrFtr & ClsTe.PF_HDR) ? PARA_HDR : 0) | (True(HdrFtr & ClsTe.PF_FTR) ? PARA_FTR : 0), shading = g.ParShading, BkColor = g.ParaBkColor, BorderColor = g.ParaBorderColor,
-				StyId = g.ParaStyle, TabId = g.tab.count > 0 ? e.GetTabId(g.tab) : 0, ListOrId = ListOrSlot(g.RtfLs), ListLvl = g.ListLvl
+				StyId = g.ParaStyle, TabId = g.tab.count > 0 ? e.GetTabId(g.tab) : 0, ListOrId = ListOrSlot(g.RtfLs), ListLvl = g.ListLvl, OutlineLevel = g.OutlineLevel
 			};
 			return e.GetParaId(p);
 		}

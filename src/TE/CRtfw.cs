@@ -179,6 +179,7 @@ namespace CalvoTia.TE
 			if (p.SpaceAfter != 0) o.Append(@"\sa").Append(p.SpaceAfter);
 			if (p.SpaceBetween != 0) o.Append(@"\sl").Append(p.SpaceBetween).Append(@"\slmult").Append(p.LineSpacing);
 			if ((p.flags & PARA_PAGE_BREAK_BEFORE) != 0) o.Append(@"\pagebb");
+			if (p.OutlineLevel > 0) o.Append(@"\outlinelevel").Append(p.OutlineLevel - 1);
 			if ((p.flags & PARA_KEEP) != 0) o.Append(@"\keep");
 			if ((p.flags & PARA_KEEP_NEXT) != 0) o.Append(@"\keepn");
 			if ((p.flags & BOX_TOP) != 0) o.Append(@"\brdrt\brdrs");
