@@ -460,7 +460,7 @@ namespace CalvoTia.TE
 					StrListLevel o = XmlListLevel(numId, c, out ol, out os);
 					int n = c <= lvl ? Math.Max(count[c], os) : os;
 					int type = o == null || True(lev.flags & 0x0008) ? NUMBER_ARABIC : o.NumType;
-					sb.Append(FormatListNumber(n, type));
+					sb.Append(Tern.FormatListNumber(n, type));
 				}
 				else sb.Append(SymbolChar(c));
 			}
@@ -483,38 +483,6 @@ namespace CalvoTia.TE
 				case 0x71: return '\u25A1';
 				default: return '\u2022';
 			}
-		}
-
-		static string FormatListNumber(int n, int type)
-		{
-			switch (type)
-			{
-				case NUMBER_NONE: case NUMBER_BULLET: return "";
-				case NUMBER_UPPER_ROMAN: return Roman(n);
-				case NUMBER_LOWER_ROMAN: return Roman(n).ToLowerInvariant();
-				case NUMBER_UPPER_LETTER: return Letters(n);
-				case NUMBER_LOWER_LETTER: return Letters(n).ToLowerInvariant();
-				case NUMBER_ARABIC_DB: return n.ToString("00");
-				case NUMBER_ORD: return n + (n % 100 / 10 == 1 ? "th" : n % 10 == 1 ? "st" : n % 10 == 2 ? "nd" : n % 10 == 3 ? "rd" : "th");
-				default: return n.ToString();
-			}
-		}
-
-		static string Roman(int n)
-		{
-			if (n <= 0 || n > 3999) return n.ToString();
-			int[] v = { 1000, 900, 500, 400, 100, 90, 50, 40, 10, 9, 5, 4, 1 };
-			string[] s = { "M", "CM", "D", "CD", "C", "XC", "L", "XL", "X", "IX", "V", "IV", "I" };
-			var sb = new StringBuilder();
-			for (int i = 0; i < v.Length; i++) while (n >= v[i]) { sb.Append(s[i]); n -= v[i]; }
-			return sb.ToString();
-		}
-
-		// 1 A, 26 Z, 27 AA, 28 BB (letters repeat, as word processors count)
-		static string Letters(int n)
-		{
-			if (n <= 0) return n.ToString();
-			return new string((char)('A' + (n - 1) % 26), (n - 1) / 26 + 1);
 		}
 
 		/// <summary>

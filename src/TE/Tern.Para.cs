@@ -516,7 +516,8 @@ namespace CalvoTia.TE
 		{
 			switch (NumType)
 			{
-				case NUMBER_NONE: return "";
+				case NUMBER_NONE: case NUMBER_BULLET: return "";
+				case NUMBER_ARABIC_DB: return n.ToString("00");
 				case NUMBER_UPPER_ROMAN: return Roman(n);
 				case NUMBER_LOWER_ROMAN: return Roman(n).ToLowerInvariant();
 				case NUMBER_UPPER_LETTER: return Letters(n);
