@@ -66,6 +66,7 @@ namespace CalvoTia.Tests
 			string xml;
 			Tern back = SaveAndRead(t, out xml);
 			Assert.Contains("w:bookmarkStart w:id=\"0\" w:name=\"top\"", xml);
+			Assert.Equal("top", back.CharTag[back.text[0].tag[0]].name);
 			Assert.Equal("web up", back.LineText(0));
 			Assert.Equal("HYPERLINK \"http://example.com/a\"", back.FieldCodes[back.TerFont[back.text[0].cfmt[0]].FieldCode]);
 			Assert.Equal("HYPERLINK \"#top\"", back.FieldCodes[back.TerFont[back.text[0].cfmt[4]].FieldCode]);

@@ -569,7 +569,7 @@ namespace CalvoTia.TE
 		}
 
 		// A bookmark is a character tag on the next character to be read.
-		void AddBookmark(string name)
+		internal void AddBookmark(string name)
 		{
 			if (name.Length == 0) return;
 			int t = e.GetCharTagSlot();

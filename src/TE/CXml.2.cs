@@ -928,6 +928,13 @@ namespace CalvoTia.TE
 				return DoXmlParaFmt(rtf, begin, ele, EleLen);
 			}
 
+			// a bookmark names the character that follows it
+			if (XmlCmp(ele, EleLen, "w:bookmarkStart"))
+			{
+				if (begin && XmlAttrib(rtf, "name", out ss) && !ss.StartsWith("_")) { e.rtfr.SendRtfText(rtf); e.rtfr.AddBookmark(ss); }
+				return true;
+			}
+
 			// a hyperlink: its runs are the result of a HYPERLINK field to its URL and/or anchor
 			if (XmlCmp(ele, EleLen, "w:hyperlink"))
 			{
