@@ -86,6 +86,20 @@ namespace CalvoTia.Tests
 		}
 
 		[Fact]
+		public void VerticallyMergedCellsSpanRows()
+		{
+			Tern t = Read(Head + @"\trowd\clvmgf\cellx2000\cellx4000\pard\intbl top text that wraps over several lines in its narrow cell\cell a\cell\row" +
+				@"\trowd\clvmrg\cellx2000\cellx4000\pard\intbl\cell b\cell\row\trowd\cellx2000\cellx4000\pard\intbl c\cell d\cell\row\pard end\par}");
+			int top = t.text[0].cid, merged = t.text[3].cid, below = t.text[6].cid;
+			Assert.Equal(2, t.cell[top].RowSpan);
+			Assert.True((t.cell[merged].flags & tc.CELL_MERGED_LEFT) != 0);
+			Assert.True((t.cell[below].flags & tc.CELL_MERGED_LEFT) == 0);
+			// the spanning cell reaches down over the merged one; the next row starts below its text
+			Assert.Equal(t.CellRect[below].Top, t.CellRect[top].Bottom);
+			Assert.True(t.text[0].y + t.text[0].height <= t.CellRect[top].Bottom);
+		}
+
+		[Fact]
 		public void UnicodeAndSpecialCharacters()
 		{
 			Tern t = Read(Head + @"caf\'e9 \u8364? \emdash\tab\~x{\*\unknown skipped}\par}");

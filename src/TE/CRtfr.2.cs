@@ -63,6 +63,7 @@ namespace CalvoTia.TE
 		// The document ends with a paragraph outside any table.
 		internal void EndRtfDocument()
 		{
+			SetRowSpans();
 			int last = e.TotalLines - 1;
 			if (last >= 0 && (e.text[last].flags & ClsTe.PF_PARA) == 0 && e.text[last].cid == 0)
 			{
@@ -72,6 +73,26 @@ namespace CalvoTia.TE
 			if (e.TotalLines == 0 || e.text[e.TotalLines - 1].cid != 0 || (e.text[e.TotalLines - 1].flags & ClsTe.PF_PARA) == 0 || e.IsSideLine(e.TotalLines - 1))
 				e.AppendLine(new char[] { e.ParaChar }, new int[] { LastFont() }, 0, 0);
 			e.CurLine = 0;
+		}
+
+		// Vertically merged cells (\clvmgf, then \clvmrg below it) become a cell spanning rows: the
+		// first gets RowSpan, the ones below are marked merged into it.
+		void SetRowSpans()
+		{
+			for (int c = 1; c < e.TotalCells; c++)
+			{
+				StrCell f = e.cell[c];
+				if (!f.InUse || (f.flags & ClsTe.CELL_VMERGE_FIRST) == 0 || f.row <= 0) continue;
+				f.RowSpan = 1;
+				for (int r = e.TableRow[f.row].NextRow; r > 0; r = e.TableRow[r].NextRow)
+				{
+					int m = e.TableRow[r].FirstCell;
+					while (m > 0 && Math.Abs(e.cell[m].x - f.x) > 15) m = e.cell[m].NextCell;
+					if (m <= 0 || (e.cell[m].flags & ClsTe.CELL_VMERGE) == 0) break;
+					e.cell[m].flags |= CELL_MERGED_LEFT;
+					f.RowSpan++;
+				}
+			}
 		}
 
 		int LastFont() { return e.TotalLines > 0 && e.text[e.TotalLines - 1].len > 0 ? e.text[e.TotalLines - 1].cfmt[e.text[e.TotalLines - 1].len - 1] : 0; }

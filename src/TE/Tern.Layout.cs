@@ -33,6 +33,7 @@ namespace CalvoTia.TE
 		internal int DocHeight, DocWidth;
 		internal Rectangle[] CellRect = new Rectangle[0];  // each cell's box in document pixels
 		internal List<int> LayRows = new List<int>();     // the table rows laid out, outer rows before the rows nested in them
+		Dictionary<int, int[]> SpanState = new Dictionary<int, int[]>();   // a cell spanning rows: its top y, content height, rows left
 		int LaySect, LaidLines = -1;
 
 		// tab stop types (StrTab.type)
@@ -73,6 +74,7 @@ namespace CalvoTia.TE
 			if (CellRect.Length < TotalCells) CellRect = new Rectangle[Math.Max(TotalCells, 16)];
 			PrepareFonts();
 			LayRows.Clear();
+			SpanState.Clear();
 			LaySect = 0;
 			DocWidth = 0;
 			int margin = BorderMarginPx;
@@ -530,8 +532,15 @@ namespace CalvoTia.TE
 				if (l == first) { LayPara(l, cx + lp, Math.Max(1, cw - lp - rp), y + tp); l++; }
 				CellRect[c] = new Rectangle(cx, y, cw, 0);
 				laid.Add(new[] { c, first, l - 1, end + bp - y });
-				height = Math.Max(height, end + bp - y);
+				if (ce.RowSpan > 1) SpanState[c] = new[] { y, end + bp - y, ce.RowSpan - 1 };     // its rows share its height
+				else if ((ce.flags & CELL_MERGED_LEFT) == 0) height = Math.Max(height, end + bp - y);
 				DocWidth = Math.Max(DocWidth, cx + cw);
+			}
+			// a span that ends in this row makes it high enough for the spanning cell's text
+			for (int c = tr.FirstCell, k = 0; c > 0 && c < TotalCells && k < TotalCells; c = cell[c].NextCell, k++)
+			{
+				int sc = (cell[c].flags & CELL_MERGED_LEFT) != 0 ? SpanAt(c) : 0;
+				if (sc > 0 && --SpanState[sc][2] == 0) height = Math.Max(height, SpanState[sc][1] - (y - SpanState[sc][0]));
 			}
 			if (tr.MinHeight < 0) height = TwY(-tr.MinHeight);
 			else height = Math.Max(height, TwY(tr.MinHeight));
@@ -539,7 +548,13 @@ namespace CalvoTia.TE
 
 			// every cell of the row gets the row's height; vertical alignment moves a cell's lines
 			for (int c = tr.FirstCell, k = 0; c > 0 && c < TotalCells && k < TotalCells; c = cell[c].NextCell, k++)
+			{
 				CellRect[c] = new Rectangle(x + TwX(cell[c].x), y, TwX(cell[c].width), height);
+				int sc = (cell[c].flags & CELL_MERGED_LEFT) != 0 ? SpanAt(c, true) : 0;
+				if (sc <= 0) continue;
+				CellRect[c] = Rectangle.Empty;       // covered by the cell above, which reaches down over it
+				CellRect[sc].Height = y + height - SpanState[sc][0];
+			}
 			foreach (int[] a in laid)
 			{
 				uint f = cell[a[0]].flags;
@@ -548,6 +563,19 @@ namespace CalvoTia.TE
 			}
 			if (EndLine >= 0) LayPara(EndLine, x, width, y + height);
 			return y + height;
+		}
+
+		// The cell spanning down over merged cell c: an open span at c's place and nesting.
+		int SpanAt(int c, bool ended = false)
+		{
+			int best = 0;
+			foreach (var kv in SpanState)
+			{
+				StrCell s = cell[kv.Key];
+				if (Math.Abs(s.x - cell[c].x) <= 15 && s.level == cell[c].level && s.ParentCell == cell[c].ParentCell && s.row != cell[c].row
+					&& (ended || kv.Value[2] > 0) && (best == 0 || kv.Value[0] > SpanState[best][0])) best = kv.Key;
+			}
+			return best;
 		}
 
 		// Moves lines first..last of cell c down by dy, with the rows and cells nested in it.

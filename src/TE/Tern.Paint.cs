@@ -284,6 +284,7 @@ namespace CalvoTia.TE
 		{
 			StrCell ce = cell[c];
 			Rectangle r = CellRect[c];
+			if (r.IsEmpty) return;        // a cell merged into the one above it
 			for (int s = 0; s < 4; s++)
 			{
 				if (ce.BorderWidth[s] <= 0) continue;
