@@ -60,6 +60,20 @@ namespace CalvoTia.Tests
 		}
 
 		[Fact]
+		public void SelectionEndingPastTheLastLineRunsToTheEnd()
+		{
+			// Test3's last chunk: the selection ends at TerGetParam(1), the line count
+			Tern t = RtfReaderTests.Read(Head + @"one\par two\par three\par}");
+			int lines = t.TerGetParam(1);
+			Assert.True(t.SelectTerText(1, 0, lines, t.TerGetLineParam(lines, 3), false));
+			string rtf = t.TerGetRtfSel();
+			Assert.Contains("two", rtf);
+			Assert.Contains("three", rtf);
+			Assert.DoesNotContain("one", rtf);
+			Assert.False(t.SelectTerText(lines, 0, lines + 2, 0, false));     // nothing begins past the end
+		}
+
+		[Fact]
 		public void LicenceKeysAreRefused()
 		{
 			Assert.False(Tern.TerSetLicenseKey("ANY-KEY"));

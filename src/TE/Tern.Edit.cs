@@ -520,7 +520,8 @@ namespace CalvoTia.TE
 
 		// Called by PaintDoc: the selected characters get a translucent band over them (a paragraph
 		// mark shows as a narrow box after the line's text). The rulers follow a scrolled view.
-		internal void PaintSelection(Graphics gr, Rectangle clip)
+		// The page view passes the lines of the block it paints (only).
+		internal void PaintSelection(Graphics gr, Rectangle clip, List<int> only = null)
 		{
 			if (RulerOrg != new Point(TerWinOrgX, TerWinOrgY)) UpdateBars();
 			if (HilightType == 0) return;
@@ -531,6 +532,7 @@ namespace CalvoTia.TE
 				StrLine ln = text[l];
 				LineLayout L = lay[l];
 				if (L == null || ln.height <= 0 || L.cx.Length != ln.len || ln.y > clip.Bottom || ln.y + ln.height < clip.Top) continue;
+				if (only != null && !only.Contains(l)) continue;
 				int from = l == bl ? bc : 0, to = l == el ? Math.Min(ec, ln.len) : ln.len;
 				for (int r = 0; r < L.RowCount; r++)
 				{

@@ -189,11 +189,15 @@ namespace CalvoTia.TE
 			BuildFrames(-1, 0, 0);
 			PaintFrames(gr, false);
 			PaintSelection(gr, clip);
-			if (Focused)
-			{
-				Rectangle cp = CharPos(CurLine, CurCol);
-				if (cp.Height > 0) using (var pen = new Pen(ForeColor)) gr.DrawLine(pen, cp.X, cp.Y, cp.X, cp.Bottom - 1);
-			}
+			PaintCaret(gr);
+		}
+
+		// The caret, in document pixels on gr: it shows only while the control has the focus.
+		internal void PaintCaret(Graphics gr)
+		{
+			if (!Focused || !ValidLine(CurLine)) return;
+			Rectangle cp = CharPos(CurLine, CurCol);
+			if (cp.Height > 0) using (var pen = new Pen(ForeColor)) gr.DrawLine(pen, cp.X, cp.Y, cp.X, cp.Bottom - 1);
 		}
 
 		bool RowVisible(int r, Rectangle clip)

@@ -590,10 +590,19 @@ namespace CalvoTia.TE
 					if (ln.txt[i] != PICT_CHAR || !IsPict(ln.cfmt[i])) continue;
 					int k = TerFont[ln.cfmt[i]].CtlIndex - 1;
 					if (k < 0 || k >= Ctls.Count || Ctls[k].ctl == null) continue;
-					int x, y;
-					TerTextPosToPix(1, l, i, out x, out y);
+					int x, y, top;
 					Control ctl = Ctls[k].ctl;
-					int top = y + Math.Max(0, ln.height - ctl.Height);
+					Point vp;
+					if (TerArg.PageMode)
+					{	// where the page view last painted the character
+						if (!CtlViewPos.TryGetValue(k, out vp)) continue;
+						x = vp.X; top = vp.Y - ctl.Height;
+					}
+					else
+					{
+						TerTextPosToPix(1, l, i, out x, out y);
+						top = y + Math.Max(0, ln.height - ctl.Height);
+					}
 					if (ctl.Left != x || ctl.Top != top) ctl.Location = new Point(x, top);
 					ctl.Visible = true;
 					seen[k] = true;

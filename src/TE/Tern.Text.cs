@@ -1034,7 +1034,12 @@ namespace CalvoTia.TE
 		/// <summary>Sets (set true) or clears flags of TerFlags (TerFlags2...); returns all of them. (true, 0) reads them.</summary>
 		public int TerSetFlags(bool set, uint flags) { return SetFlags(ref TerFlags, set, flags); }
 		public int TerSetFlags2(bool set, uint flags) { return SetFlags(ref TerFlags2, set, flags); }
-		public int TerSetFlags3(bool set, uint flags) { return SetFlags(ref TerFlags3, set, flags); }
+		public int TerSetFlags3(bool set, uint flags)
+		{
+			int all = SetFlags(ref TerFlags3, set, flags);
+			if ((flags & TFLAG3_SHOW_FRAMES) != 0) Invalidate();	// the frame outlines show or go at once
+			return all;
+		}
 		public int TerSetFlags4(bool set, uint flags) { return SetFlags(ref TerFlags4, set, flags); }
 		public int TerSetFlags5(bool set, uint flags) { return SetFlags(ref TerFlags5, set, flags); }
 		public int TerSetFlags6(bool set, uint flags) { return SetFlags(ref TerFlags6, set, flags); }

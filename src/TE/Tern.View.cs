@@ -32,6 +32,8 @@ namespace CalvoTia.TE
 		string PageNoText, PageCountText;					// what PAGE and NUMPAGES fields show on the page being drawn
 		int NumPagesShown;									// the page count NUMPAGES fields show (TerSetSectFirstPage), 0 the document's own
 		const int PageGap = 12;
+		bool ScreenView;									// the page view is being painted on the screen: selection and caret show
+		readonly Dictionary<int, Point> CtlViewPos = new Dictionary<int, Point>();	// page view: embedded control (index) -> its character's bottom left, in client pixels
 		static readonly Rectangle AllDoc = new Rectangle(-1000000, -1000000, 2000000, 2000000);
 
 		/// <summary>Shows the document page by page (TerCommand 674 toggles it).</summary>
@@ -196,9 +198,12 @@ namespace CalvoTia.TE
 				pr.Offset(-TerWinOrgX, -TerWinOrgY);
 				if (!clip.IntersectsWith(new Rectangle(pr.X, pr.Y, pr.Width + 4, pr.Height + 4))) continue;
 				gr.FillRectangle(Brushes.DimGray, pr.X + 4, pr.Y + 4, pr.Width, pr.Height);
-				DrawPage(gr, p, pr, false);
+				ScreenView = true;
+				try { DrawPage(gr, p, pr, false); }
+				finally { ScreenView = false; }
 			}
 			gr.Restore(st);
+			ShowControls();
 		}
 
 		/// <summary>
@@ -312,6 +317,22 @@ namespace CalvoTia.TE
 				if (l < lay.Length && lay[l] != null && text[l].height > 0) PaintLine(g, l, AllDoc);
 			foreach (int r in rows)
 				for (int c = TableRow[r].FirstCell, k = 0; c > 0 && c < TotalCells && k < TotalCells; c = cell[c].NextCell, k++) PaintCellBorders(g, c);
+			if (ScreenView)
+			{
+				PaintSelection(g, AllDoc, lines);
+				if (lines.Contains(CurLine)) PaintCaret(g);
+				// where the embedded controls' characters landed, for ShowControls
+				foreach (int l in lines)
+					for (int i = 0; i < text[l].len && Ctls.Count > 0; i++)
+					{
+						int f = text[l].cfmt[i];
+						if (text[l].txt[i] != PICT_CHAR || !IsPict(f) || TerFont[f].CtlIndex <= 0) continue;
+						Rectangle cp = CharPos(l, i);
+						var pt = new[] { new Point(cp.X, cp.Bottom) };
+						g.Transform.TransformPoints(pt);
+						CtlViewPos[TerFont[f].CtlIndex - 1] = pt[0];
+					}
+			}
 			g.Restore(st);
 		}
 
