@@ -25,6 +25,29 @@ namespace CalvoTia.Tests
 		static void Type(Tern t, string s) { foreach (char c in s) Assert.True(t.DoChar(c)); }
 
 		[Fact]
+		public void ClickInPageViewPutsTheCaretOnThePageShown()
+		{
+			using (var form = new Form())
+			{
+				string rtf = @"{\rtf1";
+				for (int i = 0; i < 120; i++) rtf += @"\pard line " + i + @"\par";
+				Tern t = Show(form, rtf + "}");
+				t.PageMode = true;
+				int l = 100;
+				Assert.True(t.text[l].page > 0);
+				// where the page view shows line 100: the click there lands on it, not on the line at that
+				// place of the unpaged view
+				Rectangle at = t.CharPos(l, 2);
+				t.ScrollTo(0, t.DocToPageView(l, at.X, at.Y).Y - 50);
+				Point p = t.DocToPageView(l, at.X, at.Y + at.Height / 2);
+				t.MouseDownAt(p.X - t.TerWinOrgX + t.TextArea.X, p.Y - t.TerWinOrgY + t.TextArea.Y, 1, false);
+				t.MouseUpAt(p.X - t.TerWinOrgX + t.TextArea.X, p.Y - t.TerWinOrgY + t.TextArea.Y);
+				Assert.Equal(l, t.CurLine);
+				Assert.Equal(2, t.CurCol);
+			}
+		}
+
+		[Fact]
 		public void TypeSplitSelectAndDelete()
 		{
 			using (var form = new Form())

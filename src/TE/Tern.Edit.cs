@@ -382,13 +382,18 @@ namespace CalvoTia.TE
 			Invalidate();
 		}
 
-		// (not in page mode, whose view shows the lines moved onto their pages)
+		// (in page mode, where the lines show moved onto their pages)
 		void ScrollToCaret()
 		{
-			if (TerArg.PageMode) return;
 			if (LayoutStale()) FormatLines();
 			Rectangle r = CharPos(CurLine, CurCol);
 			if (r.Height <= 0) return;
+			if (TerArg.PageMode)
+			{
+				if (TotalPages <= 0) return;
+				Point a = DocToPageView(CurLine, r.X, r.Y), b = DocToPageView(CurLine, r.X, r.Bottom);
+				r = new Rectangle(a.X, a.Y, 1, Math.Max(1, b.Y - a.Y));
+			}
 			int ox = TerWinOrgX, oy = TerWinOrgY;
 			if (r.Y < oy) oy = r.Y;
 			else if (r.Bottom > oy + ViewHeight) oy = r.Bottom - ViewHeight;

@@ -95,7 +95,11 @@ namespace CalvoTia.TE
 		// The text's part of the client area, scroll bars excluded.
 		internal Rectangle TextArea { get { return new Rectangle(AreaLeft, AreaTop, ViewWidth, ViewHeight); } }
 
-		internal Point ClientToDoc(int x, int y) { return new Point(x - AreaLeft + TerWinOrgX, y - AreaTop + TerWinOrgY); }
+		internal Point ClientToDoc(int x, int y)
+		{
+			if (TerArg.PageMode) return PageViewToDoc(x - AreaLeft + TerWinOrgX, y - AreaTop + TerWinOrgY);
+			return new Point(x - AreaLeft + TerWinOrgX, y - AreaTop + TerWinOrgY);
+		}
 
 		// A bar was shown or hidden: place the bars, and lay the text out for its new room.
 		void BarsChanged()

@@ -266,6 +266,47 @@ namespace CalvoTia.TE
 			}
 		}
 
+		// Page mode: where page p's body (column col) shows: its rectangle in view pixels (scroll 0),
+		// the scale from page pixels, and the move (dx, dy) of document points onto the page.
+		bool PageBody(int p, int col, Rectangle[] r, out float k, out int dx, out int dy)
+		{
+			k = 1; dx = dy = 0;
+			if (p < 0 || p >= r.Length || PageInfo[p] == null) return false;
+			StrPageInfo pi = PageInfo[p];
+			StrSect s = TerSect[Math.Min(Math.Max(pi.TopSect, 0), TotalSects - 1)];
+			k = r[p].Width / (float)PageSizePx(p).Width;
+			int top = (int)(s.TopMargin * ResY);
+			if (pi.hdr.FirstLine >= 0 && pi.hdr.FirstLine < TotalLines) top = Math.Max(top, (int)(s.HdrMargin * ResY) + pi.hdr.height);
+			int cols = Math.Max(1, s.columns), space = TwX(s.ColumnSpace), ColW = (BodyWidthPx(s) - (cols - 1) * space) / cols;
+			dx = (int)(s.LeftMargin * ResX) - BorderMarginPx + col * (ColW + space);
+			dy = BodyDy(p, col, top + (col == 0 ? pi.TblHdrHt : 0));
+			return dy != int.MinValue;
+		}
+
+		// A point of the page view (view pixels, scroll included) as a document point of the body of
+		// the page under it, or of the nearest page.
+		internal Point PageViewToDoc(int x, int y)
+		{
+			Rectangle[] r = PageRects();
+			if (r.Length == 0) return new Point(x, y);
+			int p = 0;
+			while (p + 1 < r.Length && y > r[p].Bottom + PageGap / 2) p++;
+			float k = r[p].Width / (float)PageSizePx(p).Width, nk;
+			int dx, dy, nx, ndy, col = 0;
+			while (col < 7 && PageBody(p, col + 1, r, out nk, out nx, out ndy) && (x - r[p].X) / k >= nx) col++;     // the column under x
+			if (!PageBody(p, col, r, out k, out dx, out dy)) return new Point(x, y);
+			return new Point((int)((x - r[p].X) / k) - dx, (int)((y - r[p].Y) / k) - dy);
+		}
+
+		// Where document point (x, y) of line l shows in the page view (view pixels, scroll 0).
+		internal Point DocToPageView(int l, int x, int y)
+		{
+			Rectangle[] r = PageRects();
+			float k; int dx, dy;
+			if (l < 0 || l >= TotalLines || !PageBody(text[l].page, text[l].column, r, out k, out dx, out dy)) return new Point(x, y);
+			return new Point(r[text[l].page].X + (int)((x + dx) * k), r[text[l].page].Y + (int)((y + dy) * k));
+		}
+
 		int BodyWidthPx(StrSect s)
 		{
 			int i = Array.IndexOf(TerSect, s);
