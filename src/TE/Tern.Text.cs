@@ -484,7 +484,7 @@ namespace CalvoTia.TE
 		internal void TextChanged(bool repaint)
 		{
 			modified = true;
-			if (repaint) { FormatLines(); Invalidate(); }
+			if (repaint) { FormatLines(); Invalidate(); UpdateBars(); }
 		}
 
 		// --- fonts ---
