@@ -121,6 +121,38 @@ namespace CalvoTia.Tests
 				p.t.SetTerCursorPos(1, 0, false);
 				Assert.True(p.h.HtsSetParaSpace(false, true));
 				Assert.DoesNotContain("margin-top", Regex.Match(p.Html(), "<div[^>]*>(<[^>]*>)*Two").Value);
+				// an address before preformatted text: the <pre> closes after its font tags
+				p.Load("<p>One</p><pre>Two</pre><p>Three</p>");
+				p.t.SetTerCursorPos(0, 0, false);
+				Assert.True(p.h.HtsSetMiscParaType(2, true));
+				string html = p.Html();
+				Assert.Contains("<address>", html);
+				Assert.Contains("Two</span></font></pre>", html);
+			}
+		}
+
+		[Fact]
+		public void SetFontRestylesOnlyTheFontsOfItsSlot()
+		{
+			using (var p = new Page())
+			{
+				p.Load("<h2>Head</h2><p>Two <b>bold</b></p>");
+				Assert.True(p.h.HtsSetFont(0, "Arial", 14, 0, Color.Red, Color.White, true));
+				string text, face;
+				int[] fmt;
+				int size, style;
+				Color fore, back;
+				// the default slot's text takes the face and colour and keeps its bold
+				p.t.TerGetLine(1, out text, out fmt);
+				p.t.GetFontInfo(fmt[text.IndexOf("bold")], out face, out size, out style);
+				p.t.TerGetTextColor(fmt[text.IndexOf("bold")], out fore, out back);
+				Assert.Equal("Arial", face);
+				Assert.Equal(tc.BOLD, style & tc.BOLD);
+				Assert.Equal(Color.Red.ToArgb(), fore.ToArgb());
+				// the header's slot is left as it was
+				p.t.TerGetLine(0, out text, out fmt);
+				p.t.GetFontInfo(fmt[0], out face, out size, out style);
+				Assert.Equal("Times New Roman", face);
 			}
 		}
 
@@ -145,16 +177,17 @@ namespace CalvoTia.Tests
 				Assert.Contains("<form method=\"post\" action=\"/find\">", html);
 				Assert.Contains("<input name=\"who\" type=\"text\" size=\"20\" maxlength=\"40\" value=\"Ann Lee\"/>", html);
 				Assert.Contains("<option selected=\"selected\" value=\"b\">Blue</option>", html);
+				Assert.Contains("<input name=\"news\" type=\"checkbox\"", html);
 				string action, method;
 				Assert.Equal(4, p.h.HtsGetFormInfo(0, out action, out method));
 				Assert.Equal("POST", method);
-				// the submit button sends the form: the unchecked box is left out
+				// the submit button sends the form with its own name=value: the unchecked box is left out
 				string query = null;
 				int form = -1;
 				p.h.HtsForm += (s, a) => { query = a.Text; form = a.Id; };
 				((Button)p.h.InField[3].ctl).PerformClick();
 				Assert.Equal(0, form);
-				Assert.Equal("who=Ann+Lee&color=b", query);
+				Assert.Equal("who=Ann+Lee&color=b&go=Send", query);
 			}
 		}
 

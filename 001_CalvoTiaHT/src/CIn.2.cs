@@ -506,6 +506,7 @@ namespace CalvoTia.HT
                 }
             }
             else if (fld.type == 2) {
+                e.SentField = i;
                 SendFormData (fld.FormId);
             }
             

@@ -693,6 +693,8 @@ namespace CalvoTia.HT
 						}
 						if (prevMiscType == 4 && (miscType != 4 || closeMisc))
 						{
+							// A paragraph end inside <pre> leaves its font tags open; close them first.
+							if (!CloseFontStyles(h, anchorOpen)) { ok = false; break; }
 							if (!WriteHtmlTag(h, "pre", false, true)) { ok = false; break; }
 							h.InPreformat = false;
 							prevMiscType = 0;

@@ -15,7 +15,7 @@ namespace CalvoTia.TE
 			New = 601, Open = 602, Save = 603, SaveAs = 604, Close = 605,
 			Cut = 628, Copy = 629, Paste = 630, Delete = 631, SelectAll = 632,
 			Bold = 641, Italic = 642, Uline = 643, Strike = 644, Font = 647,
-			LeftJustify = 651, CenterJustify = 652, RightJustify = 653, Justify = 654, IndentMore = 655, IndentLess = 656,
+			LeftJustify = 651, CenterJustify = 652, RightJustify = 653, Justify = 654, IndentMore = 655, IndentLess = 656, List = 657,
 			PageMode = 674, ShowRuler = 676, ShowVertRuler = 677, ShowToolBar = 678, ShowStatusBar = 679, WordWrap = 680,
 			FittedView = 739
 		}
@@ -165,7 +165,7 @@ namespace CalvoTia.TE
 				"&Toolbar", ID.ShowToolBar, "&Ruler", ID.ShowRuler, "&Vertical Ruler", ID.ShowVertRuler, "&Status Bar", ID.ShowStatusBar);
 			AddMenu(menu, "F&ont", "&Font...", ID.Font, "-", 0, "&Bold", ID.Bold, "&Italic", ID.Italic, "&Underline", ID.Uline, "&Strike", ID.Strike);
 			AddMenu(menu, "&Paragraph", "&Left", ID.LeftJustify, "&Center", ID.CenterJustify, "&Right", ID.RightJustify, "&Justify", ID.Justify, "-", 0,
-				"&Increase Indent", ID.IndentMore, "&Decrease Indent", ID.IndentLess);
+				"&Increase Indent", ID.IndentMore, "&Decrease Indent", ID.IndentLess, "-", 0, "L&ist", ID.List);
 			return menu;
 		}
 
@@ -260,6 +260,7 @@ namespace CalvoTia.TE
 				case ID.Justify: return SetAlign(RTE_JUSTIFIED);
 				case ID.IndentMore: return Indent(720);
 				case ID.IndentLess: return Indent(-720);
+				case ID.List: return ToggleList();
 				case ID.PageMode: SetPageMode(!TerArg.PageMode); CaretMoved(); return true;
 				case ID.FittedView: SetFittedView(!TerArg.FittedView); CaretMoved(); return true;
 				case ID.WordWrap: WordWrap = !WordWrap; CaretMoved(); return true;
@@ -288,7 +289,7 @@ namespace CalvoTia.TE
 					IDataObject data = Clipboard.GetDataObject();
 					return data != null && (data.GetDataPresent(DataFormats.Rtf) || data.GetDataPresent(DataFormats.UnicodeText) || data.GetDataPresent(DataFormats.Text));
 				case ID.Bold: case ID.Italic: case ID.Uline: case ID.Strike: case ID.Font:
-				case ID.LeftJustify: case ID.CenterJustify: case ID.RightJustify: case ID.Justify: case ID.IndentMore: case ID.IndentLess:
+				case ID.LeftJustify: case ID.CenterJustify: case ID.RightJustify: case ID.Justify: case ID.IndentMore: case ID.IndentLess: case ID.List:
 					return edit;
 			}
 			return false;
@@ -309,6 +310,7 @@ namespace CalvoTia.TE
 				case ID.CenterJustify: return align == RTE_CENTER_JUSTIFIED;
 				case ID.RightJustify: return align == RTE_RIGHT_JUSTIFIED;
 				case ID.Justify: return align == RTE_JUSTIFIED;
+				case ID.List: return PfmtId[text[CurLine].pfmt].ListOrId > 0;
 				case ID.PageMode: return TerArg.PageMode;
 				case ID.FittedView: return TerArg.FittedView;
 				case ID.WordWrap: return TerArg.WordWrap;
@@ -407,6 +409,17 @@ namespace CalvoTia.TE
 		bool Indent(int twips)
 		{
 			return ChangeParas(p => p.LeftIndent = Math.Max(0, p.LeftIndent + twips));
+		}
+
+		// The selected paragraphs leave their list, or become a new list in the default list
+		// format (TerSetDefListFormat, TerAddBullet).
+		bool ToggleList()
+		{
+			if (PfmtId[text[CurLine].pfmt].ListOrId > 0) return ChangeParas(p => { p.ListOrId = 0; p.ListLvl = 0; });
+			int or = NewDefaultList();
+			if (or <= 0) return false;
+			StrListLevel lv = ListOr[or].level[0];
+			return ChangeParas(p => { p.ListOrId = or; p.ListLvl = 0; if (lv.indent > 0) { p.LeftIndent = lv.indent; p.FirstIndent = lv.FirstIndent; } });
 		}
 
 		// --- the toolbar ---

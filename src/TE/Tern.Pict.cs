@@ -162,17 +162,18 @@ namespace CalvoTia.TE
 
 		/// <summary>
 		/// Reads a character format as a picture: flags (128 a picture, 16384 in a hyperlink), the
-		/// picture's rectangle in pixels (position from the last paint), align and link type.
+		/// picture's rectangle in pixels (position from the last paint), align and link type. For a
+		/// text format the add-on reads flags as its style bits and LinkType as its font slot (the
+		/// AuxId it gave TerCreateFont3: HtsSetFont and the writer find a slot's fonts by it).
 		/// </summary>
 		public bool TerGetPictInfo(int font, ref int flags, ref Rectangle rect, ref int align, ref int LinkType)
 		{
 			if (!IsFont(font)) return false;
 			StrFont f = TerFont[font];
-			flags = f.PictFlags;
-			if (f.PictType != 0) flags |= PICTF_PICT;
+			flags = f.PictType != 0 ? f.PictFlags | PICTF_PICT : FontStyleBits(f);
 			if (f.FieldCode > 0 && f.FieldCode < FieldCodes.Count && FieldCodes[f.FieldCode].TrimStart().StartsWith("HYPERLINK", StringComparison.OrdinalIgnoreCase)) flags |= PICTF_LINK;
 			rect = f.PictType != 0 ? new Rectangle(f.PictX, f.PictY, TwipsToPixX(f.PictWidth), TwipsToPixY(f.PictHeight)) : new Rectangle();
-			align = f.PictAlign; LinkType = f.PictAux;
+			align = f.PictAlign; LinkType = f.PictType != 0 ? f.PictAux : f.AuxId;
 			return true;
 		}
 
@@ -633,7 +634,8 @@ namespace CalvoTia.TE
 
 		/// <summary>
 		/// A form field (an embedded control): its name, type (2 a text box, 3 a check box, 4 a list or
-		/// combo box) and whether it is checked or has a selection.
+		/// combo box) and whether it is checked or has a selection. Other controls (a radio button too:
+		/// the HTML writer takes type 3 for a CheckBox) answer false.
 		/// </summary>
 		public bool TerGetInputFieldInfo(int font, ref string name, ref int type, ref bool selected)
 		{
@@ -642,7 +644,6 @@ namespace CalvoTia.TE
 			StrControl c = Ctls[TerFont[font].CtlIndex - 1];
 			name = c.name.Length > 0 ? c.name : ctl.Name;
 			if (ctl is CheckBox) { type = 3; selected = ((CheckBox)ctl).Checked; }
-			else if (ctl is RadioButton) { type = 3; selected = ((RadioButton)ctl).Checked; }
 			else if (ctl is ComboBox) { type = 4; selected = ((ComboBox)ctl).SelectedIndex >= 0; }
 			else if (ctl is ListBox) { type = 4; selected = ((ListBox)ctl).SelectedIndex >= 0; }
 			else if (ctl is TextBoxBase) { type = 2; selected = ((TextBoxBase)ctl).SelectionLength > 0; }

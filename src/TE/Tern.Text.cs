@@ -518,7 +518,8 @@ namespace CalvoTia.TE
 		{
 			TextColor = Color.Black; BkColor = CLR_WHITE;
 			if (!ValidFont(font)) return false;
-			TextColor = TerFont[font].TextColor; BkColor = TerFont[font].TextBkColor;
+			// plain colour values (not named ones), so that they compare equal to the add-on's
+			TextColor = Color.FromArgb(TerFont[font].TextColor.ToArgb()); BkColor = Color.FromArgb(TerFont[font].TextBkColor.ToArgb());
 			return true;
 		}
 
