@@ -10,6 +10,19 @@ namespace CalvoTia.Tests
 		const string Head = @"{\rtf1\ansi\deff0{\fonttbl{\f0\froman Times New Roman;}}";
 
 		[Fact]
+		public void NewListsTakeTheDefaultListFormat()
+		{
+			Tern t = RtfReaderTests.Read(Head + @"one\par two\par}");
+			Assert.True(t.TerSetDefListFormat(0, tc.NUMBER_UPPER_ROMAN, "~1~)"));
+			Assert.False(t.TerSetDefListFormat(1, tc.NUMBER_BULLET, new string((char)1, 1)));    // no bullet installed yet
+			Assert.True(t.SelectTerText(0, 0, 1, 2, false));
+			Assert.True(t.TerCommand((int)tc.ID.List));
+			Assert.Equal("I)", t.BulletText(0));
+			Assert.Equal("II)", t.BulletText(1));
+			Assert.True(t.TerMenuSelect2((int)tc.ID.List));
+		}
+
+		[Fact]
 		public void SearchMatchesCaseWholeWordsAndGoesBackward()
 		{
 			Tern t = RtfReaderTests.Read(Head + @"Cat concat cat CAT\par}");
