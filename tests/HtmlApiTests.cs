@@ -238,7 +238,7 @@ namespace CalvoTia.Tests
 				string clicked = null;
 				p.h.HtsLink += (s, a) => clicked = a.Text;
 				Assert.True(p.h.HtsSetReadOnly(true));
-				Assert.True(left.tern.ClickLink(0, 8));
+				Assert.True(left.tern.ClickLink(0, 8, Point.Empty));
 				Assert.Equal("b2.htm", clicked);
 				Assert.Equal("Page B2", right.tern.LineText(0));
 				Assert.Equal("Page A go", left.tern.LineText(0));

@@ -111,6 +111,33 @@ namespace CalvoTia.Tests
 		}
 
 		[Fact]
+		public void ClickOnAnImageMapAreaFollowsItsLink()
+		{
+			string png = Path.Combine(dir, "map.png");
+			using (var b = new Bitmap(100, 50)) b.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+			string file = Path.Combine(dir, "map.htm");
+			File.WriteAllText(file, "<html><body><map name=\"m\"><area shape=\"rect\" coords=\"0,0,50,50\" href=\"left.htm\">" +
+				"<area shape=\"rect\" coords=\"50,0,100,50\" href=\"right.htm\"></map><p><img src=\"map.png\" usemap=\"#m\"></p></body></html>");
+			Tern t = ReadHtml(file);
+			using (var form = new Form())
+			{
+				form.Controls.Add(t);
+				form.Show();
+				t.TerRepaint(false);
+				int l = 0, c = -1;
+				for (; l < t.TotalLines && c < 0; l++) for (int i = 0; i < t.text[l].len; i++) if (t.IsPictChar(t.text[l], i)) { c = i; break; }
+				l--;
+				string code = null;
+				t.Hypertext += (object sender, ref tc.StrHyperlink link) => code = link.code;
+				RectangleF r = t.PictRect(l, c);
+				Assert.True(t.ClickLink(l, c, new Point((int)r.X + (int)(r.Width * 3 / 4), (int)r.Y + 5)));
+				Assert.Contains("right.htm", code);
+				Assert.True(t.ClickLink(l, c, new Point((int)r.X + 5, (int)r.Y + 5)));
+				Assert.Contains("left.htm", code);
+			}
+		}
+
+		[Fact]
 		public void StyleRuleColoursTheParagraphsOfItsClass()
 		{
 			string file = Path.Combine(dir, "style.htm");

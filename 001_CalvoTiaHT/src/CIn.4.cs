@@ -681,8 +681,7 @@ namespace CalvoTia.HT
                                 if (e.TempString[i] == ',')
                                     break;
 
-                            e.TempString = e.TempString.Substring(0, i);
-                            AreaLeft = ToInt(e.TempString.Substring(start));
+                            AreaLeft = ToInt(e.TempString.Substring(start, i - start));
                             start = i + 1;
 
                             len = e.TempString.Length;
@@ -692,8 +691,7 @@ namespace CalvoTia.HT
                                     if (e.TempString[i] == ',')
                                         break;
 
-                                e.TempString = e.TempString.Substring(0, i);
-                                AreaTop = ToInt(e.TempString.Substring(start));
+                                    AreaTop = ToInt(e.TempString.Substring(start, i - start));
                                 start = i + 1;
                             }
                             len = e.TempString.Length;
@@ -703,8 +701,7 @@ namespace CalvoTia.HT
                                     if (e.TempString[i] == ',')
                                         break;
 
-                                e.TempString = e.TempString.Substring(0, i);
-                                AreaRight = ToInt(e.TempString.Substring(start));
+                                    AreaRight = ToInt(e.TempString.Substring(start, i - start));
                                 start = i + 1;
                             }
                             len = e.TempString.Length;
@@ -714,8 +711,7 @@ namespace CalvoTia.HT
                                     if (e.TempString[i] == ',')
                                         break;
 
-                                e.TempString = e.TempString.Substring(0, i);
-                                AreaBottom = ToInt(e.TempString.Substring(start));
+                                    AreaBottom = ToInt(e.TempString.Substring(start, i - start));
                                 start = i + 1;
                             }
                         }

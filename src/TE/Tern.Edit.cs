@@ -518,7 +518,7 @@ namespace CalvoTia.TE
 			if (HilightType != 0) return;
 			Point p = ClientToDoc(x, y);
 			int l, c, hit;
-			if (PosAt(p.X, p.Y, out l, out c, out hit) && hit >= 0) ClickLink(l, hit);
+			if (PosAt(p.X, p.Y, out l, out c, out hit) && hit >= 0) ClickLink(l, hit, p);
 		}
 
 		// --- painting the selection ---

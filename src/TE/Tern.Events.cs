@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Windows.Forms;
 
 namespace CalvoTia.TE
@@ -103,10 +104,21 @@ namespace CalvoTia.TE
 		}
 
 		// A click on a link raises Hypertext; returns true when there was a link.
-		internal bool ClickLink(int line, int col)
+		internal bool ClickLink(int line, int col, Point at)
 		{
 			StrHyperlink link;
-			if (!LinkAt(line, col, out link)) return false;
+			int pict = text[line].cfmt[col], map = IsPictChar(text[line], col) ? TerGetPictMapId(pict) : 0;
+			if (map > 0)
+			{
+				if (LayoutStale()) FormatLines();
+				// a picture's image map: the area under the click becomes the current one and is followed
+				RectangleF r = PictRect(line, col);
+				int a = HitImageMap(pict, (int)(at.X - r.X), (int)(at.Y - r.Y));
+				if (a < 0) return false;
+				StrMapRect m = ImageMaps[map].rects[a];
+				link = new StrHyperlink { code = "href=\"" + m.href + "\"" + (m.target.Length > 0 ? " target=\"" + m.target + "\"" : ""), text = m.alt };
+			}
+			else if (!LinkAt(line, col, out link)) return false;
 			if (Hypertext != null) Hypertext(this, ref link);
 			return true;
 		}

@@ -593,6 +593,16 @@ namespace CalvoTia.TE
 			}
 		}
 
+		// The box a picture character is drawn in (document pixels): on the row's baseline.
+		internal RectangleF PictRect(int l, int col)
+		{
+			LineLayout L = lay[l];
+			int r = 0;
+			while (r < L.RowCount - 1 && col >= L.RowStart[r + 1]) r++;
+			float h = TwY(TerFont[text[l].cfmt[col]].PictHeight), bas = text[l].y + L.RowY[r] + L.RowAscent[r];
+			return new RectangleF(text[l].x + L.cx[col], bas - h, L.cw[col], h);
+		}
+
 		// Where the caret before character col of line l sits: x and row top in document pixels,
 		// and the row's height.
 		internal Rectangle CharPos(int l, int col)
