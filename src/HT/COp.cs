@@ -147,7 +147,6 @@ namespace CalvoTia.HT
 		internal bool SetFrameParent(Htn e, Htn PrntHtn) { return this.e.misc.SetFrameParent(e, PrntHtn); }
 		internal bool SetFrameTop(Htn e, Htn TopHtn) { return this.e.misc.SetFrameTop(e, TopHtn); }
 		internal bool SetPictFileName(int pict, string BasePictFile) { return this.e.edit.SetPictFileName(pict, BasePictFile); }
-		internal bool SetRuleParam(int width, int thickness, int align, ref int LeftIndent, ref int RightIndent, ref int FirstIndent, ref int SpaceBefore, ref int SpaceAfter, ref int SpaceBetween, ref int shading, ref int ParaFlags) { return this.e.edit.SetRuleParam(width, thickness, align, ref LeftIndent, ref RightIndent, ref FirstIndent, ref SpaceBefore, ref SpaceAfter, ref SpaceBetween, ref shading, ref ParaFlags); }
 		internal bool SetRuleParam(int width, int thickness, int align, ref int LeftIndent, ref int RightIndent, ref int FirstIndent, ref int SpaceBefore, ref int SpaceAfter, ref int SpaceBetween, ref int shading, ref Flags ParaFlags)
 		{
 			int flags = ParaFlags;
@@ -159,14 +158,8 @@ namespace CalvoTia.HT
 		internal DialogResult ShowMessage(string msg1, string msg2, MessageBoxButtons buttons) { return this.e.misc.ShowMessage(msg1, msg2, buttons); }
 		internal float SizeToPointSize(int size, float PointSize, int font) { return this.e.misc.SizeToPointSize(size, PointSize, font); }
 		internal string SlashStr(string path) { return this.e.misc.SlashStr(path); }
-		internal double ToDouble(TextBox item, bool DoCmToInches) { return this.e.misc.ToDouble(item, DoCmToInches); }
-		internal double ToDouble(TextBox item) { return this.e.misc.ToDouble(item); }
 		internal double ToDouble(string txt) { return this.e.misc.ToDouble(txt); }
-		internal double ToDouble(string txt, bool neutral) { return this.e.misc.ToDouble(txt, neutral); }
-		internal double ToDouble(string txt, out bool error, bool neutral) { return this.e.misc.ToDouble(txt, out error, neutral); }
-		internal int ToInt(TextBox item) { return this.e.misc.ToInt(item); }
 		internal int ToInt(string txt) { return this.e.misc.ToInt(txt); }
-		internal int ToInt(string txt, out bool error) { return this.e.misc.ToInt(txt, out error); }
 		internal bool XlateHexChars(ref string str) { return this.e.misc.XlateHexChars(ref str); }
 	}
 }

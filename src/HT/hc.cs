@@ -90,22 +90,13 @@ namespace CalvoTia.HT
 		internal enum ErrTyp { Warning = 0, Error = 1, Fatal = 2 }
 
 		internal static bool True(int val) { return val != 0; }
-		internal static bool True(uint val) { return val != 0; }
 		internal static bool True(long val) { return val != 0; }
-		internal static bool True(bool val) { return val; }
 		internal static bool True(string val) { return val != null; }
-		internal static bool True(object val) { return val != null; }
 		internal static bool False(int val) { return val == 0; }
-		internal static bool False(uint val) { return val == 0; }
-		internal static bool False(long val) { return val == 0; }
 		internal static bool False(bool val) { return !val; }
 		internal static bool False(string val) { return val == null; }
-		internal static bool False(object val) { return val == null; }
 
 		internal static int ResetUintFlag(ref int flags, int mask) { flags &= ~mask; return flags; }
-		internal static int ResetUintFlag(ref int flags, uint mask) { flags &= (int)~mask; return flags; }
-		internal static uint ResetUintFlag(ref uint flags, uint mask) { flags &= ~mask; return flags; }
-		internal static uint ResetUintFlag(ref uint flags, int mask) { flags &= (uint)~mask; return flags; }
 
 		internal static Flags ResetUintFlag(ref Flags flags, int mask) { flags = (int)flags & ~mask; return flags; }
 		internal static Flags ResetUintFlag(ref Flags flags, uint mask) { flags = (int)flags & (int)~mask; return flags; }
@@ -323,7 +314,6 @@ namespace CalvoTia.HT
 			internal int CellTopWidth, CellBotWidth, CellLeftWidth, CellRightWidth;
 			internal Color CellTopColor = CLR_BLACK, CellBotColor = CLR_BLACK, CellLeftColor = CLR_BLACK, CellRightColor = CLR_BLACK, CellBackColor = CLR_WHITE;
 			internal bool Border3D, NoWrap, WrapOnChar, IsHidden;
-			internal StrHtmlCell Copy() { return (StrHtmlCell)MemberwiseClone(); }
 		}
 
 		internal class ClsCaption { internal string pText; internal int FontId, ParaId; internal ClsCaption pNext; }
@@ -370,8 +360,6 @@ namespace CalvoTia.HT
 			internal Htn htn;
 			internal ClsFrame init() { name = src = target = ""; x = y = width = height = size = flags = 0; IsFrameSet = false; parent = null; child = null; TotalFrames = MaxFrames = 0; htn = null; return this; }
 		}
-		internal enum FrameFlags { HORZ = 1, VERT = 2, COLBYPERCENT = 4, COLBYREL = 8, NoResize = 16, FrameBorder = 32 }
-
 		internal class ClsForm
 		{
 			internal string name = "", action = "";

@@ -39,6 +39,8 @@ namespace CalvoTia.TE
 		internal int TwipsToUnitX(int twips) { return TwipsToScrX(twips); }
 		internal int TwipsToUnitY(int twips) { return TwipsToScrY(twips); }
 
+		internal static int Twips(double inches) { return (int)Math.Round(inches * 1440); }
+
 		internal static int strcmpi(string a, string b) { return string.Compare(a ?? "", b ?? "", StringComparison.OrdinalIgnoreCase); }
 
 		// Leading integer of a string, 0 when it has none.

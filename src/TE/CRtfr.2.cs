@@ -502,8 +502,6 @@ namespace CalvoTia.TE
 			}
 		}
 
-		internal void SetColorTable(List<Color> colors) { ColorTable = colors; }
-
 		void EndFontEntry(StrRtfGroup g)
 		{
 			if (DestText == null) return;

@@ -149,7 +149,6 @@ namespace CalvoTia.TE
 
 		internal int LineHdrFtr(ClsRtf rtf) { return GrpHf[rtf.GroupLevel]; }
 
-		static int Twips(double inches) { return (int)Math.Round(inches * 1440); }
 
 		// A paragraph being read when a header or shape begins is set aside, and goes on after it.
 		void HoldOpenLine(ClsRtf rtf)

@@ -60,7 +60,6 @@ namespace CalvoTia.TE
 			return o.ToString();
 		}
 
-		static int Twips(double inches) { return (int)Math.Round(inches * 1440); }
 
 		int ColorNo(Color c)
 		{

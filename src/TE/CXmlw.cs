@@ -724,7 +724,6 @@ namespace CalvoTia.TE
 			E();
 		}
 
-		static int Twips(double inches) { return (int)Math.Round(inches * 1440); }
 
 		// --- styles ---
 

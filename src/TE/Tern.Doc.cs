@@ -24,6 +24,7 @@ namespace CalvoTia.TE
 		// An empty document: font 0, paragraph 0, tab 0, one section and one empty paragraph.
 		internal void InitDocument()
 		{
+			for (int i = 0; i < TotalFonts; i++) if (TerFont[i] != null && TerFont[i].hFont != IntPtr.Zero) Win32.DeleteObject(TerFont[i].hFont);   // the old fonts' handles go
 			TerFont = new StrFont[16]; TotalFonts = 0;
 			PrtFont = new StrPrtFont[16];
 			PfmtId = new StrPara[16]; TotalPfmts = 0;

@@ -215,7 +215,7 @@ namespace CalvoTia.TE
 			int c = TotalLines > 0 ? text[InTable && CurLine < TotalLines && text[CurLine].cid > 0 ? CurLine : TotalLines - 1].cid : 0;
 			if (InTable && c > 0 && c < TotalCells) avail = Math.Max(144, cell[c].width - Math.Max(0, cell[c].LeftPad) - Math.Max(0, cell[c].RightPad));
 			StrSect s = TerSect[0];
-			int availH = Math.Max(1440, In2Tw(s.PprHeight - s.TopMargin - s.BotMargin));
+			int availH = Math.Max(1440, COp.Twips(s.PprHeight - s.TopMargin - s.BotMargin));
 			int w = WidthPct > 0 ? MulDivT(avail, WidthPct, 100) : 0, h = HeightPct > 0 ? MulDivT(availH, HeightPct, 100) : 0;
 			if (w == 0) w = f.PictHeight > 0 ? MulDivT(f.PictWidth, h, f.PictHeight) : h;
 			if (h == 0) h = f.PictWidth > 0 ? MulDivT(f.PictHeight, w, f.PictWidth) : w;
@@ -739,6 +739,7 @@ namespace CalvoTia.TE
 					FontStyle fs = f.font.Style;
 					if (!ff.IsStyleAvailable(fs)) fs = FontStyle.Regular;
 					f.font = new Font(ff, f.font.SizeInPoints, fs, GraphicsUnit.Point);
+					Win32.DeleteObject(f.hFont);
 					f.hFont = Win32.AddObject(f.font);
 					if (PrtFont[i] != null) { PrtFont[i].font = f.font; PrtFont[i].hFont = f.hFont; }
 				}

@@ -777,11 +777,10 @@ namespace CalvoTia.TE
 		public bool TerGetMarginEx(int sect, out int left, out int right, out int top, out int bot, out int hdr, out int ftr)
 		{
 			StrSect s = TerSect[SectArg(sect)];
-			left = In2Tw(s.LeftMargin); right = In2Tw(s.RightMargin); top = In2Tw(s.TopMargin); bot = In2Tw(s.BotMargin); hdr = In2Tw(s.HdrMargin); ftr = In2Tw(s.FtrMargin);
+			left = COp.Twips(s.LeftMargin); right = COp.Twips(s.RightMargin); top = COp.Twips(s.TopMargin); bot = COp.Twips(s.BotMargin); hdr = COp.Twips(s.HdrMargin); ftr = COp.Twips(s.FtrMargin);
 			return true;
 		}
 
-		static int In2Tw(double inches) { return (int)Math.Round(inches * 1440); }
 
 		/// <summary>Sets the margins (twips) of all sections; -1 leaves a margin as it is.</summary>
 		public bool TerSetMargin(int left, int right, int top, int bot, bool repaint)
@@ -815,7 +814,7 @@ namespace CalvoTia.TE
 			int sect = page >= 0 && page < TotalPages && PageInfo[page] != null ? PageInfo[page].TopSect : 0;
 			if (sect < 0 || sect >= TotalSects || !TerSect[sect].InUse) sect = 0;
 			StrSect s = TerSect[sect];
-			width = In2Tw(s.PprWidth); height = In2Tw(s.PprHeight);
+			width = COp.Twips(s.PprWidth); height = COp.Twips(s.PprHeight);
 			bool landscape = s.orient != 0 || !s.IsPortrait;
 			if (landscape && width < height) { int t = width; width = height; height = t; }
 			return landscape;
@@ -858,14 +857,14 @@ namespace CalvoTia.TE
 				case 5: return s.orient;
 				case 6: return s.FirstLine;
 				case 7: return s.LastLine;
-				case 11: return In2Tw(s.PprWidth);
-				case 12: return In2Tw(s.PprHeight);
-				case 13: return In2Tw(s.HdrMargin);
-				case 14: return In2Tw(s.FtrMargin);
-				case 15: return In2Tw(s.LeftMargin);
-				case 16: return In2Tw(s.RightMargin);
-				case 17: return In2Tw(s.TopMargin);
-				case 18: return In2Tw(s.BotMargin);
+				case 11: return COp.Twips(s.PprWidth);
+				case 12: return COp.Twips(s.PprHeight);
+				case 13: return COp.Twips(s.HdrMargin);
+				case 14: return COp.Twips(s.FtrMargin);
+				case 15: return COp.Twips(s.LeftMargin);
+				case 16: return COp.Twips(s.RightMargin);
+				case 17: return COp.Twips(s.TopMargin);
+				case 18: return COp.Twips(s.BotMargin);
 			}
 			return 9999;
 		}

@@ -32,7 +32,6 @@ namespace CalvoTia.TE
 			public ushort[] tag;
 			public int len, pfmt, cid, fid, page, flags, FirstLine;
 			public int y, height, ascent, x, width, column;
-			public StrLine Copy() { var l = (StrLine)MemberwiseClone(); l.txt = (char[])txt.Clone(); l.cfmt = (int[])cfmt.Clone(); if (tag != null) l.tag = (ushort[])tag.Clone(); return l; }
 		}
 
 		// A character format: font face, size and style, colours; a picture is a font with PictType set.
@@ -69,8 +68,6 @@ namespace CalvoTia.TE
 			public bool DivBox;
 			public StrPara Copy() { return (StrPara)MemberwiseClone(); }
 		}
-
-		public class StrPfmtId { public int pfmt, flags; }
 
 		public class StrTab
 		{
