@@ -138,6 +138,17 @@ namespace CalvoTia.Tests
 		}
 
 		[Fact]
+		public void RuleReadFromHtmlIsWrittenAsARule()
+		{
+			string file = Path.Combine(dir, "rule.htm");
+			File.WriteAllText(file, "<html><body><p>before</p><hr><p>after</p></body></html>");
+			Tern t = ReadHtml(file);
+			string html = File.ReadAllText(SaveHtml(t, "rule_out.htm"));
+			Assert.Contains("<hr", html);
+			Assert.DoesNotContain("<img", html);
+		}
+
+		[Fact]
 		public void StyleRuleColoursTheParagraphsOfItsClass()
 		{
 			string file = Path.Combine(dir, "style.htm");

@@ -538,7 +538,7 @@ namespace CalvoTia.TE
 				case FontParam.BkColor: return ToColorRef(f.TextBkColor);
 				case FontParam.expand: return f.expand;
 				case FontParam.offset: return f.offset;
-				case FontParam.Field: return f.PictType != 0 ? (f.DispFrame != 0 ? f.DispFrame : f.ObjectType != 0 ? font : 0) : (f.FieldId == FIELD_INPUT ? font : 0);
+				case FontParam.Field: return f.PictType != 0 ? (f.FrameId > 0 ? f.FrameId : f.DispFrame != 0 ? f.DispFrame : f.ObjectType != 0 ? font : 0) : (f.FieldId == FIELD_INPUT ? font : 0);     // an object's frame
 				case FontParam.FieldId: return f.FieldId;
 				case FontParam.type: return f.PictType == 0 ? 0 : f.ObjectType != 0 ? 2 : 1;
 				case FontParam.lang: return f.lang;
