@@ -10,7 +10,7 @@ namespace CalvoTia.Tests
 		[Fact]
 		public void SavedRtfReadsBackWithTheSameTextFormatsAndTable()
 		{
-			Tern t = RtfReaderTests.Read(@"{\rtf1{\fonttbl{\f0 Times New Roman;}{\f1 Arial;}}{\colortbl;\red0\green128\blue0;}" + RtfReaderTests.ListTable + @"\pard\qc\f1\b Head\par" +
+			Tern t = RtfReaderTests.Read(@"{\rtf1{\fonttbl{\f0 Times New Roman;}{\f1 Arial;}}{\colortbl;\red0\green128\blue0;}{\stylesheet{\s1\qc\f1\fs32\b heading 1;}}" + RtfReaderTests.ListTable + @"\pard\s1\qc\f1\b Head\par" +
 				@"\pard\li360 caf\'e9 \cf1 green {\field{\*\fldinst HYPERLINK ""#top""}{\fldrslt link}}\par\trowd\cellx2000\cellx4000\pard\intbl a\cell b\cell\row" +
 				@"\pard\ls1\ilvl0 {\listtext 1.\tab}one\par\pard\ls1\ilvl0 {\listtext 2.\tab}two\par\pard end " + RtfReaderTests.PngPict(600, 300) + @"\par}");
 			string file = Path.GetTempFileName();
@@ -38,6 +38,9 @@ namespace CalvoTia.Tests
 				}
 			}
 			Assert.Equal(2000, back.cell[back.text[3].cid].width);
+			tc.StrStyleId st = back.StyleId[back.PfmtId[back.text[0].pfmt].StyId];
+			Assert.Equal("heading 1", st.name);
+			Assert.Equal(new object[] { "Arial", 320, tc.BOLD, 1 }, new object[] { st.TypeFace, st.TwipsSize, st.style, st.OutlineLevel });
 		}
 
 		[Fact]

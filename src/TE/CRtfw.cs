@@ -34,6 +34,12 @@ namespace CalvoTia.TE
 				ColorNo(f.TextColor); ColorNo(f.TextBkColor);
 			}
 			for (int i = 1; i < e.TotalCells; i++) { ColorNo(e.cell[i].BackColor); for (int k = 0; k < 4; k++) ColorNo(e.cell[i].BorderColor[k]); }
+			for (int i = 0; i < e.TotalSID; i++)
+				if (e.StyleId[i] != null && e.StyleId[i].InUse)
+				{
+					if (!string.IsNullOrEmpty(e.StyleId[i].TypeFace) && !faces.Contains(e.StyleId[i].TypeFace)) faces.Add(e.StyleId[i].TypeFace);
+					ColorNo(e.StyleId[i].TextColor);
+				}
 			var body = new StringBuilder();
 			StringBuilder head = o;
 			o = body;
@@ -47,7 +53,7 @@ namespace CalvoTia.TE
 			if (e.TotalSID > 1)
 			{
 				o.Append(@"{\stylesheet");
-				for (int i = 0; i < e.TotalSID; i++) if (e.StyleId[i] != null && e.StyleId[i].InUse) o.Append(e.StyleId[i].type == 1 ? @"{\*\cs" : @"{\s").Append(i).Append(' ').Append(Escape(e.StyleId[i].name)).Append(";}");
+				for (int i = 0; i < e.TotalSID; i++) if (e.StyleId[i] != null && e.StyleId[i].InUse) WriteStyle(i, e.StyleId[i]);
 				o.Append('}');
 			}
 			WriteLists();
@@ -120,6 +126,29 @@ namespace CalvoTia.TE
 				o.Append("\r\n");
 				if ((ln.flags & ClsTe.PF_SECTION) != 0 && sect + 1 < e.TotalSects) WriteSect(++sect);
 			}
+		}
+
+		// A stylesheet entry with the formats it gives its paragraphs and characters.
+		void WriteStyle(int i, StrStyleId st)
+		{
+			o.Append(st.type == 1 ? @"{\*\cs" : @"{\s").Append(i);
+			if ((st.ParaFlags & RTE_CENTER_JUSTIFIED) != 0) o.Append(@"\qc");
+			else if ((st.ParaFlags & RTE_RIGHT_JUSTIFIED) != 0) o.Append(@"\qr");
+			else if ((st.ParaFlags & RTE_JUSTIFIED) != 0) o.Append(@"\qj");
+			if (st.LeftIndentTwips != 0) o.Append(@"\li").Append(st.LeftIndentTwips);
+			if (st.RightIndentTwips != 0) o.Append(@"\ri").Append(st.RightIndentTwips);
+			if (st.FirstIndentTwips != 0) o.Append(@"\fi").Append(st.FirstIndentTwips);
+			if (st.SpaceBefore != 0) o.Append(@"\sb").Append(st.SpaceBefore);
+			if (st.SpaceAfter != 0) o.Append(@"\sa").Append(st.SpaceAfter);
+			if (st.OutlineLevel > 0) o.Append(@"\outlinelevel").Append(st.OutlineLevel - 1);
+			if (!string.IsNullOrEmpty(st.TypeFace)) o.Append(@"\f").Append(faces.IndexOf(st.TypeFace));
+			if (st.TwipsSize > 0) o.Append(@"\fs").Append(st.TwipsSize / 10);
+			if ((st.style & BOLD) != 0) o.Append(@"\b");
+			if ((st.style & ITALIC) != 0) o.Append(@"\i");
+			if ((st.style & (ULINE | ULINED)) != 0) o.Append(@"\ul");
+			int fc = ColorNo(st.TextColor);
+			if (fc > 0) o.Append(@"\cf").Append(fc);
+			o.Append(' ').Append(Escape(st.name)).Append(";}");
 		}
 
 		// The list table (\listid is the list's slot) and the overrides (\ls is the override's slot).
