@@ -103,7 +103,8 @@ namespace CalvoTia.TE
 			{
 				StrSect s = TerSect[LaySect];
 				double pw = TerSect1[LaySect] != null && TerSect1[LaySect].PgWidth > 0 ? TerSect1[LaySect].PgWidth : s.PprWidth;
-				return Math.Max(20, (int)((pw - s.LeftMargin - s.RightMargin) * ResX));
+				int cols = Math.Max(1, s.columns), body = (int)((pw - s.LeftMargin - s.RightMargin) * ResX);
+				return Math.Max(20, (body - (cols - 1) * TwX(s.ColumnSpace)) / cols);      // a column's width on a page of columns
 			}
 			return Math.Max(20, ViewWidth - 2 * BorderMarginPx);
 		}
