@@ -150,23 +150,17 @@ namespace CalvoTia.TE
 		/// The page's header (PageHdrSect) or footer (PageFtrSect): its lines and height. Returns
 		/// the page's section, or -1 when the page has none.
 		/// </summary>
-		internal int PageHdrSect (int PageNo, out StrHdrFtr hdr)
-			{
-			hdr = new StrHdrFtr { FirstLine = -1, LastLine = -1 };
-			if (PageNo < 0 || PageNo >= e.TotalPages) return -1;
-			StrHdrFtr h = e.PageInfo[PageNo].hdr;
-			if (h.FirstLine < 0 || h.FirstLine >= e.TotalLines || !IsHdrFtrLine (h.FirstLine)) return -1;
-			hdr = h;
-			return e.PageInfo[PageNo].TopSect;
-			}
+		internal int PageHdrSect (int PageNo, out StrHdrFtr hdr) { return PageHdrFtr (PageNo, true, out hdr); }
 
-		internal int PageFtrSect (int PageNo, out StrHdrFtr ftr)
+		internal int PageFtrSect (int PageNo, out StrHdrFtr ftr) { return PageHdrFtr (PageNo, false, out ftr); }
+
+		int PageHdrFtr (int PageNo, bool header, out StrHdrFtr hf)
 			{
-			ftr = new StrHdrFtr { FirstLine = -1, LastLine = -1 };
+			hf = new StrHdrFtr { FirstLine = -1, LastLine = -1 };
 			if (PageNo < 0 || PageNo >= e.TotalPages) return -1;
-			StrHdrFtr h = e.PageInfo[PageNo].ftr;
+			StrHdrFtr h = header ? e.PageInfo[PageNo].hdr : e.PageInfo[PageNo].ftr;
 			if (h.FirstLine < 0 || h.FirstLine >= e.TotalLines || !IsHdrFtrLine (h.FirstLine)) return -1;
-			ftr = h;
+			hf = h;
 			return e.PageInfo[PageNo].TopSect;
 			}
 
