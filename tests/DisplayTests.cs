@@ -9,6 +9,50 @@ namespace CalvoTia.Tests
 	public class DisplayTests
 	{
 		[Fact]
+		public void FittedViewKeepsTheSpacesBetweenWords()
+		{
+			using (var form = new Form { Width = 500, Height = 600 })
+			{
+				Tern t = RtfReaderTests.Read(@"{\rtf1 underlined and underlined and documented paragraphs and bookmarks and underlined\par}");
+				t.Dock = DockStyle.Fill;
+				form.Controls.Add(t);
+				form.Show();
+				t.PageMode = true;
+				t.FittedView = true;
+				var bmp = new Bitmap(t.Width, t.Height);
+				t.DrawToBitmap(bmp, new Rectangle(0, 0, t.Width, t.Height));
+				// the middle of each space, where the scaled page shows it, is blank
+				for (int i = 0; i < t.text[0].len; i++)
+				{
+					Rectangle a = t.CharPos(0, i), b = t.CharPos(0, i + 1);
+					if (t.text[0].txt[i] != ' ' || b.Y != a.Y) continue;	// a space between words of one row
+					Point top = t.DocToPageView(0, (a.X + b.X) / 2, a.Y), bottom = t.DocToPageView(0, a.X, a.Bottom);
+					for (int y = top.Y; y < bottom.Y; y++) Assert.True(bmp.GetPixel(top.X, y).R > 128, "space at " + i);
+				}
+			}
+		}
+
+		[Fact]
+		public void EmbeddedControlStandsWhereItsCharacterIsPainted()
+		{
+			using (var form = new Form { Width = 500, Height = 400 })
+			{
+				Tern t = RtfReaderTests.Read(@"{\rtf1\pard\qc Centred title\par\pard text\par}");
+				t.Dock = DockStyle.Fill;
+				t.ShowToolBar = true; t.ShowRuler = true; t.ShowVertRuler = true;
+				form.Controls.Add(t);
+				form.Show();
+				var label = new Label { Text = "Test label", Width = 80, Height = 15 };
+				t.SetCaret(0, 0, false, false);
+				t.TerInsertControl(label, "label", 0, 1, true);
+				t.Refresh();
+				Rectangle at = t.CharPos(0, 0);
+				Assert.Equal(at.X + t.TextArea.X - t.TerWinOrgX, label.Left);
+				Assert.True(label.Top >= t.TextArea.Y + at.Y && label.Bottom <= t.TextArea.Y + at.Bottom, "in its row");
+			}
+		}
+
+		[Fact]
 		public void ShowsCentredTextTableBordersAndPicture()
 		{
 			var red = new Bitmap(20, 10);

@@ -24,6 +24,108 @@ namespace CalvoTia.Tests
 
 		static void Type(Tern t, string s) { foreach (char c in s) Assert.True(t.DoChar(c)); }
 
+		// The control as the window's mouse reaches it.
+		class ClickedTern : Tern
+		{
+			internal void Click(int x, int y) { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
+		}
+
+		[Fact]
+		public void AClickIntoTheTextTakesTheKeysBackFromTheToolbar()
+		{
+			using (var form = new Form { Width = 500, Height = 400 })
+			{
+				var t = new ClickedTern { Dock = DockStyle.Fill, ShowToolBar = true };
+				form.Controls.Add(t);
+				form.Show();
+				Application.DoEvents();
+				ToolStripItem size = t.Controls.OfType<ToolStrip>().First(b => !(b is StatusStrip)).Items[1];
+				((ToolStripComboBox)size).Focus();
+				Application.DoEvents();
+				Assert.True(((ToolStripComboBox)size).Focused);
+				t.Click(t.TextArea.X + 5, t.TextArea.Y + 5);
+				Application.DoEvents();
+				Assert.True(t.Focused);
+			}
+		}
+
+		[Fact]
+		public void SaveWritesTheFormatTheDocumentWasReadIn()
+		{
+			string file = Path.GetTempFileName();
+			File.WriteAllText(file, "plain\n");
+			using (var form = new Form())
+			{
+				Tern t = Show(form);
+				t.AskSave = q => DialogResult.Yes;
+				Assert.True(t.ReadTerFile(file));
+				Type(t, "x");
+				Assert.True(t.TerQueryExit());
+				Assert.Equal("xplain\r\n", File.ReadAllText(file));
+				// a .docx is saved as a .docx
+				t.TerSetOutputFormat(8);
+				Assert.True(t.SaveTerFile(file));
+				Assert.True(t.ReadTerFile(file));
+				Type(t, "y");
+				Assert.True(t.TerQueryExit());
+				Assert.Equal((byte)'P', File.ReadAllBytes(file)[0]);
+				Assert.True(t.ReadTerFile(file));
+				Assert.Equal("yxplain", t.LineText(0));
+			}
+			File.Delete(file);
+		}
+
+		[Fact]
+		public void TextTypedAfterAFieldTakesItsLookNotTheField()
+		{
+			using (var form = new Form())
+			{
+				Tern t = Show(form, @"{\rtf1 Dear {\field{\*\fldinst MERGEFIELD FirstName}{\fldrslt {\b Name}}},\par}");
+				int end = t.LineText(0).IndexOf(',');
+				t.SetCaret(0, end, false, false);
+				Type(t, " of");
+				int field = t.text[0].cfmt[end - 1], typed = t.text[0].cfmt[end + 1];
+				Assert.NotEqual(0, t.TerFont[field].FieldCode);
+				Assert.Equal(0, t.TerFont[typed].FieldCode);
+				Assert.True((t.TerFont[typed].style & tc.BOLD) != 0);
+				// typed inside the field, it is part of the field
+				t.SetCaret(0, end - 2, false, false);
+				Type(t, "z");
+				Assert.Equal(field, t.text[0].cfmt[end - 2]);
+			}
+		}
+
+		[Fact]
+		public void BarsFollowTheDocumentAndTheCaret()
+		{
+			string rtf = @"{\rtf1{\fonttbl{\f0 Times New Roman;}{\f1 Arial;}}\pard\qc\f1\b\fs36 Title\par\pard\ql\f0\b0\fs24 ";
+			for (int i = 0; i < 70; i++) rtf += @"line\par ";
+			string file = Path.GetTempFileName();
+			File.WriteAllText(file, rtf + @"last\par}");
+			using (var form = new Form())
+			{
+				Tern t = Show(form);
+				t.ShowToolBar = true; t.ShowStatusBar = true; t.PageMode = true;
+				Assert.True(t.ReadTerFile(file));
+				ToolStrip bar = t.Controls.OfType<ToolStrip>().First(b => !(b is StatusStrip));
+				ToolStripItem status = t.Controls.OfType<StatusStrip>().Single().Items[0];
+				Assert.Equal("Arial", bar.Items[0].Text);
+				Assert.Equal("18", bar.Items[1].Text);
+				Assert.StartsWith("Page 1/2", status.Text);
+				// a search moves the caret: the next paint shows where
+				string what = "last";
+				int end = 0, size;
+				Assert.True(t.TerSearchReplace(ref what, null, Tern.SRCH_SEARCH, 0, ref end, out size));
+				t.Refresh();
+				Assert.StartsWith("Page 2/2", status.Text);
+				// text a call adds is paged when it is shown, though the rulers laid it out first
+				Assert.True(t.InsertTerText(new string('\n', 50), true));
+				t.Refresh();
+				Assert.StartsWith("Page 3/3", status.Text);
+			}
+			File.Delete(file);
+		}
+
 		[Fact]
 		public void ClickInPageViewPutsTheCaretOnThePageShown()
 		{

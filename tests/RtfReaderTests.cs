@@ -154,6 +154,20 @@ namespace CalvoTia.Tests
 		}
 
 		[Fact]
+		public void EveryHeaderAndFooterLineCarriesItsFlag()
+		{
+			Tern t = Read(Head + @"{\header\pard head\par}{\footer\pard foot\par}\pard body\par}");
+			int hf = 0;
+			for (int l = 0; l < t.TotalLines; l++)
+			{
+				if ((t.text[l].flags & (ClsTe.PF_HDR | ClsTe.PF_FTR)) == 0) continue;
+				hf++;
+				Assert.True((t.TerGetParaParam(l, false, 8) & 12288) != 0, "line " + l);	// PARA_HDR or PARA_FTR, as the demo's BreakByPages reads them
+			}
+			Assert.Equal(6, hf);	// the mark lines that open and close each too
+		}
+
+		[Fact]
 		public void OtherFilesReadAsTextAndMissingFilesFail()
 		{
 			string file = Path.GetTempFileName();

@@ -120,8 +120,14 @@ namespace CalvoTia.TE
 		// A one-character line that opens or closes a header or footer.
 		void MarkLine(int cg, char mark)
 		{
-			int l = e.AppendLine(new char[] { mark }, new int[] { LastFont() }, 0, 0);
+			int l = e.AppendLine(new char[] { mark }, new int[] { LastFont() }, HdrFtrPara(cg), 0);
 			e.text[l].flags |= GrpHf[cg] | ClsTe.PF_PARA;
+		}
+
+		// The paragraph of a line added inside a header or footer: a plain one with its PARA_HDR or PARA_FTR flag.
+		int HdrFtrPara(int cg)
+		{
+			return GrpHf[cg] == 0 ? 0 : e.GetParaId(new StrPara { flags = True(GrpHf[cg] & ClsTe.PF_HDR) ? PARA_HDR : PARA_FTR });
 		}
 
 		// The frame id and header/footer flags of a line read in the group (a new \pos frame when the
@@ -242,7 +248,7 @@ namespace CalvoTia.TE
 			else pf.flags |= 512;
 			if (e.TotalLines == 0 || e.text[e.TotalLines - 1].fid != fid)
 			{
-				int l = e.AppendLine(new char[] { e.ParaChar }, new int[] { LastFont() }, 0, 0);
+				int l = e.AppendLine(new char[] { e.ParaChar }, new int[] { LastFont() }, HdrFtrPara(cg), 0);
 				e.text[l].fid = fid;
 				e.text[l].flags |= ClsTe.PF_PARA | GrpHf[cg];
 			}

@@ -46,6 +46,7 @@ namespace CalvoTia.TE
 			text = new StrLine[16]; TotalLines = 0;
 			AppendLine(new char[] { ParaChar }, new int[] { 0 }, 0, 0);
 			CurLine = CurCol = 0;
+			InputFormat = 2;
 			RtfCurRowId = RtfCurCellId = RtfLastCellX = 0;
 			ImageMaps = new System.Collections.Generic.List<StrImageMap> { null };
 			foreach (StrControl c in Ctls) Controls.Remove(c.ctl);

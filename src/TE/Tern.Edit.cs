@@ -119,6 +119,9 @@ namespace CalvoTia.TE
 				for (f = 0; f < ln.len && f < TotalFonts; f++) if (ValidFont(ln.cfmt[f]) && TerFont[ln.cfmt[f]].PictType == 0) return ln.cfmt[f];
 				return 0;
 			}
+			// text typed after a field (not inside it) takes the field's look, not its field
+			StrLine cl = text[CurLine];
+			if ((TerFont[f].FieldCode != 0 || TerFont[f].FieldId != 0) && (CurCol >= cl.len || IsLineEnd(cl.txt[CurCol]) || cl.cfmt[CurCol] != f)) f = DeriveFont(f, x => { x.FieldCode = 0; x.FieldId = 0; });
 			return f;
 		}
 
@@ -460,10 +463,18 @@ namespace CalvoTia.TE
 
 		// --- the mouse ---
 
+		// Gives the keys to the text. Mono's container control hands its focus on to the child that
+		// had it last (a toolbar box), so that child is forgotten first.
+		internal void FocusText()
+		{
+			typeof(ContainerControl).GetField("active_control", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.SetValue(this, null);
+			Focus();
+		}
+
 		protected override void OnMouseDown(MouseEventArgs ev)
 		{
 			base.OnMouseDown(ev);
-			if (!Focused) Focus();
+			if (!Focused) FocusText();
 			if (ev.Button == MouseButtons.Left) MouseDownAt(ev.X, ev.Y, ev.Clicks, (ModifierKeys & Keys.Shift) != 0);
 		}
 
@@ -524,11 +535,12 @@ namespace CalvoTia.TE
 		// --- painting the selection ---
 
 		// Called by PaintDoc: the selected characters get a translucent band over them (a paragraph
-		// mark shows as a narrow box after the line's text). The rulers follow a scrolled view.
+		// mark shows as a narrow box after the line's text). The bars follow a scrolled view and a caret
+		// moved by a call.
 		// The page view passes the lines of the block it paints (only).
 		internal void PaintSelection(Graphics gr, Rectangle clip, List<int> only = null)
 		{
-			if (RulerOrg != new Point(TerWinOrgX, TerWinOrgY)) UpdateBars();
+			if (RulerOrg != new Point(TerWinOrgX, TerWinOrgY) || BarsCaret != new Point(CurCol, CurLine)) UpdateBars();
 			if (HilightType == 0) return;
 			int bl = HilightBegRow, bc = HilightBegCol, el = HilightEndRow, ec = HilightEndCol;
 			if (el < bl || (el == bl && ec < bc)) { bl = HilightEndRow; bc = HilightEndCol; el = HilightBegRow; ec = HilightBegCol; }
@@ -557,11 +569,17 @@ namespace CalvoTia.TE
 		{
 			if (HilightType == 0) return "";
 			TerNormalizeBlock();
+			return PlainText(HilightBegRow, HilightBegCol, HilightEndRow, HilightEndCol);
+		}
+
+		// The text from (BegRow, BegCol) to before (EndRow, EndCol) as SelText gives it.
+		internal string PlainText(int BegRow, int BegCol, int EndRow, int EndCol)
+		{
 			var sb = new System.Text.StringBuilder();
-			for (int l = HilightBegRow; l <= HilightEndRow && l < TotalLines; l++)
+			for (int l = BegRow; l <= EndRow && l < TotalLines; l++)
 			{
 				StrLine ln = text[l];
-				for (int i = l == HilightBegRow ? HilightBegCol : 0; i < (l == HilightEndRow ? Math.Min(HilightEndCol, ln.len) : ln.len); i++)
+				for (int i = l == BegRow ? BegCol : 0; i < (l == EndRow ? Math.Min(EndCol, ln.len) : ln.len); i++)
 				{
 					char c = ln.txt[i];
 					if (c == ParaChar || c == RowChar) sb.Append("\r\n");

@@ -199,7 +199,7 @@ namespace CalvoTia.TE
 					file = dlg.FileName;
 				}
 			}
-			TerSetOutputFormat(2);
+			TerSetOutputFormat(InputFormat);
 			return SaveTerFile(file);
 		}
 	}

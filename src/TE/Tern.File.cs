@@ -29,6 +29,7 @@ namespace CalvoTia.TE
 				if (HtmlAddOn != null) HtmlAddOn.HtsClearWindow();
 				InitDocument();
 				ok = Html().HtsReadFromTer(true, file, null, null);
+				InputFormat = 4;
 				if (!ok) InitDocument();
 				modified = false;
 				DocumentChanged();
@@ -44,9 +45,9 @@ namespace CalvoTia.TE
 			InitDocument();
 			TotalLines = 0;
 			bool ok;
-			if (data.Length > 1 && data[0] == 'P' && data[1] == 'K') ok = xml.ReadDocx(data);
+			if (data.Length > 1 && data[0] == 'P' && data[1] == 'K') { ok = xml.ReadDocx(data); InputFormat = 8; }
 			else if (s.TrimStart().StartsWith("{\\rtf")) ok = rtfr.ReadRtf(s);
-			else ok = ReadPlainText(DecodeText(data));
+			else { ok = ReadPlainText(DecodeText(data)); InputFormat = 1; }
 			if (!ok) InitDocument();
 			modified = false;
 			DocumentChanged();
@@ -79,8 +80,8 @@ namespace CalvoTia.TE
 		}
 
 		/// <summary>
-		/// Sets the format SaveTerFile and GetTerBuffer write: 2 RTF, 8 .docx (SaveTerFile only: a
-		/// .docx is bytes, GetTerBuffer has no text for it).
+		/// Sets the format SaveTerFile and GetTerBuffer write: 1 plain text, 2 RTF, 4 HTML, 8 .docx
+		/// (SaveTerFile only: a .docx is bytes, GetTerBuffer has no text for it).
 		/// </summary>
 		public bool TerSetOutputFormat(int format)
 		{
@@ -125,7 +126,7 @@ namespace CalvoTia.TE
 		{
 			if (OutputFormat == 8) return xmlw.WriteDocx();
 			string s = GetTerBuffer();
-			return s == null ? null : Encoding.GetEncoding(1252).GetBytes(s);
+			return s == null ? null : Encoding.GetEncoding(OutputFormat == 1 ? 65001 : 1252).GetBytes(s);
 		}
 
 		/// <summary>
@@ -134,6 +135,7 @@ namespace CalvoTia.TE
 		public string GetTerBuffer()
 		{
 			if (OutputFormat == 2) return rtfw.WriteRtf(0, 0, TotalLines - 1, -1);
+			if (OutputFormat == 1) return PlainText(0, 0, TotalLines - 1, int.MaxValue);
 			if (OutputFormat == 4)
 			{
 				string html;

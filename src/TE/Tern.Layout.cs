@@ -35,6 +35,7 @@ namespace CalvoTia.TE
 		internal List<int> LayRows = new List<int>();     // the table rows laid out, outer rows before the rows nested in them
 		Dictionary<int, int[]> SpanState = new Dictionary<int, int[]>();   // a cell spanning rows: its top y, content height, rows left
 		int LaySect, LaidLines = -1;
+		int Layouts, PagedLayout = -1;	// the layouts made, and the one the pages were cut from
 
 		// tab stop types (StrTab.type)
 		const int TAB_CENTER = 1, TAB_RIGHT = 2, TAB_DECIMAL = 3;
@@ -84,6 +85,7 @@ namespace CalvoTia.TE
 			DocHeight = end + margin;
 			DocWidth += margin;
 			LaidLines = TotalLines;
+			Layouts++;
 			if (TerArg.PageMode) PageRects();	// the view's size is the pages'
 			UpdateScrollBars();
 		}

@@ -39,6 +39,7 @@ namespace CalvoTia.TE
 		ToolStripStatusLabel StatusText;
 		bool BarsInit, InBarUpdate;
 		Point RulerOrg;             // the view's origin when the bars were last brought up to date
+		Point BarsCaret;            // the caret's column and line then
 		const int RulerSize = 22;
 
 		/// <summary>Shows the toolbar: font, size, bold, italic, underline and alignment.</summary>
@@ -149,6 +150,7 @@ namespace CalvoTia.TE
 				InBarUpdate = false;
 			}
 			RulerOrg = new Point(TerWinOrgX, TerWinOrgY);
+			BarsCaret = new Point(CurCol, CurLine);
 			if (ruler != null && TerArg.ShowRuler) ruler.Invalidate();
 			if (vruler != null && TerArg.ShowVertRuler) vruler.Invalidate();
 		}
@@ -433,12 +435,12 @@ namespace CalvoTia.TE
 				if (FaceBox.Items.Count > 0) return;
 				foreach (FontFamily ff in FontFamily.Families) FaceBox.Items.Add(ff.Name);
 			};
-			FaceBox.SelectedIndexChanged += (s, a) => { if (!InBarUpdate && SetFontFace(FaceBox.Text)) Focus(); };
-			FaceBox.KeyDown += (s, a) => { if (a.KeyCode == Keys.Enter && SetFontFace(FaceBox.Text)) { a.Handled = true; Focus(); } };
+			FaceBox.SelectedIndexChanged += (s, a) => { if (!InBarUpdate && SetFontFace(FaceBox.Text)) FocusText(); };
+			FaceBox.KeyDown += (s, a) => { if (a.KeyCode == Keys.Enter && SetFontFace(FaceBox.Text)) { a.Handled = true; FocusText(); } };
 			SizeBox = new ToolStripComboBox { AutoSize = false, Width = 50, DropDownStyle = ComboBoxStyle.DropDown, ToolTipText = "Size" };
 			foreach (int s in new[] { 8, 9, 10, 11, 12, 14, 16, 18, 20, 24, 28, 36, 48, 72 }) SizeBox.Items.Add(s.ToString());
-			SizeBox.SelectedIndexChanged += (s, a) => { float v; if (!InBarUpdate && float.TryParse(SizeBox.Text, out v) && SetFontSize(v)) Focus(); };
-			SizeBox.KeyDown += (s, a) => { float v; if (a.KeyCode == Keys.Enter && float.TryParse(SizeBox.Text, out v) && SetFontSize(v)) { a.Handled = true; Focus(); } };
+			SizeBox.SelectedIndexChanged += (s, a) => { float v; if (!InBarUpdate && float.TryParse(SizeBox.Text, out v) && SetFontSize(v)) FocusText(); };
+			SizeBox.KeyDown += (s, a) => { float v; if (a.KeyCode == Keys.Enter && float.TryParse(SizeBox.Text, out v) && SetFontSize(v)) { a.Handled = true; FocusText(); } };
 			tbar.Items.Add(FaceBox);
 			tbar.Items.Add(SizeBox);
 			tbar.Items.Add(new ToolStripSeparator());

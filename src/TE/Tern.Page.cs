@@ -26,7 +26,9 @@ namespace CalvoTia.TE
 			page.RecreateSections();		// sections and page sizes for the layout
 			FormatLines();
 			new Repaginator(this).Run();
+			PagedLayout = Layouts;
 			CurPage = TotalLines > 0 ? page.PageFromLine(Math.Min(Math.Max(CurLine, 0), TotalLines - 1), -1) : 0;
+			UpdateBars();	// the page count, and the caret's place and format
 			if (repaint) Invalidate();
 			return true;
 		}

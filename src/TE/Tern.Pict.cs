@@ -582,6 +582,7 @@ namespace CalvoTia.TE
 		internal void ShowControls()
 		{
 			if (Ctls.Count == 0) return;
+			if (!TerArg.PageMode && LayoutStale()) FormatLines();
 			var seen = new bool[Ctls.Count];
 			for (int l = 0; l < TotalLines; l++)
 			{
@@ -591,7 +592,7 @@ namespace CalvoTia.TE
 					if (ln.txt[i] != PICT_CHAR || !IsPict(ln.cfmt[i])) continue;
 					int k = TerFont[ln.cfmt[i]].CtlIndex - 1;
 					if (k < 0 || k >= Ctls.Count || Ctls[k].ctl == null) continue;
-					int x, y, top;
+					int x, top;
 					Control ctl = Ctls[k].ctl;
 					Point vp;
 					if (TerArg.PageMode)
@@ -600,9 +601,9 @@ namespace CalvoTia.TE
 						x = vp.X; top = vp.Y - ctl.Height;
 					}
 					else
-					{
-						TerTextPosToPix(1, l, i, out x, out y);
-						top = y + Math.Max(0, ln.height - ctl.Height);
+					{	// on the character's baseline where painting places it: past the rulers and toolbar, less the scroll position
+						Rectangle cp = CharPos(l, i);
+						x = cp.X + AreaLeft - TerWinOrgX; top = cp.Y + lay[l].RowAscent[RowOf(l, i)] + AreaTop - TerWinOrgY - ctl.Height;
 					}
 					if (ctl.Left != x || ctl.Top != top) ctl.Location = new Point(x, top);
 					ctl.Visible = true;

@@ -33,7 +33,7 @@ namespace CalvoTia.TE
 		int NumPagesShown;									// the page count NUMPAGES fields show (TerSetSectFirstPage), 0 the document's own
 		const int PageGap = 12;
 		bool ScreenView;									// the page view is being painted on the screen: selection and caret show
-		readonly Dictionary<int, Point> CtlViewPos = new Dictionary<int, Point>();	// page view: embedded control (index) -> its character's bottom left, in client pixels
+		readonly Dictionary<int, Point> CtlViewPos = new Dictionary<int, Point>();	// page view: embedded control (index) -> the left end of its character's baseline, in client pixels
 		static readonly Rectangle AllDoc = new Rectangle(-1000000, -1000000, 2000000, 2000000);
 
 		/// <summary>Shows the document page by page (TerCommand 674 toggles it).</summary>
@@ -185,7 +185,7 @@ namespace CalvoTia.TE
 		// Page mode's OnPaint: the visible pages on a grey background; clip is in window pixels.
 		void PaintPageView(Graphics gr, Rectangle clip)
 		{
-			if (LayoutStale() || TotalPages <= 0) TerRepaginate(false);
+			if (LayoutStale() || TotalPages <= 0 || PagedLayout != Layouts) TerRepaginate(false);	// also after a layout made without paging
 			int dh = DocHeight, dw = DocWidth;
 			Rectangle[] r = PageRects();
 			if (dh != DocHeight || dw != DocWidth) UpdateScrollBars();
@@ -369,7 +369,7 @@ namespace CalvoTia.TE
 						int f = text[l].cfmt[i];
 						if (text[l].txt[i] != PICT_CHAR || !IsPict(f) || TerFont[f].CtlIndex <= 0) continue;
 						Rectangle cp = CharPos(l, i);
-						var pt = new[] { new Point(cp.X, cp.Bottom) };
+						var pt = new[] { new Point(cp.X, cp.Y + lay[l].RowAscent[RowOf(l, i)]) };
 						g.Transform.TransformPoints(pt);
 						CtlViewPos[TerFont[f].CtlIndex - 1] = pt[0];
 					}

@@ -68,7 +68,7 @@ namespace CalvoTia.TE
 
 		// The selection: from (HilightBegRow, HilightBegCol) to before (HilightEndRow, HilightEndCol); HilightType 0 is none.
 		internal int HilightType, HilightBegRow, HilightBegCol, HilightEndRow, HilightEndCol;
-		internal int OutputFormat = 2;
+		internal int OutputFormat = 2, InputFormat = 2;	// the format the document was read in (1 text, 2 RTF, 4 HTML, 8 .docx): its own file is saved in it
 
 		internal CDraw draw;
 		internal CPage page;
