@@ -219,8 +219,8 @@ namespace CalvoTia.TE
 				gr.SetClip(CellRect[ln.cid], CombineMode.Intersect);
 			}
 			int n = L.RowCount;
-			bool scaled;
-			using (var m = gr.Transform) scaled = m.Elements[0] != 1 || m.Elements[3] != 1;
+			bool scaled = false;
+			if (ScreenView) using (var m = gr.Transform) scaled = m.Elements[0] != 1 || m.Elements[3] != 1;
 			var box = new Rectangle(ln.x + TwX(p.LeftIndent), ln.y + L.RowY[0], ln.width - TwX(p.LeftIndent) - TwX(p.RightIndent), L.RowY[n - 1] + L.RowHeight[n - 1] - L.RowY[0]);
 			Color bk = ShadedColor(p.BkColor, p.shading);
 			if (!IsNoFill(bk)) using (var b = new SolidBrush(bk)) gr.FillRectangle(b, box);
@@ -267,8 +267,8 @@ namespace CalvoTia.TE
 					string run = FieldText(f, RunText(ln, i, e));
 					using (var b = new SolidBrush(IsAutoColor(f.TextColor) ? ForeColor : f.TextColor))
 					{
-						// a scaled view (fitted view, preview) draws the glyphs wider or narrower than the layout
-						// measured them: each character then goes to its own laid-out place
+						// a page scaled on the screen (fitted view) draws the glyphs wider or narrower than the
+						// layout measured them: each character then goes to its own laid-out place
 						if (!scaled || run.Length != e - i) gr.DrawString(run, f.font, b, x, bas - Rise(fid) - FontMets[fid].DrawBase, TypoFmt);
 						else for (int k = i; k < e; k++) gr.DrawString(run[k - i].ToString(), f.font, b, ln.x + L.cx[k], bas - Rise(fid) - FontMets[fid].DrawBase, TypoFmt);
 					}
