@@ -248,6 +248,40 @@ namespace CalvoTia.Tests
 		}
 
 		[Fact]
+		public void PageReadOverHttpShowsItsPictureFetchedFromTheServer()
+		{
+			var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			string root = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+			probe.Stop();
+			var png = new MemoryStream();
+			using (var b = new Bitmap(40, 20)) b.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+			var server = new HttpListener();
+			server.Prefixes.Add(root);
+			server.Start();
+			new System.Threading.Thread(() =>
+			{
+				try
+				{
+					for (;;)
+					{
+						HttpListenerContext c = server.GetContext();
+						byte[] b = c.Request.Url.AbsolutePath == "/page.htm" ? System.Text.Encoding.UTF8.GetBytes("<p>Web <img src=\"webpic.png\"></p>") : png.ToArray();
+						c.Response.OutputStream.Write(b, 0, b.Length);
+						c.Response.Close();
+					}
+				}
+				catch (HttpListenerException) { }
+			}) { IsBackground = true }.Start();
+			using (var p = new Page())
+			{
+				Assert.True(p.h.HtsRead(0, root + "page.htm", null, null));
+				Assert.Contains("<img src=\"webpic.png\" width=\"40\" height=\"20\"", p.Html());
+			}
+			server.Stop();
+		}
+
+		[Fact]
 		public void InternetGetSavesThePageTheServerReturned()
 		{
 			var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);

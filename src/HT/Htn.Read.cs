@@ -40,7 +40,8 @@ namespace CalvoTia.HT
 				catch (Exception) { return misc.PrintError("File not found: " + file, 6); }
 				finally { if (TempFile != null) File.Delete(TempFile); }
 				FileName = file;
-				DefBasePictFile = file;
+				// Pictures fetched for a page read over HTTP keep the default base: a URL names no local file.
+				if (!HtsIsHttpFile(file)) DefBasePictFile = file;
 				// The tag pre-scan reads its own copy of the input.
 				stream = new MemoryStream(bytes);
 				html.buf = Encoding.GetEncoding(28591).GetString(bytes).ToCharArray();
