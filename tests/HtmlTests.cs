@@ -149,6 +149,14 @@ namespace CalvoTia.Tests
 		}
 
 		[Fact]
+		public void TitleReadFromHtmlIsWrittenBack()
+		{
+			string file = Path.Combine(dir, "title.htm");
+			File.WriteAllText(file, "<html><head><title>Harness Page</title></head><body><p>Main Title</p></body></html>");
+			Assert.Contains("<title>Harness Page</title>", File.ReadAllText(SaveHtml(ReadHtml(file), "title_out.htm")));
+		}
+
+		[Fact]
 		public void StyleRuleColoursTheParagraphsOfItsClass()
 		{
 			string file = Path.Combine(dir, "style.htm");

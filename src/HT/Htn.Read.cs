@@ -65,6 +65,8 @@ namespace CalvoTia.HT
 			html.dest = dest;
 
 			bool ok = ReadHtml(html);
+			// The page's title is the document's: the writer takes the control's title before its own.
+			if (ok) tern.TerSetRtfDocInfo(0, DocTitle);
 			stream.Dispose();
 			HtmlPtr = null;
 			return ok;

@@ -51,6 +51,7 @@ namespace CalvoTia.TE
 			foreach (StrControl c in Ctls) Controls.Remove(c.ctl);
 			Ctls.Clear();
 			BkPictId = 0;
+			RtfDocInfo = new string[12];
 			modified = false;
 		}
 
