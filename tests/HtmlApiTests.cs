@@ -132,6 +132,16 @@ namespace CalvoTia.Tests
 		}
 
 		[Fact]
+		public void LineBreakInPreformattedTextIsWrittenAsALineEnd()
+		{
+			using (var p = new Page())
+			{
+				p.Load("<pre>line one\nline two</pre>");
+				Assert.Contains("line one\r\nline two", p.Html());
+			}
+		}
+
+		[Fact]
 		public void SetFontRestylesOnlyTheFontsOfItsSlot()
 		{
 			using (var p = new Page())

@@ -1248,6 +1248,8 @@ namespace CalvoTia.HT
 								{
 									if (miscType == 4)
 									{
+										// The control keeps a break inside its text line: the preformatted line ends here.
+										if (ch == 15 && (!PutHtmlChar(h, '\r') || !PutHtmlChar(h, '\n'))) { ok = false; break; }
 										if (h.TextLen == 0 && !PutHtmlChar(h, ' ')) { ok = false; break; }
 									}
 									else
