@@ -167,6 +167,19 @@ namespace CalvoTia.Tests
 		}
 
 		[Fact]
+		public void SetFontWithRepaintLaysTheTextOutAnew()
+		{
+			using (var p = new Page())
+			{
+				p.Load("<p>Some words</p>");
+				p.t.TerRepaint(false);
+				float w = p.t.lay[0].cw[0];
+				Assert.True(p.h.HtsSetFont(0, "Arial", 28, 0, Color.Black, Color.White, true));
+				Assert.True(p.t.lay[0].cw[0] > w);
+			}
+		}
+
+		[Fact]
 		public void FieldsGoIntoTheWrittenFormAndSubmitSendsTheirQuery()
 		{
 			using (var p = new Page())

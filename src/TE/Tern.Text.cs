@@ -998,7 +998,7 @@ namespace CalvoTia.TE
 		public bool DeselectTerText(bool repaint)
 		{
 			HilightType = 0;
-			if (repaint) Invalidate();
+			if (repaint) TerRepaint(false);	// laid out anew: callers repaint after a format change
 			return true;
 		}
 
