@@ -106,6 +106,21 @@ namespace CalvoTia.Tests
 		}
 
 		[Fact]
+		public void PictureNamedByAFullPathOfThisHostIsInsertedInADocumentReadFromAFile()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "htapi_abs"), png = Path.Combine(dir, "pic.png"), doc = Path.Combine(dir, "doc.htm");
+			Directory.CreateDirectory(dir);
+			using (var b = new Bitmap(40, 20)) b.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+			File.WriteAllText(doc, "<p>One</p>");
+			using (var p = new Page())
+			{
+				Assert.True(p.h.HtsRead(0, doc, null, null));
+				Assert.True(p.h.HtsInsertPicture(png, 0, false, false, true) > 0);
+			}
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
 		public void HeaderAndParagraphSpacing()
 		{
 			using (var p = new Page())

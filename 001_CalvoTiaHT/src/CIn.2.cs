@@ -142,14 +142,15 @@ namespace CalvoTia.HT
                     bool found = false;
                     len = dir.Length;
                     // The picture's own directory is kept only when it is absolute: it has a drive
-                    // colon, a "//" scheme or a UNC "\\" prefix. Otherwise it is resolved below.
+                    // colon, a "//" scheme or a UNC "\\" prefix, or is rooted on this host ("/").
+                    // Otherwise it is resolved below.
                     for (i = len - 1; i >= 0; i--) {
                         if (dir[i] == ':') found = true;
                         if (dir[i] == '/' && i >0 && dir[i - 1] == '/') found = true;
                         if (found) break;
                     }
                     if (!found && len >= 2 && dir[0] == '\\' && dir[1] == '\\') found = true;
-                    if (!found) dir = "";
+                    if (!found && !Path.IsPathRooted(dir)) dir = "";
                 }
 
                 if (dir.Length == 0 && path.Length > 0) {
