@@ -106,6 +106,21 @@ namespace CalvoTia.Tests
 		}
 
 		[Fact]
+		public void PictureNamedByAFullPathOfThisHostIsInsertedInADocumentReadFromAFile()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "htapi_abs"), png = Path.Combine(dir, "pic.png"), doc = Path.Combine(dir, "doc.htm");
+			Directory.CreateDirectory(dir);
+			using (var b = new Bitmap(40, 20)) b.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+			File.WriteAllText(doc, "<p>One</p>");
+			using (var p = new Page())
+			{
+				Assert.True(p.h.HtsRead(0, doc, null, null));
+				Assert.True(p.h.HtsInsertPicture(png, 0, false, false, true) > 0);
+			}
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
 		public void HeaderAndParagraphSpacing()
 		{
 			using (var p = new Page())
@@ -132,6 +147,16 @@ namespace CalvoTia.Tests
 		}
 
 		[Fact]
+		public void LineBreakInPreformattedTextIsWrittenAsALineEnd()
+		{
+			using (var p = new Page())
+			{
+				p.Load("<pre>line one\nline two</pre>");
+				Assert.Contains("line one\r\nline two", p.Html());
+			}
+		}
+
+		[Fact]
 		public void SetFontRestylesOnlyTheFontsOfItsSlot()
 		{
 			using (var p = new Page())
@@ -153,6 +178,19 @@ namespace CalvoTia.Tests
 				p.t.TerGetLine(0, out text, out fmt);
 				p.t.GetFontInfo(fmt[0], out face, out size, out style);
 				Assert.Equal("Times New Roman", face);
+			}
+		}
+
+		[Fact]
+		public void SetFontWithRepaintLaysTheTextOutAnew()
+		{
+			using (var p = new Page())
+			{
+				p.Load("<p>Some words</p>");
+				p.t.TerRepaint(false);
+				float w = p.t.lay[0].cw[0];
+				Assert.True(p.h.HtsSetFont(0, "Arial", 28, 0, Color.Black, Color.White, true));
+				Assert.True(p.t.lay[0].cw[0] > w);
 			}
 		}
 
@@ -245,6 +283,40 @@ namespace CalvoTia.Tests
 				Assert.Same(left, p.h.HtsGetActiveWnd());
 			}
 			Directory.Delete(dir, true);
+		}
+
+		[Fact]
+		public void PageReadOverHttpShowsItsPictureFetchedFromTheServer()
+		{
+			var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			string root = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+			probe.Stop();
+			var png = new MemoryStream();
+			using (var b = new Bitmap(40, 20)) b.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+			var server = new HttpListener();
+			server.Prefixes.Add(root);
+			server.Start();
+			new System.Threading.Thread(() =>
+			{
+				try
+				{
+					for (;;)
+					{
+						HttpListenerContext c = server.GetContext();
+						byte[] b = c.Request.Url.AbsolutePath == "/page.htm" ? System.Text.Encoding.UTF8.GetBytes("<p>Web <img src=\"webpic.png\"></p>") : png.ToArray();
+						c.Response.OutputStream.Write(b, 0, b.Length);
+						c.Response.Close();
+					}
+				}
+				catch (HttpListenerException) { }
+			}) { IsBackground = true }.Start();
+			using (var p = new Page())
+			{
+				Assert.True(p.h.HtsRead(0, root + "page.htm", null, null));
+				Assert.Contains("<img src=\"webpic.png\" width=\"40\" height=\"20\"", p.Html());
+			}
+			server.Stop();
 		}
 
 		[Fact]
