@@ -230,6 +230,18 @@ namespace CalvoTia.Tests
 		}
 
 		[Fact]
+		public void SelectionFieldShowsItsLongestItemBesideItsButton()
+		{
+			using (var p = new Page())
+			{
+				p.Load("<form><select name=\"sz\"><option>Small</option><option selected>Large</option></select></form>");
+				var cmb = p.t.Controls.OfType<ComboBox>().Single();
+				int need = TextRenderer.MeasureText("Large", cmb.Font).Width + SystemInformation.VerticalScrollBarWidth;
+				Assert.True(cmb.Width >= need, cmb.Width + " < " + need);
+			}
+		}
+
+		[Fact]
 		public void TextFieldDialogValuesAreReadBack()
 		{
 			using (var p = new Page())

@@ -134,7 +134,9 @@ namespace CalvoTia.HT
 			edit.EvResize(tern, EventArgs.Empty);
 			IsAsianSys = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ANSICodePage >= 932 && System.Globalization.CultureInfo.CurrentCulture.TextInfo.ANSICodePage <= 950;
 			if (tern.IsHandleCreated) using (Graphics g = tern.CreateGraphics()) { ScrResX = (int)g.DpiX; ScrResY = (int)g.DpiY; }
-			SysCharWidth = (int)Math.Ceiling(System.Windows.Forms.Control.DefaultFont.Size * ScrResX / 72f / 2);
+			// The default font's average character width: the width of the letters a-z and A-Z over their count, rounded.
+			const string letters = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ";
+			SysCharWidth = (System.Windows.Forms.TextRenderer.MeasureText(letters, System.Windows.Forms.Control.DefaultFont).Width + letters.Length / 2) / letters.Length;
 			SysCharHeight = System.Windows.Forms.Control.DefaultFont.Height;
 		}
 
