@@ -207,11 +207,14 @@ using tc=CalvoTia.TE.tc;
 				}
 				
 				IsColor=true;
-				// Only the upper bound is clamped. The channels must be in 0..255 for
+				// Both bounds are clamped. The channels must be in 0..255 for
 				// Color.FromArgb.
 				if(argb[0]>255)	argb[0]=255;
 				if(argb[1]>255)	argb[1]=255;
 				if(argb[2]>255)	argb[2]=255;
+				if(argb[0]<0)	argb[0]=0;
+				if(argb[1]<0)	argb[1]=0;
+				if(argb[2]<0)	argb[2]=0;
 
 				return Color.FromArgb(argb[0],argb[1],argb[2]);					
 			}			
@@ -267,6 +270,9 @@ using tc=CalvoTia.TE.tc;
 				if(argb[0]>255)	argb[0]=255;
 				if(argb[1]>255)	argb[1]=255;
 				if(argb[2]>255)	argb[2]=255;
+				if(argb[0]<0)	argb[0]=0;
+				if(argb[1]<0)	argb[1]=0;
+				if(argb[2]<0)	argb[2]=0;
 				return Color.FromArgb(argb[0],argb[1],argb[2]);					
 			}			
 			else if(str.Length>3 && str[0] == 'h' && str[1] == 's' && str[2] == 'l' && str[3] == '(')
@@ -358,8 +364,15 @@ using tc=CalvoTia.TE.tc;
 			// here, so a short value leaves its later channels at 0.
 			ls=str.Substring(i).Length;
 
-			// Each channel takes two hex digits, so "#1A2B3C" gives 26, 43 and 60.
-			if(ls>=2)argb[0]=HexStrToDec(str.Substring(i),2);
+			// Each channel takes two hex digits, so "#1A2B3C" gives 26, 43 and 60. The
+			// three-digit form uses one doubled digit per channel.
+			if(ls==3)
+			{
+				argb[0]=HexStrToDec(str.Substring(i),1)*17;
+				argb[1]=HexStrToDec(str.Substring(i+1),1)*17;
+				argb[2]=HexStrToDec(str.Substring(i+2),1)*17;
+			}
+			else if(ls>=2)argb[0]=HexStrToDec(str.Substring(i),2);
 			if(ls>=4)argb[1]=HexStrToDec(str.Substring(i+2),2);
 			if(ls>=6)argb[2]=HexStrToDec(str.Substring(i+4),2);
 			
@@ -608,7 +621,7 @@ using tc=CalvoTia.TE.tc;
 			}
 			// Paragraph flag bits 0x100F0 are cleared for every tag except span and font, which
 			// keep their parent's paragraph flags.
-			if("span,font".IndexOf(html.CurWord)<0)
+			if(!OurCmp(html.CurWord,"span") && !OurCmp(html.CurWord,"font"))
 				hc.ResetUintFlag(ref group[CurGroup].ParaFlags,0x100F0);
 
 			// Point size is reset to its original value on every tag, and style rules applied
