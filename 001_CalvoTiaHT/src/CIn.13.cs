@@ -719,7 +719,7 @@ namespace CalvoTia.HT {
                         else if (OurCmp(TmpStr, "nbsp")) CurWord[j] = NSP;
                         else if (SpecWordToAnsi(html, TmpStr, j, ref CurWord)) /* try special words */
                             html.NewCharSet = 0;
-                        else if (TmpStr[0] == '#') {
+                        else if (TmpStr.Length > 0 && TmpStr[0] == '#') {
                             e.TempString = TmpStr.Substring(1);
                             // Only decimal numeric references are read here. The value is
                             // truncated to 16 bits.
@@ -841,7 +841,7 @@ namespace CalvoTia.HT {
                     // closing quote or a comma goes into the byte buffer rather than into the
                     // argument text.
                     if (IsEqualSign) {
-                        if (CurChar == '"' || CurChar == ',') IsEqualSign = false;
+                        if (CurChar == '"' || CurChar == '\'' || CurChar == ',') IsEqualSign = false;
                         else if (!(CurChar == '\r' || CurChar == '\n' || CurChar == ' ')) {
                             // Grows by a quarter when full. bSize starts at 1000 (set below), so
                             // this never multiplies zero.
