@@ -30,6 +30,9 @@ namespace CalvoTia.HT {
 				// so the lowercasing below never touches the caller's buffer in that case.
 				buf = tern.TerFileToMem(html.LocFile, ref bufLen);
 				if (buf == null) return false;
+			} else if (buf != null) {
+				// Works on a copy so the caller's buffer keeps its original case.
+				buf = (char[])buf.Clone();
 			}
 
             char curChar;
