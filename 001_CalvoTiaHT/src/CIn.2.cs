@@ -214,6 +214,7 @@ namespace CalvoTia.HT
             int type = 0, hlink = 0, align = 0;
             Rectangle rect = new Rectangle();
             int i;
+            int oldPict = pict;
 
             if (!tern.TerGetPictInfo(pict, ref type, ref rect, ref align, ref hlink))
                 return false;
@@ -225,7 +226,7 @@ namespace CalvoTia.HT
                 return false;
 
             for (i = 0; i < e.TotalTags; i++) {
-                if (e.TagTbl[i].type == 2 && e.TagTbl[i].id == pict) 
+                if (e.TagTbl[i].type == 2 && e.TagTbl[i].id == oldPict) 
                     break;
             }
             if (i < e.TotalTags) {
@@ -639,11 +640,11 @@ namespace CalvoTia.HT
                     txt.Text = "";
                 if (fld.type == 4) {
                     System.Drawing.Font font;
-                    // The font object is disposed right after assignment. The text box keeps using
+                    // The font object is disposed together with the text box. The text box keeps using
                     // the font for layout.
                     font = new Font ("Courier New", idealfont);
                     txt.Font = font;
-                    font.Dispose();
+                    txt.Disposed += delegate { font.Dispose(); };
 
                     string[] lines;
                     int nLines;
