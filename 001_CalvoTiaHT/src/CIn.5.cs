@@ -553,7 +553,7 @@ namespace CalvoTia.HT
 					int Width = 0;
 					int LeftPos = 0;
 					int TopPos = 0;
-					int Height = h[CurGroup].ParaHeight;
+					int Height = PictHeight;
 					bool PosFloatLeft = false;
 					bool PosFloatRight = false;
 					string BorderText;
