@@ -259,8 +259,8 @@ namespace CalvoTia.HT {
     /// <summary>
     /// Clears the per-counter set markers, then applies counter-reset, counter-set and
     /// counter-increment, in that order. Each comes from the inline style, or else from the group's
-    /// style sheet entry. Returns false when there is no "style" attribute, and then the style
-    /// sheet counters are not applied.
+    /// style sheet entry. Returns false when there is no "style" attribute, but the style sheet
+    /// counters are still applied.
     /// </summary>
     internal bool GetHtmlCounters(hc.ClsHtml html) {
       int i;
@@ -272,23 +272,22 @@ namespace CalvoTia.HT {
 
       StyId = grp[GroupLevel].StyId;
       string str;
-      if (!ExtractHtmlAttrib(html.CtrlArgs, "style", out str))
-        return false;
-      string ss;
+      bool HasStyle = ExtractHtmlAttrib(html.CtrlArgs, "style", out str);
+      string ss = null;
 
-      if (ExtractSpanStyleAttrib(str, "counter-reset", out ss))
+      if (HasStyle && ExtractSpanStyleAttrib(str, "counter-reset", out ss))
         ApplyCounterProp(html, ss, 1);
       else if (True(grp[GroupLevel].StyProp2Used & (uint)hc.PropFlag2.ResetCtrs))
         ApplyCounterProp(html, grp[GroupLevel].sty.ResetCounters, 1);
-      if (ExtractSpanStyleAttrib(str, "counter-set", out ss))
+      if (HasStyle && ExtractSpanStyleAttrib(str, "counter-set", out ss))
         ApplyCounterProp(html, ss, 2);
       else if (True(grp[GroupLevel].StyProp2Used & (uint)hc.PropFlag2.SetCtrs))
         ApplyCounterProp(html, grp[GroupLevel].sty.SetCounters, 2);
-      if (ExtractSpanStyleAttrib(str, "counter-increment", out ss))
+      if (HasStyle && ExtractSpanStyleAttrib(str, "counter-increment", out ss))
         ApplyCounterProp(html, ss, 4);
       else if (True(grp[GroupLevel].StyProp2Used & (uint)hc.PropFlag2.IncCtrs))
         ApplyCounterProp(html, grp[GroupLevel].sty.IncCounters, 4);
-      return true;
+      return HasStyle;
     } // end of function get counters from reset, increment, set
 
     /// <summary>
