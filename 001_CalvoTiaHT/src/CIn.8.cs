@@ -253,7 +253,7 @@ namespace CalvoTia.HT
 					cw=SizeToTwips(p,true,true, ref is_pct);
 					cell.CellPaddingTop=TwipsToScrY(cw);
 				}
-				if(ExtractSpanStyleAttrib(str,"padding-bot",out p))
+				if(ExtractSpanStyleAttrib(str,"padding-bottom",out p))
 				{
 					cw=SizeToTwips(p,true,true, ref is_pct);
 					cell.CellPaddingBot=TwipsToScrY(cw);
@@ -467,12 +467,12 @@ namespace CalvoTia.HT
 				if(ExtractSpanStyleAttrib(str,"border-style",out p))
 				{
 					// The array holds top, right, bottom and left. The first value fills all four
-					// sides and a second value fills the left side as well. More than four values
-					// would index past the array.
+					// sides and a second value fills the left side as well. Values beyond the
+					// fourth are ignored.
 					NumOfMargins=0; bool[] mp_abMargins=new bool[4];
 					aargs=p.Split(' ');
 					NumOfMargins=aargs.Length;
-					for(nnn=0;nnn<NumOfMargins;nnn++)
+					for(nnn=0;nnn<NumOfMargins && nnn<4;nnn++)
 					{
 						mp_abMargins[nnn]=BorderSet(html,aargs[nnn]);
 						if(nnn==0)
