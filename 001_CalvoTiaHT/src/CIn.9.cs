@@ -16,6 +16,7 @@ namespace CalvoTia.HT {
     float oldPointSize=0f;
     int oldstyle = 0;
     Color oldColor = tc.CLR_BLACK;
+    string oldFontFace = "";
     bool ret;
     ClsHtmlTable tablePtr = GetTablePtr(html);
 
@@ -54,6 +55,8 @@ namespace CalvoTia.HT {
                 pGroup.SpaceBefore = pGroup.SpaceAfter = 0;
         }
         else {
+            pGroup.SpaceAfter = pGroup.SpaceBefore = 0;
+
             if (html.CurWord == "P" || html.CurWord == "p") {
                 height = GetCurEmHeight(html);
                 if (True(pGroup.ParaFlags & 131072))
@@ -61,8 +64,6 @@ namespace CalvoTia.HT {
                 if (True(pGroup.ParaFlags & 262144))
                     pGroup.SpaceAfter += height;
                 }
-
-            pGroup.SpaceAfter = pGroup.SpaceBefore = 0;
 
             if (hdr > 0) {   // header level
                 pGroup.SpaceBefore += e.ParaSpaceBefore / 2;
@@ -121,6 +122,7 @@ namespace CalvoTia.HT {
         oldFontSize = pGroup.FontSize;
         oldPointSize = pGroup.PointSize;
         oldstyle = pGroup.style;
+        oldFontFace = pGroup.FontFace;
 
         pGroup.TextColor = pGroup.BulletColor;
 
@@ -149,6 +151,7 @@ namespace CalvoTia.HT {
         pGroup.FontSize = oldFontSize;
         pGroup.PointSize = oldPointSize;
         pGroup.style = oldstyle;
+        pGroup.FontFace = oldFontFace;
     }
 
     html.LastBreakDeleted = false;
