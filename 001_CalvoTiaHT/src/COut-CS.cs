@@ -56,9 +56,9 @@ namespace CalvoTia.HT
 				if (OutFile.Length == 0) return false;
 				// Any existing file is removed before writing; encoding is UTF-16 when flag
 				// 134217728 is set, else UTF-8.
-				if (File.Exists(OutFile)) File.Delete(OutFile);
 				try
 				{
+					if (File.Exists(OutFile)) File.Delete(OutFile);
 					oFile = new StreamWriter(OutFile, false,
 						True(tern.TerSetFlags8(true, 0) & 134217728) ?
 						System.Text.Encoding.Unicode : Encoding.UTF8);
@@ -1592,7 +1592,7 @@ namespace CalvoTia.HT
 
 					// Leftover anchor, span, font and flow tags are closed after each pass so the
 					// next pass and the closing body tag start with no open inline tags.
-					if (anchorOpen && !WriteHtmlTag(h, "a", false, false)) break;
+					if (anchorOpen && !WriteHtmlTag(h, "a", false, false)) { ok = false; break; }
 					anchorOpen = false;
 
 					if (e.SpanTagOpen && !WriteHtmlTag(h, "span", false, false)) return false;
@@ -1604,10 +1604,10 @@ namespace CalvoTia.HT
 
 					if (e.ParaOpened)
 					{
-						if (h.ParaIsEmpty && !WriteHtmlText(h, "&nbsp;")) break;
+						if (h.ParaIsEmpty && !WriteHtmlText(h, "&nbsp;")) { ok = false; break; }
 						CloseFontStyles(h, false);
-						if (!e.DivForPara && !WriteHtmlTag(h, "p", false, true)) break;
-						if (e.DivForPara && !WriteHtmlTag(h, "div", false, true)) break;
+						if (!e.DivForPara && !WriteHtmlTag(h, "p", false, true)) { ok = false; break; }
+						if (e.DivForPara && !WriteHtmlTag(h, "div", false, true)) { ok = false; break; }
 						CloseDevWrapper(h);
 					}
 
@@ -1621,9 +1621,9 @@ namespace CalvoTia.HT
 						{
 							// The separator is written here only when a footer pass follows, so
 							// footnotes and footer text stay visually apart.
-							if (!WriteHtmlTag(h, e.DivForPara ? "div" : "p", true, false)) break;
-							if (!WriteHtmlText(h, "-------------------------")) break;
-							if (!WriteHtmlTag(h, e.DivForPara ? "div" : "p", false, true)) break;
+							if (!WriteHtmlTag(h, e.DivForPara ? "div" : "p", true, false)) { ok = false; break; }
+							if (!WriteHtmlText(h, "-------------------------")) { ok = false; break; }
+							if (!WriteHtmlTag(h, e.DivForPara ? "div" : "p", false, true)) { ok = false; break; }
 						}
 					}
 					// Footnote text is skipped on the first pass and written in a second pass over
@@ -1631,9 +1631,9 @@ namespace CalvoTia.HT
 					// (pass == 0) does not run again.
 					if (hasFootnotes && !footnotesDone)
 					{
-						if (!WriteHtmlTag(h, e.DivForPara ? "div" : "p", true, false)) break;
-						if (!WriteHtmlText(h, "-------------------------")) break;
-						if (!WriteHtmlTag(h, e.DivForPara ? "div" : "p", false, true)) break;
+						if (!WriteHtmlTag(h, e.DivForPara ? "div" : "p", true, false)) { ok = false; break; }
+						if (!WriteHtmlText(h, "-------------------------")) { ok = false; break; }
+						if (!WriteHtmlTag(h, e.DivForPara ? "div" : "p", false, true)) { ok = false; break; }
 						footnotePass = true;
 						pass++;
 					}
@@ -1658,6 +1658,13 @@ namespace CalvoTia.HT
 						footerPass = true;
 					}
 				}
+				if (!ok)
+				{
+					if (oFile != null) oFile.Close();
+					if (topframe && cursor != null) tern.Cursor = cursor;
+					e.IgnoreActiveWnd = prevActive;
+					return false;
+				}
 				#endregion//output body
 			}
 
@@ -1679,8 +1686,8 @@ namespace CalvoTia.HT
 
 			if (topframe && cursor != null) tern.Cursor = cursor;
 			e.IgnoreActiveWnd = prevActive;
-			// Exporting does not change the document, so its modified flag is cleared.
-			tern.TerSetModify(false);
+			// Writing to a file saves the document under that name, so its modified flag is cleared.
+			if (output == 0) tern.TerSetModify(false);
 			return true;
 		} // End, body of HtsWrite()
 	}
