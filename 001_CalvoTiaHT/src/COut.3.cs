@@ -261,16 +261,15 @@ namespace CalvoTia.HT
 			if (html.table[level].ColCount > 0)
 			{
 				// Column widths are rescaled to sum to the table width. Example: columns 1000 and
-				// 3000 (sum 4000) with table 2000 become 500 and 1500. y is the sum and is
-				// non-zero whenever the sum differs from TableWidth2 only if the columns are not
-				// all zero.
+				// 3000 (sum 4000) with table 2000 become 500 and 1500. Columns that are all zero
+				// are left as they are.
 				if (html.table[level].LayoutFixed && TableWidth2 > 0)
 				{
 					y = 0;
 					for (h=0;h < html.table[level].ColCount;h++)
 						y += html.table[level].ColWidth[h];
 					
-					if (y != TableWidth2)
+					if (y != TableWidth2 && y != 0)
 						for (h = 0; h<html.table[level].ColCount; h++)
 							html.table[level].ColWidth[h] = html.table[level].ColWidth[h]*TableWidth2/y;
 				}
@@ -764,7 +763,7 @@ namespace CalvoTia.HT
 
 			// Avoid <p> or <div> if possible...
 			isDiv = !True(ParaFlags & 2051) && CurFld.ParaLeftIndent == 0 && CurFld.ParaRightIndent == 0 && CurFld.ParaFirstIndent == 0 &&
-				!IsSameColor(color, tc.CLR_WHITE) && !shaded && topspacing == 0 && bottomspacing == 0 && linespacing == 100 &&
+				IsSameColor(color, tc.CLR_WHITE) && !shaded && topspacing == 0 && bottomspacing == 0 && linespacing == 100 &&
 				False(h & 1536) && False(CurFld.ParaFlags & 192) && paraflow == 0;
 
 			if (isDiv && True(e.HtsFlags2 & 4096))
