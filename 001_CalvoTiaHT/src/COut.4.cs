@@ -42,12 +42,13 @@ internal partial class COut: COp {
         }
         if(bVLine) { // its a vertical line
                 if(cbParaFrameWidth>0)
-                        iParaHPos=-TwipsToScrX(iParaHPos);
+                        iParaHPos=-TwipsToScrX(cbParaFrameWidth);
                 else if(cbParaFrameWidth<0){
                         // A negative frame width is multiplied by ten, for example -5 becomes 50.
                         // A result of 100 or more is dropped to zero, so no width is written.
                         cbParaFrameWidth=-cbParaFrameWidth*10;
                         if(cbParaFrameWidth>=100) cbParaFrameWidth=0; // just percent
+                        iParaHPos=cbParaFrameWidth;
                 }
         }
         else {
@@ -327,7 +328,7 @@ internal partial class COut: COp {
 
         bool att_char=html.XlateAttribChar;
 
-        if(k==len) { // ">" - enclose in quote for form elements. No Good.
+        if(k==len && len>0) { // ">" - enclose in quote for form elements. No Good.
                 if(!WriteHtmlText2(html,str2,att_char)) return false;
         }
         else{
