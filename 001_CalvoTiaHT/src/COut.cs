@@ -23,7 +23,7 @@ namespace CalvoTia.HT
 			e.DivForPara = false;
 			e.ParaOpened = false;
 			html.ParaIsEmpty = true;
-			return false;
+			return true;
 		}
 
 		internal bool CloseDevWrapper(hc.ClsHtmlOut html)
@@ -180,7 +180,7 @@ namespace CalvoTia.HT
 				// including any open items, and then rebuilds every level from 0.
 				if (PrevListLevel >= 0 && (PrevListType == 1 || PrevListType == 2))
 				{
-					for (i = 0; i <= PrevListLevel; i++)
+					for (i = PrevListLevel; i >= 0; i--)
 					{
 						if (e.LiOpen[i])
 							this.WriteHtmlTag(html, "li", false, true);
@@ -443,7 +443,7 @@ namespace CalvoTia.HT
 				if (PrevListLevel >= 0 &&
 					CurListOrId != PrevListOrId && (PrevListType == 1 || PrevListType == 2))
 				{
-					for (i = 0; i <= PrevListLevel; i++)
+					for (i = PrevListLevel; i >= 0; i--)
 					{
 						if (e.LiOpen[i])
 							this.WriteHtmlTag(html, "li", false, true);
