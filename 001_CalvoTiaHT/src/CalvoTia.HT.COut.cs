@@ -167,8 +167,8 @@ internal bool BeginHtmlLiNoCounters (hc.ClsHtmlOut html, int line,
          if (!OpenHtmlTag (html,"div"))
              return (false);
 
-		 // The div style is appended to the li style string that was already written, so the li
-		 // declarations are repeated on the div.
+		 // The div style starts empty, so the li declarations are not repeated on the div.
+		 pStr = "";
 		 pStr += "margin-top: " + hc.MulDiv(SpaceBefore,72,1440).ToString() + "pt; ";
 		 pStr += "margin-bottom: " + hc.MulDiv(space_after,72,1440).ToString() + "pt; ";
 
@@ -1204,7 +1204,7 @@ if (crt_chg)
 				pStr = pStr + ";background:" + pStr2 + "; ";
 				}
            
-			if (fClrChanged || ListFontReset)
+			if (fClrChanged || fTypefaceChanged || ListFontReset)
 			    {
 				if (CurTypeface.Length > 0)
 					pStr = pStr + "font-family:" + CurTypeface + "; ";
