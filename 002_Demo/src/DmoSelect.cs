@@ -108,8 +108,8 @@ for(i = 0;i < 10;++i)  {
 	}
 }
 
-// If no editor is open, the list is empty and setting index 0 throws.
-box.SelectedIndex = 0;
+// If no editor is open, the list is empty and nothing is selected.
+if(box.Items.Count > 0) box.SelectedIndex = 0;
 }
 
 private void DmoSelect_Activated(object sender, System.EventArgs e) {
