@@ -73,12 +73,12 @@ namespace CalvoTia.Tests
 		}
 
 		[Fact]
-		public void SelectionEndingPastTheLastLineRunsToTheEnd()
+		public void SelectionEndingAtTheLastLinesLengthRunsToTheEnd()
 		{
-			// Test3's last chunk: the selection ends at TerGetParam(1), the line count
+			// Test3's last chunk: the selection ends on the last line (TerGetParam(1) - 1), at its length
 			Tern t = RtfReaderTests.Read(Head + @"one\par two\par three\par}");
 			int lines = t.TerGetParam(1);
-			Assert.True(t.SelectTerText(1, 0, lines, t.TerGetLineParam(lines, 3), false));
+			Assert.True(t.SelectTerText(1, 0, lines - 1, t.TerGetLineParam(lines - 1, 3), false));
 			string rtf = t.TerGetRtfSel();
 			Assert.Contains("two", rtf);
 			Assert.Contains("three", rtf);

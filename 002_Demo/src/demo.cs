@@ -375,7 +375,7 @@ namespace Demo {
                     glin = tern.TerGetPageFirstLine(end);
                     ypos = 0;
                 } else {
-                    glin = tern.TerGetParam(1);
+                    glin = tern.TerGetParam(1) - 1;
                     ypos = tern.TerGetLineParam(glin, 3);
                 }
                 tern.SelectTerText(line, 0, glin, ypos, false);

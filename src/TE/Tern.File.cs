@@ -158,8 +158,6 @@ namespace CalvoTia.TE
 		/// </summary>
 		public bool SelectTerText(int BegLine, int BegCol, int EndLine, int EndCol, bool repaint)
 		{
-			// an end past the last line (as TerGetParam(1), the line count, gives) ends at the document's end
-			if (EndLine >= TotalLines && BegLine < TotalLines) { EndLine = TotalLines - 1; EndCol = int.MaxValue; }
 			if (BegLine < 0 || EndLine >= TotalLines || BegLine > EndLine) return false;
 			HilightType = 2;
 			HilightBegRow = BegLine; HilightBegCol = Math.Max(0, Math.Min(BegCol, text[BegLine].len));
