@@ -661,8 +661,8 @@ namespace CalvoTia.HT
 					fnt = FontAux1Id;
 					if( relative ) {
 						// A relative step applied to an absolute size works from that size. On any
-						// other font it works from BaseFontSize. The result is clamped to 1..7.
-						// For example, 105 with -3 gives 2.
+						// other font it works from BaseFontSize. The result is clamped to 1..7 and
+						// stored as an absolute size. For example, 105 with -3 gives 102.
 						if( fnt > 100 ) {
 							fnt-= 100;
 							fnt+= size;
@@ -671,6 +671,7 @@ namespace CalvoTia.HT
 							fnt = e.BaseFontSize + size;
 						if( fnt < 1 ) fnt = 1;
 						if( fnt > 7 ) fnt = 7;
+						fnt+= 100;
 					}
 					else
 						fnt = size;
@@ -1386,7 +1387,7 @@ namespace CalvoTia.HT
 			// Image-map rectangles keep their own link data, so the hyperlink code is not touched
 			// for them.
 			if( MapId > 0 ) {
-				tern.TerSetMapRectInfo( MapId, -1, name, href, target );
+				status = tern.TerSetMapRectInfo( MapId, -1, name, href, target );
 			}
 			else {
 				bool more = false;

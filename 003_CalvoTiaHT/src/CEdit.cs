@@ -210,9 +210,8 @@ namespace CalvoTia.HT
 				}
 				// Keeps the path up to and including the first four characters of the last name
 				// segment, then appends an underscore; a name like "C:\docs\report.htm" gives
-				// "C:\docs\repo_". This assumes the segment is at least four characters long, or
-				// Substring throws.
-				e.DefBasePictFile = e.DefBasePictFile.Substring(0,i + 5);
+				// "C:\docs\repo_". A segment shorter than four characters is kept whole.
+				e.DefBasePictFile = e.DefBasePictFile.Substring(0,Math.Min(i + 5, e.DefBasePictFile.Length));
 				e.DefBasePictFile += "_";
 			} // if (e.FileName.Length>0)
 
@@ -606,6 +605,7 @@ namespace CalvoTia.HT
 
 							if (newfontsize < 1) newfontsize = 1;
 							if (newfontsize > 7) newfontsize = 7;
+							newfontsize += 100;  // absolute sizes are stored above 100
 						}
 						else // absolute mode, set it to this size
 						{
@@ -1272,6 +1272,7 @@ namespace CalvoTia.HT
 			if (MapId > 0)
 			{
 				tern.TerSetMapRectInfo(MapId, -1, name, code, target);
+				FormDefined = true;
 			}
 			else
 			{
