@@ -632,13 +632,13 @@ namespace CalvoTia.TE
                     }
                     else
                     {
-                        if (mode == 2 || mode == 3)
+                        if (fill)
                         {
                             SolidBrush bkgBr = new SolidBrush(fillColor);
                             gr.FillPath(bkgBr, gp);
                             bkgBr.Dispose();
                         }
-                        if (mode == 1 || mode == 3)
+                        if (pen != null)
                             gr.DrawPath(pen, gp);
                     }
 
@@ -727,13 +727,13 @@ namespace CalvoTia.TE
                     }
                     else
                     {
-                        if (mode == 2 || mode == 3)
+                        if (fill)
                         {
                             SolidBrush bkgBr = new SolidBrush(fillColor);
                             gr.FillPath(bkgBr, gp);
                             bkgBr.Dispose();
                         }
-                        if (mode == 1 || mode == 3)
+                        if (pen != null)
                             gr.DrawPath(pen, gp);
                     }
 
@@ -744,7 +744,7 @@ namespace CalvoTia.TE
                         if (usePaths)
                             Win32.Arc(hDC1, dRect.right - 2 * k, dRect.top, dRect.right, dRect.bottom,
                                 dRect.right - k, dRect.top, dRect.right - k, dRect.bottom);
-                        else
+                        else if (pen != null)
                             gr.DrawArc(pen, new Rectangle(dRect.right - 2 * k, dRect.top, 2 * k, dRect.bottom - dRect.top), 90.0f, 180.0f);
                     }
 
@@ -831,13 +831,13 @@ namespace CalvoTia.TE
                     }
                     else
                     {
-                        if (mode == 2 || mode == 3)
+                        if (fill)
                         {
                             SolidBrush bkgBr = new SolidBrush(fillColor);
                             gr.FillPath(bkgBr, gp);
                             bkgBr.Dispose();
                         }
-                        if (mode == 1 || mode == 3)
+                        if (pen != null)
                             gr.DrawPath(pen, gp);
                     }
 
