@@ -208,7 +208,7 @@ CLEANUP:
             typeface=rtf.MinorFont.TypeFaceCS;
         // The East Asian face is used only when it is non-empty; otherwise typeface keeps the
         // value it already had.
-        if(strcmpi(theme,"majorEastAsia")==0 && rtf.MajorFont.TypeFaceEA.Length>0)
+        if(strcmpi(theme,"majorEastAsia")==0 && rtf.MajorFont.TypeFaceEA!=null && rtf.MajorFont.TypeFaceEA.Length>0)
             typeface=rtf.MajorFont.TypeFaceEA;
         else if(strcmpi(theme,"minorEastAsia")==0 && rtf.MinorFont.TypeFaceEA!=null && rtf.MinorFont.TypeFaceEA.Length>0)
             typeface=rtf.MinorFont.TypeFaceEA;
