@@ -126,6 +126,8 @@ namespace CalvoTia.Tests
 			using (var p = new Page())
 			{
 				p.Load("<p>One</p><p>Two</p>");
+				// a paragraph read from <p> is spaced above and below
+				Assert.True(p.t.PfmtId[p.t.text[1].pfmt].SpaceBefore > 0 && p.t.PfmtId[p.t.text[1].pfmt].SpaceAfter > 0);
 				p.t.SetTerCursorPos(0, 0, false);
 				Assert.True(p.h.HtsSetHeader(2, true));
 				int hdr, type, level, aux, misc;
@@ -234,10 +236,12 @@ namespace CalvoTia.Tests
 		{
 			using (var p = new Page())
 			{
-				p.Load("<form><select name=\"sz\"><option>Small</option><option selected>Large</option></select></form>");
+				p.Load("<form><select name=\"sz\"><option>Small</option><option selected>Large</option></select><input name=\"q\" value=\"a&;b\"></form>");
 				var cmb = p.t.Controls.OfType<ComboBox>().Single();
 				int need = TextRenderer.MeasureText("Large", cmb.Font).Width + SystemInformation.VerticalScrollBarWidth;
 				Assert.True(cmb.Width >= need, cmb.Width + " < " + need);
+				// an ampersand with an empty entity name stays as it is
+				Assert.Equal("a&;b", p.t.Controls.OfType<TextBox>().Single().Text);
 			}
 		}
 

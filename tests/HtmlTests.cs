@@ -160,11 +160,13 @@ namespace CalvoTia.Tests
 		public void StyleRuleColoursTheParagraphsOfItsClass()
 		{
 			string file = Path.Combine(dir, "style.htm");
-			File.WriteAllText(file, "<html><head><style>p.note {color: red}</style></head><body><p class=\"note\">x</p><p>y</p></body></html>");
+			File.WriteAllText(file, "<html><head><style>p.note {color: red}</style></head><body><p class=\"note\">x</p><p>y</p><p style=\"color: rgb(-20, 128, 0)\">z</p></body></html>");
 			Tern t = ReadHtml(file);
 			Color x = t.TerFont[t.text[LineOf(t, "x")].cfmt[0]].TextColor, y = t.TerFont[t.text[LineOf(t, "y")].cfmt[0]].TextColor;
 			Assert.Equal(Color.Red.ToArgb(), x.ToArgb());
 			Assert.NotEqual(Color.Red.ToArgb(), y.ToArgb());
+			// a channel below 0 counts as 0
+			Assert.Equal(Color.FromArgb(0, 128, 0).ToArgb(), t.TerFont[t.text[LineOf(t, "z")].cfmt[0]].TextColor.ToArgb());
 		}
 
 		[Fact]

@@ -112,6 +112,13 @@ namespace CalvoTia.Tests
 			Color c = bmp.GetPixel(96 * 9 / 4 + 96, 96 * 3 / 2 + 48);
 			Assert.True(c.R > 200 && c.G < 60 && c.B < 60, "filled rounded rectangle: " + c);
 			Assert.True(DarkRows(bmp, 96 + 200, 96 + 300) > 3, "text box text drawn");
+			// a callout, a cylinder and a ribbon with neither line nor fill: nothing is drawn
+			foreach (int shape in new[] { 62, 133, 130 })
+			{
+				t = RtfReaderTests.Read(Head + @"\pard{\shp{\*\shpinst\shpleft0\shptop0\shpright2880\shpbottom1440\shpbypara{\sp{\sn shapeType}{\sv " + shape +
+					@"}}{\sp{\sn fLine}{\sv 0}}{\sp{\sn fFilled}{\sv 0}}}}x\par}");
+				Assert.Equal(0, DarkRows(DrawPage(t, 0), 96 + 20, 96 + 96));
+			}
 		}
 
 		[Fact]
