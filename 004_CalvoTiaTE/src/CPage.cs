@@ -82,7 +82,6 @@ namespace CalvoTia.TE
 			True (e.TableAux[k].flags & TROW_ALL_SPANNED_TABLE))
 			{
 			// this condition happen if the row spans next page and has the NEXT_PAGE_LINE condition.
-			//Check for Table:savukannu1.rtf
 			if (!InPartTopRow && !InPartBotRow)
 				{
 				int prev_row=0;
@@ -128,7 +127,6 @@ namespace CalvoTia.TE
 				// work; the last cell also brings the page height up to where the previous row
 				// ended.
 				i = 0;		// we did our height calcs on the first cell. No more needed.
-				// Following conditions are added for Table154.rtf in Table-Problems.zip
 				if (!(e.cell[CurCell].NextCell>0))
 					{
 					int k1, k2;
@@ -219,8 +217,8 @@ namespace CalvoTia.TE
 			if (l1 < 0) i=-l1;
 			else if (l1 > 0 && i < l1) i = l1;
 
-			// following condition is added to avoid the annomaly in table which starts as second line
-			// in the page - check for SampleDocs Adhoc4.rtf.  ID: 1342574
+			// following condition is added to avoid the anomaly in a table which starts as second line
+			// in the page
 			if (e.text[l].fid==0 && l1>0 && e.TableRow[k].MinHeight>0 &&
 				e.TableAux[k].CurPgHeight == BeginCurPgHeight && e.TableAux[k].CurPgHeight + i > PageAvailHeight)
 				{
@@ -241,7 +239,6 @@ namespace CalvoTia.TE
 					if (e.TableRow[k].height < i) e.TableRow[k].height = i;
 					}
 				}
-			// *** HACK CODE End for ID: 1342574
 			}
 
 		if (e.cell[CurCell].RowSpan > 1) RowSpanned = true;
@@ -283,12 +280,12 @@ namespace CalvoTia.TE
 			if (InPartBotRow && e.TableAux[k].FirstPage==PageNo && e.TableAux[k].FirstPageHt< i) e.TableAux[k].FirstPageHt = i;
 			if (InPartBotRow && e.TableAux[k].FirstPage==PageNo && e.TableAux[k].FirstPageHt< e.CellAux[CurCell].FirstPageHt)
 				e.TableAux[k].FirstPageHt = e.CellAux[CurCell].FirstPageHt;
-			// following condition was added for Table263.rtf ((Z). NEW-TABLE-ANOMALIES.zip)
+			// After the first cell, the first page's height is at least the row's height.
 			if (InPartBotRow && e.cell[CurCell].PrevCell > 0 && e.TableRow[k].height> e.TableAux[k].FirstPageHt)
 				e.TableAux[k].FirstPageHt=e.TableRow[k].height;
 			if (InPartTopRow && e.TableAux[k].TopRowHt < e.TableRow[k].height && e.TableRow[k].MinHeight != 0 && e.cell[CurCell].RowSpan == 1 && e.TableRow[k].height > i)
 				e.TableAux[k].TopRowHt = e.TableRow[k].height;
-			// Following condition is added for resolving the rows add at the page top issue. Check Table95.rtf & Table263 in Z.NEW-TABLE-ANOMALIES.zip
+			// Following condition keeps rows from being added at the page top.
 			if (InPartTopRow)
 				{
 				bool AddSpannedRowsHt = true;
@@ -324,7 +321,7 @@ namespace CalvoTia.TE
 					}
 				}
 			}
-		// Following condition is added for the anomaly in Table451.rtf in New-Table-Anom.zip. ID: 2223950
+		// A row with a minimum height that is split across pages starts its height again from its first cell.
 		if ((InPartBotRow || InPartTopRow) && e.cell[CurCell].PrevCell <=0 && e.TableRow[k].MinHeight>0) e.TableRow[k].height=0;
 		int j1;
 		if (True (e.TableAux[k].flags & TROW_ALL_SPANNED_PGSPAN) && True (e.cell[CurCell].flags & CELL_MERGED_LEFT))
@@ -352,10 +349,9 @@ namespace CalvoTia.TE
 			if (e.TableAux[k].EndPgHeight < CurPgHeight) e.TableAux[k].EndPgHeight = CurPgHeight;
 			if (e.TableAux[k].EndPageColHeight < PageColHeight) e.TableAux[k].EndPageColHeight = PageColHeight;
 			}
-		//Following condition is added for Table350 & Table351.rtf in Table-Probemls.zip. They gave annomaly
-		// and is due to nested table in a table with row spanning cell. However this haven't updated for Table350 but
-		// only fixes the Table351.tef annomaly by adjusting the next page heght from the table top row because of prev page
-		// overflow although the page cofntains enough room (ID: 1942577)
+		// For a nested table in a table with a row spanning cell, the next page height is adjusted
+		// from the table top row, because the previous page overflowed although the page contains
+		// enough room.
 		if (True (e.cell[CurCell].flags & CELL_MERGED_LEFT))
 			{
 			if (True (e.cell[CurCell].flags & CELL_MERGED_RIGHT))
@@ -401,7 +397,7 @@ namespace CalvoTia.TE
 				if (!needToSwap)
 					{
 					int k1=e.text[j].cid, k2=k1==0?0:e.cell[k1].row;
-					int k3=e.cell[CurCell].level;		// added for Table36.rtf in Table problms.zip document
+					int k3=e.cell[CurCell].level;
 					// Only a line at the same or a lower nesting level, or a line in another row,
 					// sends the row over onto the next page.
 					if (k2==0 || e.cell[k1].level<=e.cell[CurCell].level || k!=LevelRow(k3,k2))
@@ -480,7 +476,7 @@ namespace CalvoTia.TE
 					if (j > 0)
 						{
 						if (True (e.CellAux[j].flags & CELL_OVERFLOW)) continue;
-						// Condition required for Table400.rtf, No need to break since right cell may not be finished
+						// No need to break since right cell may not be finished
 						if (True (e.CellAux[j].flags & CELL_END_SET)) continue;
 						}
 					}
@@ -592,7 +588,7 @@ namespace CalvoTia.TE
 			k3= e.cell[k2].row;
 			if (True (e.TableRow[k3].flags & THDR_ROW))
 				{
-				int k4=e.TableRow[k3].PrevRow;		// Header row may not be the top most; Table204.rtf: RSS Test
+				int k4=e.TableRow[k3].PrevRow;		// Header row may not be the top most
 				// A header row that sits below a row that is not a header starts a later header
 				// block, so the totals gathered so far are thrown away.
 				if (k4 > 0 && False (e.TableRow[k4].flags & THDR_ROW))
@@ -650,7 +646,7 @@ namespace CalvoTia.TE
 				int PrevRow=e.TableRow[k].PrevRow;
 				if (e.text[i].page<PageNo) HdrOnPrevPage=true;
 				if (PrevRow > 0 && False (e.TableRow[PrevRow].flags & THDR_ROW))
-					{	//Table40.rtf, reseting.
+					{
 					tCurPgHeight=0;
 					PrevCellRow=0;
 					i--;
