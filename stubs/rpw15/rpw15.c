@@ -1,7 +1,7 @@
 /*
  * Stand-in for rpw15.dll, the RTF-to-PDF converter (another product) that the demo's Test6 calls.
  * The converter is never licensed here: the licence call refuses every key, so a session converts
- * nothing. Built by 002_Demo/Demo.csproj into librpw15.so; Demo.exe.config maps rpw15.dll to it.
+ * nothing. Built by Demo/Demo.csproj into librpw15.so; Demo.exe.config maps rpw15.dll to it.
  * Booleans are Win32 BOOLs (int), as the demo's DllImports marshal them.
  */
 #include <stdlib.h>
