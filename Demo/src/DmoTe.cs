@@ -85,15 +85,15 @@ internal static extern int ReleaseDC(IntPtr hWnd,IntPtr hDC);
 private void DmoTe_Load(System.Object sender, System.EventArgs ev)  {
 bool bool_false=false;
 
-Demo.StrCtl bxh9;
+Demo.StrCtl slot;
 
 // The slot is a struct copy; the changes made below only reach the table through the write-back at
 // the end of this method.
-bxh9 = dm.ctl[CurCtl];
+slot = dm.ctl[CurCtl];
 
-this.Location = new Point(bxh9.x, bxh9.y);
+this.Location = new Point(slot.x, slot.y);
 
-this.Size = new Size(bxh9.width, bxh9.height);
+this.Size = new Size(slot.width, slot.height);
 
 this.Text = "Unknown";
 
@@ -101,26 +101,26 @@ toc = new Tern();
 toc.Location = new Point(0, 0);
 // The editor fills the whole client area; OnResize keeps it that way afterwards.
 toc.Size = new Size(this.ClientRectangle.Width, this.ClientRectangle.Height);
-toc.WordWrap = bxh9.WordWrap;
-toc.PageMode = bxh9.PageMode;
-toc.PrintViewMode = bxh9.PrintViewMode;
-toc.FittedView = bxh9.FittedView;
-toc.ShowRuler = bxh9.ShowRuler;
-toc.ShowVertRuler = bxh9.ShowVRuler;
-toc.ShowStatusBar = bxh9.ShowStatusBar;
-toc.ShowToolBar = bxh9.ShowToolBar;
-toc.VertScrollBar = bxh9.VertScrollBar;
-toc.HorzScrollBar = bxh9.HorzScrollBar;
-toc.BorderMargin = bxh9.BorderMargin;
-toc.ReadOnlyMode = bxh9.ReadOnlyMode;
+toc.WordWrap = slot.WordWrap;
+toc.PageMode = slot.PageMode;
+toc.PrintViewMode = slot.PrintViewMode;
+toc.FittedView = slot.FittedView;
+toc.ShowRuler = slot.ShowRuler;
+toc.ShowVertRuler = slot.ShowVRuler;
+toc.ShowStatusBar = slot.ShowStatusBar;
+toc.ShowToolBar = slot.ShowToolBar;
+toc.VertScrollBar = slot.VertScrollBar;
+toc.HorzScrollBar = slot.HorzScrollBar;
+toc.BorderMargin = slot.BorderMargin;
+toc.ReadOnlyMode = slot.ReadOnlyMode;
 toc.TabStop = false;
-if(bxh9.ShowMenu == true)  {
+if(slot.ShowMenu == true)  {
 	this.Menu = toc.BuildMenu();
 	toc.TerAddMenuItem(this.Menu.MenuItems[0],"-",0);
 	toc.TerAddMenuItem(this.Menu.MenuItems[0],"misc.rtf",1000);
 	toc.TerAddMenuItem(this.Menu.MenuItems[0],"test.rtf",1001);
 	// Mono's forms go back to their first client size when a menu is set: the size is set again.
-	this.Size = new Size(bxh9.width, bxh9.height);
+	this.Size = new Size(slot.width, slot.height);
 }
 toc.Parent = this;
 toc.Hypertext +=new Tern.EventHypertext(Hypertext);
@@ -130,13 +130,13 @@ toc.TsfNewText +=	new Tern.EventTsfNewText(TsfNewText);
 toc.TsfPhraseEnded += new Tern.EventTsfPhraseEnded(TsfPhraseEnded);
 toc.TerSetFlags5(true,2);
 
-if(bxh9.file.Length > 0)  {
+if(slot.file.Length > 0)  {
 	// Both the lower-case and the upper-case extension are checked, but mixed case such as ".Htm"
 	// matches neither test.
-	if(bxh9.file.EndsWith(".htm") == true || bxh9.file.EndsWith(".HTM") == true) toc.TerSetFlags4(true,1048576);
-	if(bxh9.file.EndsWith(".doc") == true || bxh9.file.EndsWith(".DOC") == true) Tern.TerWrsSetLicenseKey(null);
+	if(slot.file.EndsWith(".htm") == true || slot.file.EndsWith(".HTM") == true) toc.TerSetFlags4(true,1048576);
+	if(slot.file.EndsWith(".doc") == true || slot.file.EndsWith(".DOC") == true) Tern.TerWrsSetLicenseKey(null);
 	// An empty file name skips loading and leaves an empty document.
-	toc.ReadTerFile(bxh9.file);
+	toc.ReadTerFile(slot.file);
 }
 
 // Never runs, because the flag is always false. It would shrink the page to the text height plus
@@ -165,10 +165,10 @@ if(bool_false == true)  {
 toc.Show();
 
 // Publishing the editor and form marks this window as open for the selection dialog; the slot must
-// be written back because bxh9 is a copy.
-bxh9.toc = toc;
-bxh9.form = this;
-dm.ctl[CurCtl] = bxh9;
+// be written back because slot is a copy.
+slot.toc = toc;
+slot.form = this;
+dm.ctl[CurCtl] = slot;
 
 }
 

@@ -16,71 +16,71 @@ namespace CalvoTia.HT
             int padRight = 0;
             int height = 0;
             bool parent = false;
-            int nEW_LEVEL = html.GroupLevel;
-            int divGroup = group[nEW_LEVEL].DivGroup;
+            int curLevel = html.GroupLevel;
+            int divGroup = group[curLevel].DivGroup;
             if (this.ExtractHtmlAttrib(html.CtrlArgs, "style", out tempString))
             {
                 int indentInfo = 0;
                 this.ExtractHtmlBlockInfo(html, tempString);
-                this.ExtractHtmlIndent(html, tempString, ref group[nEW_LEVEL].LeftIndent, ref group[nEW_LEVEL].RightIndent, ref group[nEW_LEVEL].FirstIndent, ref indentInfo);
+                this.ExtractHtmlIndent(html, tempString, ref group[curLevel].LeftIndent, ref group[curLevel].RightIndent, ref group[curLevel].FirstIndent, ref indentInfo);
                 // A non-zero first-line indent only applies at a paragraph start. A pending line
                 // break is therefore turned into a paragraph break first.
-                if ((group[nEW_LEVEL].FirstIndent != 0) && html.LineBreak)
+                if ((group[curLevel].FirstIndent != 0) && html.LineBreak)
                 {
                     this.LineBreakToPara(html);
                 }
                 // Padding captured earlier for inline elements is added to the block's indents and
                 // spacing. This happens only once, here, after ExtractHtmlIndent has set the base
                 // values.
-                if (group[nEW_LEVEL].InlinePadLeft > 0)
+                if (group[curLevel].InlinePadLeft > 0)
                 {
-                    group[nEW_LEVEL].LeftIndent += group[nEW_LEVEL].InlinePadLeft;
+                    group[curLevel].LeftIndent += group[curLevel].InlinePadLeft;
                 }
-                if (group[nEW_LEVEL].InlinePadRight > 0)
+                if (group[curLevel].InlinePadRight > 0)
                 {
-                    group[nEW_LEVEL].RightIndent += group[nEW_LEVEL].InlinePadRight;
+                    group[curLevel].RightIndent += group[curLevel].InlinePadRight;
                 }
-                if (group[nEW_LEVEL].InlinePadTop > 0)
+                if (group[curLevel].InlinePadTop > 0)
                 {
-                    group[nEW_LEVEL].SpaceBefore += group[nEW_LEVEL].InlinePadTop;
+                    group[curLevel].SpaceBefore += group[curLevel].InlinePadTop;
                 }
-                if (group[nEW_LEVEL].InlinePadBot > 0)
+                if (group[curLevel].InlinePadBot > 0)
                 {
-                    group[nEW_LEVEL].SpaceAfter += group[nEW_LEVEL].InlinePadBot;
+                    group[curLevel].SpaceAfter += group[curLevel].InlinePadBot;
                 }
                 if (this.ExtractSpanStyleAttrib(tempString, "text-align", out e.TempString))
                 {
                     // Clears every alignment bit (0x003 and 0xC00) before setting exactly one, so
                     // an inherited alignment never combines with the new one. Any value other than
                     // right, center or justify falls back to 0x400.
-                    hc.ResetUintFlag(ref group[nEW_LEVEL].ParaFlags, 0xc03);
+                    hc.ResetUintFlag(ref group[curLevel].ParaFlags, 0xc03);
                     if (this.OurCmp(e.TempString, "right"))
                     {
-                        group[nEW_LEVEL].ParaFlags |= 2;
+                        group[curLevel].ParaFlags |= 2;
                     }
                     else if (this.OurCmp(e.TempString, "center"))
                     {
-                        group[nEW_LEVEL].ParaFlags |= 1;
+                        group[curLevel].ParaFlags |= 1;
                     }
                     else if (this.OurCmp(e.TempString, "justify"))
                     {
-                        group[nEW_LEVEL].ParaFlags |= 0x800;
+                        group[curLevel].ParaFlags |= 0x800;
                     }
                     else
                     {
-                        group[nEW_LEVEL].ParaFlags |= 0x400;
+                        group[curLevel].ParaFlags |= 0x400;
                     }
                 }
                 if (this.ExtractSpanStyleAttrib(tempString, "line-height", out e.TempString))
                 {
-                    group[nEW_LEVEL].SpaceBetween = this.SizeToTwips(e.TempString, true, true, ref parent);
+                    group[curLevel].SpaceBetween = this.SizeToTwips(e.TempString, true, true, ref parent);
                     // A negative result from SizeToTwips here carries a percentage. It is scaled
                     // against 240 twips (single spacing at 12pt), so "150%" gives MulDiv(240, 150,
                     // 100) = 360.
-                    if (group[nEW_LEVEL].SpaceBetween < 0)
+                    if (group[curLevel].SpaceBetween < 0)
                     {
-                        int percent = -group[nEW_LEVEL].SpaceBetween;
-                        group[nEW_LEVEL].SpaceBetween = this.MulDiv(240, percent, 100);
+                        int percent = -group[curLevel].SpaceBetween;
+                        group[curLevel].SpaceBetween = this.MulDiv(240, percent, 100);
                     }
                 }
                 if (this.ExtractSpanStyleAttrib(tempString, "background", out e.TempString))
@@ -89,20 +89,20 @@ namespace CalvoTia.HT
                     // taken, and in that case the background-color property is not consulted.
                     if ((e.TempString.IndexOf("transparent") < 0) && (e.TempString.IndexOf("url") < 0))
                     {
-                        group[nEW_LEVEL].ParaBkColor = this.ExtractColor(e.TempString);
+                        group[curLevel].ParaBkColor = this.ExtractColor(e.TempString);
                         bkColorFound = true;
                     }
                 }
                 else if (this.ExtractSpanStyleAttrib(tempString, "background-color", out e.TempString) && (((strcmpi(e.TempString, "transparent") != 0) && (strcmpi(e.TempString, "inherit") != 0)) && (e.TempString.IndexOf("url") < 0)))
                 {
-                    group[nEW_LEVEL].ParaBkColor = this.ExtractColor(e.TempString);
+                    group[curLevel].ParaBkColor = this.ExtractColor(e.TempString);
                     bkColorFound = true;
                 }
                 // A div keeps its own copy of the background so it can be used for the whole
                 // block, not just one paragraph.
                 if (bkColorFound && (strcmpi(html.CurWord, "div") == 0))
                 {
-                    group[nEW_LEVEL].DivBkColor = group[nEW_LEVEL].ParaBkColor;
+                    group[curLevel].DivBkColor = group[curLevel].ParaBkColor;
                 }
                 // Padding and height are read into locals only. They do not change the group
                 // state.
@@ -126,39 +126,39 @@ namespace CalvoTia.HT
                 {
                     if (this.OurCmp(e.TempString, "hidden"))
                     {
-                        group[nEW_LEVEL].StyleVisibility = 2;
+                        group[curLevel].StyleVisibility = 2;
                     }
                     else if (this.OurCmp(e.TempString, "visible"))
                     {
-                        group[nEW_LEVEL].StyleVisibility = 1;
+                        group[curLevel].StyleVisibility = 1;
                     }
                     else if (this.OurCmp(e.TempString, "inherit"))
                     {
-                        group[nEW_LEVEL].StyleVisibility = 3;
+                        group[curLevel].StyleVisibility = 3;
                     }
                     else
                     {
-                        group[nEW_LEVEL].StyleVisibility = 0;
+                        group[curLevel].StyleVisibility = 0;
                     }
                     // StyleVisibility codes: 0 means not recognized, 1 visible, 2 hidden, 3
                     // inherit. Bit 0x40 in style is the hidden-text flag, which display:none and
                     // the hidden attribute also set.
-                    if (group[nEW_LEVEL].StyleVisibility == 2)
+                    if (group[curLevel].StyleVisibility == 2)
                     {
-                        group[nEW_LEVEL].style |= 0x40;
+                        group[curLevel].style |= 0x40;
                     }
-                    else if (group[nEW_LEVEL].StyleVisibility == 1)
+                    else if (group[curLevel].StyleVisibility == 1)
                     {
-                        hc.ResetUintFlag(ref group[nEW_LEVEL].style, 0x40);
+                        hc.ResetUintFlag(ref group[curLevel].style, 0x40);
                     }
-                    else if (group[nEW_LEVEL].StyleVisibility == 3)
+                    else if (group[curLevel].StyleVisibility == 3)
                     {
                         // For visibility:inherit, walk outward through the enclosing groups,
                         // skipping levels that are themselves "inherit". The first hidden or
                         // visible ancestor decides the 0x40 hidden bit. If the first decided level
                         // is 0 (unrecognized), the loop stops and the bit is left unchanged. If no
                         // decided ancestor is found, the bit is also left unchanged.
-                        int index = nEW_LEVEL - 1;
+                        int index = curLevel - 1;
                         while (index >= 0)
                         {
                             if (group[index].StyleVisibility == 3)
@@ -168,11 +168,11 @@ namespace CalvoTia.HT
                             }
                             if (group[index].StyleVisibility == 2)
                             {
-                                group[nEW_LEVEL].style |= 0x40;
+                                group[curLevel].style |= 0x40;
                             }
                             else if (group[index].StyleVisibility == 1)
                             {
-                                hc.ResetUintFlag(ref group[nEW_LEVEL].style, 0x40);
+                                hc.ResetUintFlag(ref group[curLevel].style, 0x40);
                             }
                             break;
                         }
@@ -182,11 +182,11 @@ namespace CalvoTia.HT
                 {
                     if (this.OurCmp(e.TempString, "none"))
                     {
-                        group[nEW_LEVEL].style |= 0x40;
+                        group[curLevel].style |= 0x40;
                     }
                     else if (this.OurCmp(e.TempString, "inline"))
                     {
-                        group[nEW_LEVEL].InlineDiv = true;
+                        group[curLevel].InlineDiv = true;
                     }
                 }
                 // Checks page-break-before first; page-break-after is read only if "before" is
@@ -206,9 +206,9 @@ namespace CalvoTia.HT
                 // nowrap value is handled only for fonts, in ReadFontStyles2.
                 if (this.ExtractSpanStyleAttrib(tempString, "white-space", out e.TempString) && ((strcmpi(e.TempString, "pre") == 0) || (strcmpi(e.TempString, "pre-wrap") == 0)))
                 {
-                    group[nEW_LEVEL].ParaFlags1 |= 0x10;
-                    this.SetFlagMisc(ref group[nEW_LEVEL].AuxFlags, 4);
-                    group[nEW_LEVEL].InPreFormat = true;
+                    group[curLevel].ParaFlags1 |= 0x10;
+                    this.SetFlagMisc(ref group[curLevel].AuxFlags, 4);
+                    group[curLevel].InPreFormat = true;
                 }
                 if (this.ExtractSpanStyleAttrib(tempString, "height", out e.TempString))
                 {
@@ -216,7 +216,7 @@ namespace CalvoTia.HT
                     // value is only read.
                     if (this.OurCmp(html.CurWord, "p"))
                     {
-                        group[nEW_LEVEL].ParaHeight = this.SizeToTwips(e.TempString, true, true, ref parent);
+                        group[curLevel].ParaHeight = this.SizeToTwips(e.TempString, true, true, ref parent);
                     }
                     else
                     {
@@ -745,7 +745,7 @@ namespace CalvoTia.HT
             hc.ClsHtmlTable outerTable = null;
             hc.ClsHtmlTable table;
             string tempString;
-            int nEW_LEVEL = html.GroupLevel;
+            int curLevel = html.GroupLevel;
             hc.ClsHtmlGroup[] group = html.group;
             bool fValue = false;
             // The outer table must be read before TableLevel changes, so the new cell can inherit
@@ -782,35 +782,35 @@ namespace CalvoTia.HT
             table.tbl.CellMargin = -1;
             table.tbl.CellBackColor = tc.CLR_WHITE;
             table.tbl.CellAlign = 0;
-            table.RowIndent = group[nEW_LEVEL].LeftIndent;
+            table.RowIndent = group[curLevel].LeftIndent;
             table.tbl.OrigCellSpacing = 0;
             table.tbl.cellspacing = 0;
             table.tbl.cellpadding = 0;
             table.tbl.CellVertAlign = 0;
-            table.StyId = group[nEW_LEVEL].StyId;
+            table.StyId = group[curLevel].StyId;
             table.TotalGrpCols = 0;
             table.col = null;
             table.TblPictId = 0;
             table.rules = 0;
             table.tframe = 0;
             table.LayoutFixed = false;
-            group[nEW_LEVEL].font = 0;
-            group[nEW_LEVEL].style = 0;
-            group[nEW_LEVEL].FontFace = "";
-            group[nEW_LEVEL].FontSize = 0;
-            group[nEW_LEVEL].PointSize = 0f;
-            group[nEW_LEVEL].TextColor = tc.CLR_BLACK;
-            group[nEW_LEVEL].expand = 0;
-            group[nEW_LEVEL].FirstIndent = group[nEW_LEVEL].RightIndent = group[nEW_LEVEL].LeftIndent = 0;
-            hc.ResetUintFlag(ref group[nEW_LEVEL].ParaFlags, 0x100f0);
-            this.SetStyleInfo(html, nEW_LEVEL);
+            group[curLevel].font = 0;
+            group[curLevel].style = 0;
+            group[curLevel].FontFace = "";
+            group[curLevel].FontSize = 0;
+            group[curLevel].PointSize = 0f;
+            group[curLevel].TextColor = tc.CLR_BLACK;
+            group[curLevel].expand = 0;
+            group[curLevel].FirstIndent = group[curLevel].RightIndent = group[curLevel].LeftIndent = 0;
+            hc.ResetUintFlag(ref group[curLevel].ParaFlags, 0x100f0);
+            this.SetStyleInfo(html, curLevel);
             if (this.ExtractHtmlAttrib(html.CtrlArgs, "WIDTH", out e.TempString))
             {
                 table.TableWidth = this.SizeToTwips(e.TempString, true, true, ref fValue);
             }
-            else if (True(group[nEW_LEVEL].StyPropUsed & 0x20000))
+            else if (True(group[curLevel].StyPropUsed & 0x20000))
             {
-                table.TableWidth = group[nEW_LEVEL].width;
+                table.TableWidth = group[curLevel].width;
             }
             else
             {
@@ -820,10 +820,10 @@ namespace CalvoTia.HT
             {
                 table.RowHeight = this.SizeToTwips(e.TempString, true, true, ref fValue);
             }
-            else if (True(group[nEW_LEVEL].StyPropUsed & 0x40000))
+            else if (True(group[curLevel].StyPropUsed & 0x40000))
             {
                 // A height from a style sheet (bit 0x40000) is read from the width field.
-                table.RowHeight = group[nEW_LEVEL].width;
+                table.RowHeight = group[curLevel].width;
             }
             else
             {
@@ -833,22 +833,22 @@ namespace CalvoTia.HT
             {
                 if (strcmpi(e.TempString, "rtl") == 0)
                 {
-                    group[nEW_LEVEL].ParaFlow = 2;
+                    group[curLevel].ParaFlow = 2;
                 }
             }
-            else if (group[nEW_LEVEL].sty.flow == 2)
+            else if (group[curLevel].sty.flow == 2)
             {
-                group[nEW_LEVEL].ParaFlow = 2;
+                group[curLevel].ParaFlow = 2;
             }
-            group[nEW_LEVEL].FirstIndent = 0;
+            group[curLevel].FirstIndent = 0;
             // Font 9 is replaced by a fixed row indent of 0x208 twips, and the group's own indent
             // is dropped. This keeps the indent from being applied twice.
-            if (group[nEW_LEVEL].font == 9)
+            if (group[curLevel].font == 9)
             {
                 table.RowIndent = 0x208;
-                group[nEW_LEVEL].font = 0;
-                this.SetFlagMisc(ref group[nEW_LEVEL].AuxFlags, 0);
-                group[nEW_LEVEL].LeftIndent = 0;
+                group[curLevel].font = 0;
+                this.SetFlagMisc(ref group[curLevel].AuxFlags, 0);
+                group[curLevel].LeftIndent = 0;
             }
             if (this.ExtractHtmlAttrib(html.CtrlArgs, "bgcolor", out e.TempString))
             {
@@ -860,9 +860,9 @@ namespace CalvoTia.HT
                     table.tbl.CellBackColor = tc.CLR_WHITE_FORCE;
                 }
             }
-            else if (True(group[nEW_LEVEL].StyPropUsed & 0x200))
+            else if (True(group[curLevel].StyPropUsed & 0x200))
             {
-                table.tbl.CellBackColor = group[nEW_LEVEL].StyBkColor;
+                table.tbl.CellBackColor = group[curLevel].StyBkColor;
             }
             else if (outerTable != null)
             {
@@ -883,9 +883,9 @@ namespace CalvoTia.HT
                 string picname = e.TempString;
                 table.TblPictId = this.InsertHtmlPict(picname, 0);
             }
-            else if (True(group[nEW_LEVEL].StyPropUsed & 0x200))
+            else if (True(group[curLevel].StyPropUsed & 0x200))
             {
-                table.tbl.CellBackColor = group[nEW_LEVEL].StyBkColor;
+                table.tbl.CellBackColor = group[curLevel].StyBkColor;
             }
             if (this.ExtractHtmlAttrib(html.CtrlArgs, "bordercolor", out e.TempString))
             {
@@ -1040,7 +1040,7 @@ namespace CalvoTia.HT
             {
                 return false;
             }
-            group[nEW_LEVEL].DivToTable = true;
+            group[curLevel].DivToTable = true;
             return true;
         }
 
@@ -1192,7 +1192,7 @@ namespace CalvoTia.HT
         /// scanned as plain text.
         /// </summary>
         internal int CountContentCounters(hc.ClsHtml html, string content) {
-            int nEW_LEVEL = html.GroupLevel;
+            int curLevel = html.GroupLevel;
             hc.ClsHtmlGroup[] group = html.group;
             bool inCounter = false;
             bool inQuote = false;
