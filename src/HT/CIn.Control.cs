@@ -1011,7 +1011,7 @@ namespace CalvoTia.HT
                             // indented twice.
                             if (group[l].font == 9)
                             {
-                                table.RowIndent += WM_MBUTTONUP;
+                                table.RowIndent += QUOTE_INDENT;
                                 group[l].font = 0;
                                 SetFlagMisc(ref group[l].AuxFlags, 0);
                                 group[l].LeftIndent = 0;
@@ -3889,7 +3889,7 @@ namespace CalvoTia.HT
                         // indent.
                         group[l].font = 9;
                         group[l].StyPropUsed |= 1;
-                        group[l].LeftIndent += WM_MBUTTONUP;
+                        group[l].LeftIndent += QUOTE_INDENT;
 
                         if (True(group[l].StyPropUsed & 512))
                         {

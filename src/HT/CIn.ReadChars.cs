@@ -23,7 +23,7 @@ namespace CalvoTia.HT {
 			bool curTagIsScript = false;
 
 			hc.ClsSeqFileTag seqFileTag;
-			string[] siblingTag = new string[FIRST_FIELD_ID+1];
+			string[] siblingTag = new string[MAX_TAG_LEVELS+1];
 
 			if (html.LocFile != null) {
 				// When a file is given, the scan works on its in-memory copy instead of html.buf,
@@ -45,7 +45,7 @@ namespace CalvoTia.HT {
 			}
 
 			maxLevel = 0;
-			for (k = 0; k < FIRST_FIELD_ID; k++) siblingTag[k] = "";
+			for (k = 0; k < MAX_TAG_LEVELS; k++) siblingTag[k] = "";
 			// Level -1 means no tag is open; the first begin tag moves it to 0.
 			level = -1;
 
@@ -180,9 +180,9 @@ namespace CalvoTia.HT {
 					}
 				}
 
-				// The level stops below FIRST_FIELD_ID so siblingTag is never indexed past its
+				// The level stops below MAX_TAG_LEVELS so siblingTag is never indexed past its
 				// end; deeper tags share the last slot.
-				if (beginTag && level + 1 < FIRST_FIELD_ID) level++;
+				if (beginTag && level + 1 < MAX_TAG_LEVELS) level++;
 				if (level > maxLevel) maxLevel = level;
 				if (beginTag && !endTag) {
 					siblingTag[level] = curTag;

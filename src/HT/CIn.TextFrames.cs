@@ -825,7 +825,7 @@ namespace CalvoTia.HT {
                     childTern.ReadOnlyMode = true;
                 childTern.Bounds = new Rectangle(child.x, child.y, child.width - indent, child.height - indent);
                 childTern.Text = child.name;
-                if (! True(child.flags & 64) && True(child.src) && GetFileLength(TempStr) > FORM_SHADING)
+                if (! True(child.flags & 64) && True(child.src) && GetFileLength(TempStr) > 1000)
                     childTern.VertScrollBar = true;
                 dif.SetParent(childTern, tern);
 
@@ -908,10 +908,10 @@ namespace CalvoTia.HT {
     private Color HslToRgb(int h, int s, int l) {
         // The hue is wrapped into range and saturation and lightness are clamped to 0 to 100
         // before scaling to 0 to 1.
-        while (h >= FIRST_INDENT_AT_ZERO_PADDING) 
-            h -= FIRST_INDENT_AT_ZERO_PADDING;
+        while (h >= HUE_CIRCLE) 
+            h -= HUE_CIRCLE;
         while (h < 0)
-            h += FIRST_INDENT_AT_ZERO_PADDING;
+            h += HUE_CIRCLE;
         if (s < 0)
             s = 0;
         else if (s > 100)

@@ -42,7 +42,7 @@ namespace CalvoTia.HT
 		internal const char US = (char)21, NSP = (char)160, NBSP = (char)160, UC_CR = '\r', UC_LF = '\n', DBL_QUOTE = '"', Sgl_Quote = '\'';
 		internal const char Asc = '\u2010', HY = '-', Uhq = '\u2018', Lhq = '\u2018', Urhq = '\u2019', Rhq = '\u2019', Ulhq = '\u201C', Lhq2 = '\u201C', Ulrhq = '\u201D', Rhq2 = '\u201D';
 		internal const int ISC_BIG5 = 136, FW_REGULAR = 400, TwipsPerPoint = 20;
-		internal const int FIRST_FIELD_ID = 2000, FORM_SHADING = 1000, FIRST_INDENT_AT_ZERO_PADDING = 360, WM_MBUTTONUP = 520, NOT_AVAIL = -1;
+		internal const int FIRST_FIELD_ID = 2000, FORM_SHADING = 1000, HUE_CIRCLE = 360, QUOTE_INDENT = 520, NOT_AVAIL = -1, MAX_TAG_LEVELS = 2000;
 		internal const int HT_TEXTAREA = (int)FormTypes.FORM_TYPE_TEXTAREA;
 		internal const int HTS_LINK = 1, HTS_LINK_INFO = 2;
 		internal const string NAME_PREFIX = "NAME=";

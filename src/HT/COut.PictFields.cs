@@ -435,9 +435,9 @@ namespace CalvoTia.HT
                     if ((nFontId = tern.TerXlateControlId(CtlId)) == -1)
                         return true;   // must be a control without rtf control template, so ignore
                     if (!tern.TerGetInputFieldInfo(nFontId, ref value, ref type, ref Selection)) {
-                        // Unknown controls in the range from FORM_SHADING up to but not including
+                        // Unknown controls in the range from 1000 up to but not including
                         // 9999 are written as text boxes named "Ctl:" followed by the id.
-                        if (CtlId >= FORM_SHADING && CtlId < 9999) {
+                        if (CtlId >= 1000 && CtlId < 9999) {
                             type = 2;      // text box
                             value = "Ctl:" + CtlId.ToString();
                         } else return true;  //some other control we don't know about;

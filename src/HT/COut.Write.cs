@@ -590,7 +590,7 @@ namespace CalvoTia.HT
 						// Quote depth is the left indent divided by a fixed step; e.g. an indent
 						// equal to three steps gives three nested blockquotes, and anything
 						// smaller still gives one.
-						quoteLevel = field.ParaLeftIndent / WM_MBUTTONUP;
+						quoteLevel = field.ParaLeftIndent / QUOTE_INDENT;
 						if (quoteLevel < 1) quoteLevel = 1;
 
 						bool closeTable = false, closeRow = false, closeCell = false, formStart = false;
