@@ -55,5 +55,17 @@ namespace CalvoTia.Tests
 			Assert.Equal(3000, t.cell[t.cell[a].NextCell].width);
 			Assert.Equal("end ", t.LineText(t.TotalLines - 1));
 		}
+
+		[Fact]
+		public void LevelOverrideRestartsTheLevelItNames()
+		{
+			string numbering = "<w:abstractNum w:abstractNumId=\"0\"><w:lvl w:ilvl=\"0\"><w:start w:val=\"1\"/><w:numFmt w:val=\"decimal\"/><w:lvlText w:val=\"%1.\"/></w:lvl>" +
+				"<w:lvl w:ilvl=\"1\"><w:start w:val=\"1\"/><w:numFmt w:val=\"decimal\"/><w:lvlText w:val=\"%2.\"/></w:lvl></w:abstractNum>" +
+				"<w:num w:numId=\"1\"><w:abstractNumId w:val=\"0\"/><w:lvlOverride w:ilvl=\"1\"><w:startOverride w:val=\"5\"/></w:lvlOverride></w:num>";
+			string item = "<w:p><w:pPr><w:numPr><w:ilvl w:val=\"{0}\"/><w:numId w:val=\"1\"/></w:numPr></w:pPr><w:r><w:t>item</w:t></w:r></w:p>";
+			Tern t = ReadDocx(string.Format(item, 0) + string.Format(item, 1), numbering);
+			Assert.StartsWith("1.", t.LineText(0));
+			Assert.StartsWith("5.", t.LineText(1));
+		}
 	}
 }

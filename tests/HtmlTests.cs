@@ -170,6 +170,16 @@ namespace CalvoTia.Tests
 		}
 
 		[Fact]
+		public void DivInsideAFrameIsARowAsHighAsItsStyleSheetSays()
+		{
+			string file = Path.Combine(dir, "div.htm");
+			File.WriteAllText(file, "<html><head><style>div.box {height: 1in; width: 2in}</style></head><body>" +
+				"<div style=\"float: left; width: 3in\"><div class=\"box\">inner</div></div></body></html>");
+			Tern t = ReadHtml(file);
+			Assert.Equal(1440, t.TableRow[t.cell[t.text[LineOf(t, "inner")].cid].row].MinHeight);
+		}
+
+		[Fact]
 		public void ListParagraphsShowTheirBulletOrNumberUnlessTheyHoldItAsText()
 		{
 			string file = Path.Combine(dir, "list.htm");

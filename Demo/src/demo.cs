@@ -228,11 +228,13 @@ namespace Demo {
 
         internal void DemoTest1(Form form, Tern tern)
         {
+            if (tern == null) return;      // no editor window is open
             tern.OurPrintf("result: ", tern.TerInsertTiffPicts("test_multipage.tif", null, true));
         }
 
         internal void DemoTest2(Form form, Tern tern)
         {
+            if (tern == null) return;      // no editor window is open
             tern.SelectTerText(139, 34, 144, 0, true);      
             tern.TerSetFlags11(true, 2097152);        
             tern.TerDeleteBlock(true);                      
@@ -344,6 +346,7 @@ namespace Demo {
 
         internal void DemoTest3(Form form, Tern tern)
         {
+            if (tern == null) return;      // no editor window is open
             int g;
             int glin = 0;
             int line = 0;
@@ -391,6 +394,7 @@ namespace Demo {
 
         internal void DemoTest4(Form form, Tern tern)
         {
+            if (tern == null) return;      // no editor window is open
             tern.TerLoadExtFont("Ecliptic BRK", @"l:\fonts\ecliptic.ttf", false);
             tern.TerLoadExtFont("Baroque Script", @"l:\fonts\BaroqueScript.ttf", false);
             tern.TerLoadExtFont("Eager Naturalist", @"l:\fonts\EagerNaturalist.ttf", false);
@@ -400,6 +404,7 @@ namespace Demo {
 
         internal void DemoTest5(Form form, Tern tern)
         {
+            if (tern == null) return;      // no editor window is open
             tern.TerCreateTable2 (3, 2, true, true);
             tern.TerPosTable (0, 0, 0, 0, false);
             tern.InsertTerText("first cell", false);
@@ -456,6 +461,7 @@ namespace Demo {
 
         internal void DemoTest7(Form form, Tern tern)
         {
+            if (tern == null) return;      // no editor window is open
             tern.TerSetDefListFormat(0, 0, "~1~.");
             tern.TerSetDefListFormat(1, 4, "~2~.");
             tern.TerSetDefListFormat(2, 2, "~3~.");
@@ -467,6 +473,7 @@ namespace Demo {
 
         internal void DemoTest8(Form form, Tern tern)
         {
+            if (tern == null) return;      // no editor window is open
             ContextMenu cm = new ContextMenu();
             MenuItem item;
 
@@ -482,11 +489,13 @@ namespace Demo {
         }
         internal void DemoTest9 (Form form, Tern tern)
         {
+            if (tern == null) return;      // no editor window is open
             tern.TerEnableDashes (32, 3, true);
         }
         //Test select frame of a text box including multiple-text box shape
         internal void DemoTest10(Form form, Tern tern)
         {
+            if (tern == null) return;      // no editor window is open
             Rectangle r = tern.Bounds;
             int par = tern.TerGetParam(16);
             // A nonzero value means the cursor line belongs to a text-box frame; zero sends the
@@ -1096,8 +1105,8 @@ namespace Demo {
                 tc.DebugMode = !tc.DebugMode;           // turn it on or off, depending on what it is now
             else if (CmdId == IDM_TEST1)
             {
-                // With no open window the test runs with null arguments; tests that call into tern
-                // then throw.
+                // With no open window the test runs with null arguments; tests that need an editor
+                // then do nothing.
                 CurCtl = SelectControl();
                 if (CurCtl >= 0)
                         DemoTest1(ctl[CurCtl].form, ctl[CurCtl].toc);

@@ -749,9 +749,6 @@ namespace CalvoTia.HT
 			else
 				h[CurGroup].LeftIndent += h[CurGroup].PaddingLeft;
 
-			if ( h[CurGroup].InlinePadRight > 0)
-				h[CurGroup].RightIndent += h[CurGroup].InlinePadRight;
-
 			// When the style direction is RTL, right alignment replaces justification.
 			if ( h[CurGroup].sty.flow == 2 &&
 				True(h[CurGroup].ParaFlags & 2048))	// RTL should have priority over flushed

@@ -822,8 +822,7 @@ namespace CalvoTia.HT
             }
             else if (True(group[curLevel].StyPropUsed & 0x40000))
             {
-                // A height from a style sheet (bit 0x40000) is read from the width field.
-                table.RowHeight = group[curLevel].width;
+                table.RowHeight = group[curLevel].height;
             }
             else
             {

@@ -557,10 +557,12 @@ int i;
 					rtf.group[rtf.GroupLevel]=rtf.group[rtf.GroupLevel-1].Copy();
 					index=rtf.GroupLevel;
 					}
-				// Each lvlOverride adds one level slot, up to 9. Each override takes the next
-				// level in sequence, starting as a copy of the abstract list's level at the same
-				// index when one exists.
-				if(listor.LevelCount<9)
+				// Each lvlOverride takes the level its ilvl names, or else the next one, adding level
+				// slots up to it (9 at most). The level starts as a copy of the abstract list's level
+				// at the same index when one exists.
+				if(XmlAttrib(rtf,"ilvl",out ss))
+					rtf.CurListLevel=ToInt(ss)-1;
+				while(listor.LevelCount<9 && listor.LevelCount<rtf.CurListLevel+2)
 					{
 					listor.LevelCount++;
 					if(listor.level==null)
